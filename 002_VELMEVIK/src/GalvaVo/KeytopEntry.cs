@@ -1,0 +1,66 @@
+using System;
+using System.Windows.Media;
+using System.Windows.Input;
+using System.Windows;
+
+
+namespace GalvaVo
+{
+    /// <summary>
+    /// One key or indicator on the keyboard layout. For Buttons, Code indexes the 128-slot device
+    /// tables, and for LedIndicators it indexes the 4-slot indicator table.
+    /// </summary>
+    public class KeytopEntry
+    {
+        public KeytopEntry()
+        {
+            Type = AppParam.KeytopEntryType.Button;
+            Name = "";
+            Group = 0;
+            Code = 0;
+            Keytop = new Rect[0];
+            Frame = new Rect[0];
+            LedFrame = Rect.Empty;
+            Select = false;
+            Press = false;
+            Color = Colors.Transparent;
+            ApcLevel = AppParam.ApcLevel.None;
+            Lock = AppParam.KeytopLock.Unlock;
+            // Three user colour slots, each starting as transparent black (alpha 0), which a saved
+            // profile stores as an empty string.
+            UserColor = AppUtil.Alloc<Color>(3, Color.FromArgb(0, 0, 0, 0));
+        }
+
+        /// <summary>
+        /// Calls the default constructor first, so fields not passed here keep their defaults
+        /// (colours, APC None, Unlock).
+        /// </summary>
+        public KeytopEntry(AppParam.KeytopEntryType type, string name, int code, Key vkCode, int group, Rect[] keytopMatrix, Rect[] frameMatrix, Rect ledFrame)
+            : this()
+        {
+            Type = type;
+            Name = name;
+            Code = code;
+            VKCode = vkCode;
+            Group = group;
+            Keytop = keytopMatrix;
+            Frame = frameMatrix;
+            LedFrame = ledFrame;
+        }
+    
+        public AppParam.KeytopEntryType Type;
+        public string Name;
+        public int Code;
+        public Key VKCode;
+        public int Group;
+        public Rect[] Keytop;
+        public Rect[] Frame;
+        public Rect LedFrame;
+        public AppParam.ApcLevel ApcLevel;
+        public AppParam.KeytopLock Lock;
+        public Color[] UserColor;
+        public bool Select;
+        public bool Press;
+        public Color Color;
+    }
+}

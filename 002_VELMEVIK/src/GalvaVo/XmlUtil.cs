@@ -1,0 +1,148 @@
+using System;
+using System.IO;
+using System.Xml.Serialization;
+using System.Security.Cryptography;
+using System.IO.Compression;
+
+namespace GalvaVo
+	{
+	/// <summary>
+	/// Reads and writes objects as BOM-less UTF-8 XML, to a file path or a stream, and logs any
+	/// exception instead of throwing.
+	/// </summary>
+	class XmlUtil
+		{
+		public static bool Save<T>(T ProfileObject, string FilePath)
+			{
+			AppParam.AppError	err = AppParam.AppError.NoError;
+
+			try	{
+				XmlSerializer xs = new XmlSerializer(typeof(T));
+				// Passing false overwrites any existing file, and UTF8Encoding(false) writes no
+				// byte order mark.
+				StreamWriter sw = new StreamWriter(FilePath, false, new System.Text.UTF8Encoding(false));
+				XmlSerializerNamespaces ns = new XmlSerializerNamespaces();
+				// An empty prefix mapped to an empty namespace keeps the serializer from writing
+				// the default xsi and xsd declarations on the root element.
+				ns.Add("", "");
+				xs.Serialize(sw, ProfileObject, ns);	
+				sw.Close();
+				}
+			catch (Exception exp)
+				{
+				err	= AppParam.AppError.Error;
+				Log.WriteLine(exp, "Save");
+				}
+            return err == AppParam.AppError.NoError ? true : false;
+			}
+
+		/// <summary>
+		/// On any failure, including a missing file, the out object is still a fresh new T(), so
+		/// callers always get a non-null default.
+		/// </summary>
+		public static bool Load<T>(out T ProfileObject, string FilePath) where T : new()
+			{
+			AppParam.AppError	err = AppParam.AppError.NoError;
+			ProfileObject = new T();
+
+			if ( !File.Exists(FilePath) )
+				{
+				err = AppParam.AppError.FileNotExist;
+				}
+
+			if (err == AppParam.AppError.NoError)
+				{
+				try {
+					XmlSerializer xs = new XmlSerializer(typeof(T));
+					StreamReader sr = new StreamReader(FilePath, new System.Text.UTF8Encoding(false));
+					ProfileObject = (T)xs.Deserialize(sr);
+					sr.Close();
+					}
+				catch (Exception exp)
+					{
+					err	= AppParam.AppError.Error;
+					Log.WriteLine(exp, "Load");
+					}
+				}
+
+            return err == AppParam.AppError.NoError ? true : false;
+			}
+
+		/// <summary>
+		/// The stream is rewound to 0 afterwards so that callers can CopyTo it straight away, as
+		/// ZipUtil does when writing index.xml.
+		/// </summary>
+		public static AppParam.AppError Save<T>(T ProfileObject, MemoryStream memoryStream)
+			{
+			AppParam.AppError	err = AppParam.AppError.NoError;
+			try	{
+				XmlSerializer xs = new XmlSerializer(typeof(T));
+				StreamWriter sw = new StreamWriter(memoryStream, new System.Text.UTF8Encoding(false));
+				XmlSerializerNamespaces ns = new XmlSerializerNamespaces();
+				ns.Add("", "");
+				xs.Serialize(sw, ProfileObject, ns);	
+				// The writer buffers its output, so without Flush the stream would be empty or
+				// truncated before the rewind.
+				sw.Flush();
+				memoryStream.Seek( 0, SeekOrigin.Begin );
+				}
+			catch (Exception exp)
+				{
+				err	= AppParam.AppError.Error;
+				Log.WriteLine(exp, "Save");
+				}
+            return err;
+			}
+
+		/// <summary>
+		/// Closing the reader also closes the memory stream passed in, so the caller cannot reuse
+		/// it after this call.
+		/// </summary>
+		public static AppParam.AppError Load<T>(out T ProfileObject, MemoryStream memoryStream) where T : new()
+			{
+			AppParam.AppError	err = AppParam.AppError.NoError;
+			ProfileObject = new T();
+
+			if (err == AppParam.AppError.NoError)
+				{
+				try {
+					XmlSerializer xs = new XmlSerializer(typeof(T));
+                    StreamReader sr = new StreamReader(memoryStream, new System.Text.UTF8Encoding(false));
+                    ProfileObject = (T)xs.Deserialize(sr);
+					sr.Close();
+					}
+				catch (Exception exp)
+					{
+					err	= AppParam.AppError.Error;
+					Log.WriteLine(exp, "Load");
+					}
+				}
+            return err;
+			}
+
+		/// <summary>
+		/// Used for zip entry streams, and this also closes the stream passed in.
+		/// </summary>
+		public static AppParam.AppError Load<T>(out T ProfileObject, Stream memoryStream) where T : new()
+			{
+			AppParam.AppError	err = AppParam.AppError.NoError;
+			ProfileObject = new T();
+
+			if (err == AppParam.AppError.NoError)
+				{
+				try {
+					XmlSerializer xs = new XmlSerializer(typeof(T));
+					StreamReader sr = new StreamReader(memoryStream, new System.Text.UTF8Encoding(false));
+                    ProfileObject = (T)xs.Deserialize(sr);
+					sr.Close();
+					}
+				catch (Exception exp)
+					{
+					err	= AppParam.AppError.Error;
+					Log.WriteLine(exp, "Load");
+					}
+				}
+            return err;
+			}
+		}
+	}
