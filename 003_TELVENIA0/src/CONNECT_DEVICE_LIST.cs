@@ -1,6 +1,6 @@
 using SelviRen;
 
-namespace TELVENIA0
+namespace VELMEVIK
 {
 	public class CONNECT_DEVICE_LIST
 	{

@@ -5,7 +5,7 @@ using System.Windows.Media;
 using System.Windows.Media.Imaging;
 using SelviRen;
 
-namespace TELVENIA0
+namespace VELMEVIK
 {
     /// <summary>
     /// One entry in the connected-device list; its properties are meant for binding. The theme

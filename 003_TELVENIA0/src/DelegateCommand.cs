@@ -2,7 +2,7 @@ using System;
 using System.Windows;
 using System.Windows.Input;
 
-namespace TELVENIA0
+namespace VELMEVIK
 {
     /// <summary>
     /// An ICommand that wraps a delegate. The stored param is not passed automatically; handlers

@@ -10,7 +10,7 @@ using System.Windows.Media.Imaging;
 using System.Windows.Navigation;
 using System.IO;
 
-namespace TELVENIA0
+namespace VELMEVIK
 {
 	/// <summary>
 	/// DeviceInfoList.xaml の相互作用ロジック
@@ -470,72 +470,6 @@ namespace TELVENIA0
 					}
 				}
 			}
-		}
-	}
-
-	class NKCheckBox : CheckBox
-	{
-		public NKCheckBox()
-		{
-			SelviRen.LibUtil.InitControlFontR3(this);
-
-			// Swallowing every key press and release stops keyboard input from toggling the
-			// control. Clicking still works.
-			PreviewKeyDown += new KeyEventHandler(this.Contorl_PreviewKeyDownUp);
-			PreviewKeyUp += new KeyEventHandler(this.Contorl_PreviewKeyDownUp);
-
-			Focusable = false;
-		}
-
-		private void Contorl_PreviewKeyDownUp(Object sender, KeyEventArgs e)
-		{
-			e.Handled = true;
-		}
-	}
-
-	public class NKLabel : Label
-	{
-		public NKLabel()
-		{
-			SelviRen.LibUtil.InitControlFontR3(this);
-
-			Focusable = false;
-		}
-	}
-
-	class NKRadioButton : RadioButton
-	{
-		public NKRadioButton()
-		{
-			SelviRen.LibUtil.InitControlFontR3(this);
-
-			PreviewKeyDown += new KeyEventHandler(this.Contorl_PreviewKeyDownUp);
-			PreviewKeyUp += new KeyEventHandler(this.Contorl_PreviewKeyDownUp);
-
-			Focusable = false;
-		}
-
-		private void Contorl_PreviewKeyDownUp(Object sender, KeyEventArgs e)
-		{
-			e.Handled = true;
-		}
-	}
-
-	class NKTextBlock : TextBlock
-	{
-		public NKTextBlock()
-		{
-			SelviRen.LibUtil.InitControlFontR3(this);
-
-			Focusable = false;
-		}
-	}
-
-	class NKTextBox : TextBox
-	{
-		public NKTextBox() 
-		{
-			SelviRen.LibUtil.InitControlFontR3(this);
 		}
 	}
 }

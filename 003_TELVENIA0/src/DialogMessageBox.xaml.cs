@@ -4,7 +4,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 
-namespace TELVENIA0
+namespace VELMEVIK
 {
     public partial class DialogMessageBox : Window
     {

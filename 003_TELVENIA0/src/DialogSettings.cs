@@ -8,7 +8,7 @@ using System.Windows.Input;
 using System.Windows.Media.Imaging;
 using SelviRen;
 
-namespace TELVENIA0
+namespace VELMEVIK
 {
     /// <summary>
     /// Interaction logic for DialogSettings.xaml
@@ -31,7 +31,7 @@ namespace TELVENIA0
             // The close icon is loaded from the resource folder for the current theme, so it
             // matches the theme in effect when the dialog opens.
             string imagePath = AppParam.AppTheme.ToString() + "\\icon-close@2x.png";
-            BitmapImage source = new BitmapImage(new Uri("pack://application:,,,/OBRARIX CONNECT;component/Resource/" + imagePath, UriKind.RelativeOrAbsolute));
+            BitmapImage source = new BitmapImage(new Uri("pack://application:,,,/OBRARIX Software;component/Resource/" + imagePath, UriKind.RelativeOrAbsolute));
             this.SettingCloseBtn.Source = source;
 
             // The name box is filled from the stored value; the value is written back only in the
@@ -65,7 +65,7 @@ namespace TELVENIA0
             SelviRen.LibParam.AppLanguage keyboardLayout = LibUtil.getKeyboardLayout();
             // Only Japanese is named as such; every other detected layout is shown as English.
             currentInputLanguage.Content = (keyboardLayout == LibParam.AppLanguage.Japanese) ?
-                TELVENIA0.Properties.Resources.ConnectSettingInterfaceLunguageJapanese : TELVENIA0.Properties.Resources.ConnectSettingInterfaceLunguageEnglish;
+                VELMEVIK.Properties.Resources.ConnectSettingInterfaceLunguageJapanese : VELMEVIK.Properties.Resources.ConnectSettingInterfaceLunguageEnglish;
         }
 
         // 初期値へ
@@ -185,7 +185,7 @@ namespace TELVENIA0
         // サポートサイトボタン押下
         private void buttonSupportSite_Click(object sender, RoutedEventArgs e)
         {
-            System.Diagnostics.Process.Start(TELVENIA0.Properties.Resources.ConnectSettingInfomationSupportLink);
+            System.Diagnostics.Process.Start(VELMEVIK.Properties.Resources.ConnectSettingInfomationSupportLink);
         }
 
         private void checkAutoStart_Checked(object sender, RoutedEventArgs e)

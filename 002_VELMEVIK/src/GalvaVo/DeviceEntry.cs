@@ -1,6 +1,6 @@
 using System.Windows;
 
-namespace GalvaVo
+namespace SelviRen
 {
     /// <summary>
     /// Device description holding model and firmware strings. Open, Close, LoadProfile and
@@ -29,15 +29,15 @@ namespace GalvaVo
             }
         }
 
-        public AppParam.AppError Close()
+        public LibParam.AppError Close()
         {
-            AppParam.AppError result = AppParam.AppError.NoError;
+            LibParam.AppError result = LibParam.AppError.NoError;
             return result;
         }
 
-        public AppParam.AppError LoadDeviceParam()
+        public LibParam.AppError LoadDeviceParam()
         {
-            AppParam.AppError result = AppParam.AppError.NoError;
+            LibParam.AppError result = LibParam.AppError.NoError;
 
             return result;
         }
@@ -49,25 +49,25 @@ namespace GalvaVo
             return result;
         }
 
-        public AppParam.AppError GetDeviceInfo(string path)
+        public LibParam.AppError GetDeviceInfo(string path)
         {
             // Fills the three fields straight from RdGetDeviceInfo through out parameters,
             // bypassing the null-ignoring setters.
-            AppParam.AppError result = RdGetDeviceInfo(path, out _ModelNumber, out _FirmwareVersion, out _FirmwareVersionCompare);
+            LibParam.AppError result = RdGetDeviceInfo(path, out _ModelNumber, out _FirmwareVersion, out _FirmwareVersionCompare);
 
             return result;
         }
 
-        public AppParam.AppError LoadProfile(string path)
+        public LibParam.AppError LoadProfile(string path)
         {
-            AppParam.AppError result = AppParam.AppError.NoError;
+            LibParam.AppError result = LibParam.AppError.NoError;
 
             return result;
         }
 
-        public AppParam.AppError Open(string path)
+        public LibParam.AppError Open(string path)
         {
-            AppParam.AppError result = AppParam.AppError.NoError;
+            LibParam.AppError result = LibParam.AppError.NoError;
             
             return result;
         }

@@ -2,7 +2,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
 
-namespace GalvaVo
+namespace SelviRen
 	{
 	/// <summary>
 	/// Images and text for one item of an image radio button: one image for the unchecked state,

@@ -9,7 +9,7 @@ using System.Windows.Media;
 using System.Windows.Controls;
 using System.Xml.Serialization;
 
-namespace GalvaVo
+namespace SelviRen
 {
 	/// <summary>
 	/// Entry class for type of Obrarix keyboard.
@@ -65,23 +65,23 @@ namespace GalvaVo
 		public string _FirmwareVersionCompare;
 
 		/// <summary>	Setting for APC function. </summary>
-		public AppParam.FunctionItem ApcFunction;
+		public LibParam.FunctionItem ApcFunction;
 		/// <summary>	level of APC. </summary>
-		public AppParam.ApcLevel ApcLevel;
+		public LibParam.ApcLevel ApcLevel;
 		/// <summary>	Effect setting for RGB LED. </summary>
-		public AppParam.FunctionItem LedFunction;
+		public LibParam.FunctionItem LedFunction;
 		/// <summary>	Brightness of RGB LED. </summary>
-		public AppParam.LedBrightness LedBrightness = AppParam.LedBrightness.Level1;
+		public LibParam.LedBrightness LedBrightness = LibParam.LedBrightness.Level1;
 		/// <summary>	LED interval of shooting star. </summary>
-		public AppParam.LedInterval LedShootingStarInterval;
+		public LibParam.LedInterval LedShootingStarInterval;
 		/// <summary>	Key Lock function is enable or desable. </summary>
-		public AppParam.KeyLockFunction KeyLockEnable;
+		public LibParam.KeyLockFunction KeyLockEnable;
 		/// <summary>	Key Code Change is enable or desable. </summary>
-		public AppParam.KeyCodeChange DeviceKeyCodeChange;
+		public LibParam.KeyCodeChange DeviceKeyCodeChange;
 		/// <summary>	Color selection for each function. </summary>
-		public Dictionary<AppParam.FunctionItem, AppParam.ColorSelect> LedSelect;
+		public Dictionary<LibParam.FunctionItem, LibParam.ColorSelect> LedSelect;
 		/// <summary>	Fixed color when using pressed key lighting function. </summary>
-		public Dictionary<AppParam.FunctionItem, Color> LedColor;
+		public Dictionary<LibParam.FunctionItem, Color> LedColor;
 		/// <summary>	Keyboard LED color. </summary>
 		public Color IndicatorLedColor = Color.FromArgb(0, 0, 0, 0);
 
@@ -111,16 +111,16 @@ namespace GalvaVo
 			ProfilePath = "";
 			_ProfileExt = "";
 			KeytopList = new KeytopEntry[0];
-			LedShootingStarInterval = AppParam.LedInterval.Level5;
-			LedSelect = new Dictionary<AppParam.FunctionItem, AppParam.ColorSelect>();
-			LedSelect[AppParam.FunctionItem.UserSetting] = AppParam.ColorSelect.UserSetting1;
-			LedSelect[AppParam.FunctionItem.PressedKeyLighting] = AppParam.ColorSelect.DirectSelect;
-			LedSelect[AppParam.FunctionItem.PressedKeyLightingWithBL] = AppParam.ColorSelect.DirectSelect;
-			LedSelect[AppParam.FunctionItem.ShootingStar] = AppParam.ColorSelect.DirectSelect;
-			LedColor = new Dictionary<AppParam.FunctionItem, Color>();
-			LedColor[AppParam.FunctionItem.PressedKeyLighting] = Colors.Black;
-			LedColor[AppParam.FunctionItem.PressedKeyLightingWithBL] = Colors.Black;
-			LedColor[AppParam.FunctionItem.ShootingStar] = Colors.Black;
+			LedShootingStarInterval = LibParam.LedInterval.Level5;
+			LedSelect = new Dictionary<LibParam.FunctionItem, LibParam.ColorSelect>();
+			LedSelect[LibParam.FunctionItem.UserSetting] = LibParam.ColorSelect.UserSetting1;
+			LedSelect[LibParam.FunctionItem.PressedKeyLighting] = LibParam.ColorSelect.DirectSelect;
+			LedSelect[LibParam.FunctionItem.PressedKeyLightingWithBL] = LibParam.ColorSelect.DirectSelect;
+			LedSelect[LibParam.FunctionItem.ShootingStar] = LibParam.ColorSelect.DirectSelect;
+			LedColor = new Dictionary<LibParam.FunctionItem, Color>();
+			LedColor[LibParam.FunctionItem.PressedKeyLighting] = Colors.Black;
+			LedColor[LibParam.FunctionItem.PressedKeyLightingWithBL] = Colors.Black;
+			LedColor[LibParam.FunctionItem.ShootingStar] = Colors.Black;
 		}
 
 
@@ -150,13 +150,13 @@ namespace GalvaVo
 		/// </summary>
 		/// <param name="path">The Profile Path .</param>
 		/// <returns>Error code.</returns>
-		public AppParam.AppError LoadProfile(string path)
+		public LibParam.AppError LoadProfile(string path)
 		{
-			AppParam.AppError ret = AppParam.AppError.NoError;
+			LibParam.AppError ret = LibParam.AppError.NoError;
 			KeyboardProfile prf = null;
 
-			ret = AppUtil.LoadProfile(path, out prf);
-			if (ret == AppParam.AppError.NoError)
+			ret = LibUtil.LoadProfile(path, out prf);
+			if (ret == LibParam.AppError.NoError)
 			{
 				try
 				{
@@ -174,7 +174,7 @@ namespace GalvaVo
 					// Expected format is "colour,width". A missing width throws and is reported as
 					// BadParam.
 					String[] tmpCropFrameStyle = prf.CropFrameStyle.Split(',');
-					CropFrameColor = AppUtil.StrToColorArgb(tmpCropFrameStyle[0]);
+					CropFrameColor = LibUtil.StrToColorArgb(tmpCropFrameStyle[0]);
 					CropFrameWidth = double.Parse(tmpCropFrameStyle[1]);
 					LedRainbowLoopTiming = int.Parse(prf.LedRainbowLoopTiming);
 					LedShootingStarLoopTiming = int.Parse(prf.LedShootingStarLoopTiming);
@@ -198,10 +198,10 @@ namespace GalvaVo
 							throw new InvalidOperationException("Bad Param.");
 						}
 
-						AppParam.KeytopEntryType type = (
-							AppParam.KeytopEntryType.LedIndicator.ToString().Equals(prf.KeytopList[i].Type.ToString()) ?
-								AppParam.KeytopEntryType.LedIndicator :
-								AppParam.KeytopEntryType.Button
+						LibParam.KeytopEntryType type = (
+							LibParam.KeytopEntryType.LedIndicator.ToString().Equals(prf.KeytopList[i].Type.ToString()) ?
+								LibParam.KeytopEntryType.LedIndicator :
+								LibParam.KeytopEntryType.Button
 							);
 
 						String[] tmpFrames = prf.KeytopList[i].Keytop.Split(',');
@@ -250,7 +250,7 @@ namespace GalvaVo
 							type, prf.KeytopList[i].Name,
 							(prf.KeytopList[i].Code), vkCode, prf.KeytopList[i].Group, frame, keyFrame, led);
 					}
-					if (ret == AppParam.AppError.NoError)
+					if (ret == LibParam.AppError.NoError)
 					{
 						// Gaps are closed before KeytopFrame is computed, so the overall frame
 						// covers the adjusted key shapes.
@@ -260,18 +260,18 @@ namespace GalvaVo
 						KeytopFrame = KeytopList[0].Frame[0];
 						for (int i = 0; i < KeytopList.Count(); i++)
 						{
-							KeytopFrame.Union(AppUtil.UnionRect(ref KeytopList[i].Frame));
+							KeytopFrame.Union(LibUtil.UnionRect(ref KeytopList[i].Frame));
 						}
 					}
 				}
 				catch
 				{
-					ret = AppParam.AppError.BadParam;
+					ret = LibParam.AppError.BadParam;
 				}
 			}
 			// ProfilePath is set only on success, so IsEnable reports whether the last load
 			// succeeded. A failed load also clears an earlier valid path.
-			ProfilePath = (ret == AppParam.AppError.NoError) ? path : "";
+			ProfilePath = (ret == LibParam.AppError.NoError) ? path : "";
 			return ret;
 		}
 
@@ -359,13 +359,13 @@ namespace GalvaVo
             // cost grows with the square of the frame count. LedIndicator entries are never moved.
             for (j = 0; j < KeytopList.Count(); j++)
 			{
-				if (KeytopList[j].Type == AppParam.KeytopEntryType.Button)
+				if (KeytopList[j].Type == LibParam.KeytopEntryType.Button)
 				{
 					for (k = 0; k < KeytopList[j].Frame.Count(); k++)
 					{
 						for (i = 0; i < KeytopList.Count(); i++)
 						{
-							if (KeytopList[i].Type == AppParam.KeytopEntryType.Button)
+							if (KeytopList[i].Type == LibParam.KeytopEntryType.Button)
 							{
 								for (int t = 0; t < KeytopList[i].Frame.Count(); t++)
 								{
@@ -414,17 +414,17 @@ namespace GalvaVo
 		/// </summary>
 		/// <param name="path">The Path.</param>
 		/// <returns> Error code.</returns>
-		public AppParam.AppError Open(string path)
+		public LibParam.AppError Open(string path)
 		{
-			AppParam.AppError result = AppParam.AppError.NoError;
+			LibParam.AppError result = LibParam.AppError.NoError;
 
 			result = RkOpen(path);
 			// AbortFirmwareUpdate still counts as opened, so device info is read. An error from
 			// that read replaces the open result.
-			if ((result == AppParam.AppError.NoError) || (result == AppParam.AppError.AbortFirmwareUpdate))
+			if ((result == LibParam.AppError.NoError) || (result == LibParam.AppError.AbortFirmwareUpdate))
 			{
-				AppParam.AppError ret = CMD_GetDeviceInfo(out _ModelNumber, out _FirmwareVersion, out _FirmwareVersionCompare);
-				result = (ret != AppParam.AppError.NoError) ? ret : result;
+				LibParam.AppError ret = CMD_GetDeviceInfo(out _ModelNumber, out _FirmwareVersion, out _FirmwareVersionCompare);
+				result = (ret != LibParam.AppError.NoError) ? ret : result;
 			}
 			return result;
 		}
@@ -433,7 +433,7 @@ namespace GalvaVo
 		/// Closes the keyboard.
 		/// </summary>
 		/// <returns> Error code.</returns>
-		public AppParam.AppError Close()
+		public LibParam.AppError Close()
 		{
 			return RkClose();
 		}
@@ -443,9 +443,9 @@ namespace GalvaVo
 		/// </summary>
 		/// <param name="path">The path.</param>
 		/// <returns></returns>
-		public AppParam.AppError GetDeviceInfo(string path)
+		public LibParam.AppError GetDeviceInfo(string path)
 		{
-			AppParam.AppError ret = AppParam.AppError.NoError;
+			LibParam.AppError ret = LibParam.AppError.NoError;
 
 			ret = RkGetKeyBoardInfo(path, out _ModelNumber, out _FirmwareVersion, out _FirmwareVersionCompare);
 
@@ -459,9 +459,9 @@ namespace GalvaVo
 		/// <param name="param">The parameter.</param>
 		/// <param name="changed">The changed.</param>
 		/// <returns> Error code.</returns>
-		public AppParam.AppError LoadDeviceStatus(DeviceParamPart param, out bool changed)
+		public LibParam.AppError LoadDeviceStatus(DeviceParamPart param, out bool changed)
 		{
-			AppParam.AppError ret = AppParam.AppError.NoError;
+			LibParam.AppError ret = LibParam.AppError.NoError;
 			// changed becomes true only when the read succeeds and the value differs from the
 			// stored one.
 			changed = false;
@@ -469,9 +469,9 @@ namespace GalvaVo
 			switch (param)
 			{
 				case DeviceParamPart.KeyCodeChangeStatus:
-					AppParam.KeyCodeChange keycodeChange;
+					LibParam.KeyCodeChange keycodeChange;
 					ret = CMD_GetKeyCodeChange(out keycodeChange);
-					if (ret == AppParam.AppError.NoError)
+					if (ret == LibParam.AppError.NoError)
 					{
 						if (DeviceKeyCodeChange != keycodeChange)
 						{
@@ -481,9 +481,9 @@ namespace GalvaVo
 					}
 					break;
 				case DeviceParamPart.KeyLockStatus:
-					AppParam.KeyLockFunction lockEnable;
+					LibParam.KeyLockFunction lockEnable;
 					ret = CMD_GetKeyLockEnable(out lockEnable);
-					if (ret == AppParam.AppError.NoError)
+					if (ret == LibParam.AppError.NoError)
 					{
 						if (KeyLockEnable != lockEnable)
 						{
@@ -502,20 +502,20 @@ namespace GalvaVo
 		/// Load device parameters.
 		/// </summary>
 		/// <returns> Error code.</returns>
-		public AppParam.AppError LoadDeviceParam()
+		public LibParam.AppError LoadDeviceParam()
 		{
-			AppParam.AppError ret = AppParam.AppError.NoError;
-			AppParam.AppError tmpRet = AppParam.AppError.NoError;
+			LibParam.AppError ret = LibParam.AppError.NoError;
+			LibParam.AppError tmpRet = LibParam.AppError.NoError;
 			bool changed;
 
-			if (tmpRet == AppParam.AppError.NoError)
+			if (tmpRet == LibParam.AppError.NoError)
 			{
 				// Per-key APC level, lock and user colours are reset first, so keys the device
 				// tables do not cover keep neutral values.
 				for (int j = 0; j < KeytopList.Count(); j++)
 				{
-					KeytopList[j].ApcLevel = AppParam.ApcLevel.None;
-					KeytopList[j].Lock = AppParam.KeytopLock.Unlock;
+					KeytopList[j].ApcLevel = LibParam.ApcLevel.None;
+					KeytopList[j].Lock = LibParam.KeytopLock.Unlock;
 					for (int k = 0; k < KeytopList[j].UserColor.Count(); k++)
 					{
 						KeytopList[j].UserColor[k] = Color.FromArgb(0, 0, 0, 0);
@@ -524,13 +524,13 @@ namespace GalvaVo
 			}
 			// Each step runs only while every earlier step succeeded, and the first error is
 			// returned.
-			if (tmpRet == AppParam.AppError.NoError)
+			if (tmpRet == LibParam.AppError.NoError)
 			{
 				int pData;
 				tmpRet = CMD_GetBright(out pData);
-				if (tmpRet == AppParam.AppError.NoError)
+				if (tmpRet == LibParam.AppError.NoError)
 				{
-					LedBrightness = (AppParam.LedBrightness)pData;
+					LedBrightness = (LibParam.LedBrightness)pData;
 				}
 				// Every device command is followed by HidWait before the next command is sent.
 				HidWait();
@@ -538,25 +538,25 @@ namespace GalvaVo
 			// Load APC Table
 			if (SupportAPC)
 			{
-				if (tmpRet == AppParam.AppError.NoError)
+				if (tmpRet == LibParam.AppError.NoError)
 				{
-					AppParam.ApcLevel tmpSelect;
+					LibParam.ApcLevel tmpSelect;
 					tmpRet = CMD_GetOnPos_AllKey(out tmpSelect);
-					if (tmpRet == AppParam.AppError.NoError)
+					if (tmpRet == LibParam.AppError.NoError)
 					{
 						ApcLevel = tmpSelect;
 					}
 					HidWait();
 				}
-				if (tmpRet == AppParam.AppError.NoError)
+				if (tmpRet == LibParam.AppError.NoError)
 				{
-					AppParam.ApcLevel[] tmpColor;
+					LibParam.ApcLevel[] tmpColor;
 					tmpRet = CMD_GetOnPos(out tmpColor);
-					if (tmpRet == AppParam.AppError.NoError)
+					if (tmpRet == LibParam.AppError.NoError)
 					{
 						for (int j = 0; j < KeytopList.Count(); j++)
 						{
-							if (KeytopList[j].Type == AppParam.KeytopEntryType.Button)
+							if (KeytopList[j].Type == LibParam.KeytopEntryType.Button)
 							{
 								// Keys with code 0xFF have no slot in the 128-entry table and keep
 								// the reset value.
@@ -573,32 +573,32 @@ namespace GalvaVo
 			// Load RGBLED
 			if (SupportRGBLED)
 			{
-				if (tmpRet == AppParam.AppError.NoError)
+				if (tmpRet == LibParam.AppError.NoError)
 				{
 					// Reads user settings 0 to 2 into UserColor[0..2], and stops at the first
 					// failure.
-					for (int i = 0; (i < 3) && (tmpRet == AppParam.AppError.NoError); i++)
+					for (int i = 0; (i < 3) && (tmpRet == LibParam.AppError.NoError); i++)
 					{
 						Color[] data;
 						tmpRet = CMD_GetUserLedSetting(i, out data);
-						if (tmpRet == AppParam.AppError.NoError)
+						if (tmpRet == LibParam.AppError.NoError)
 						{
 							HidWait();
 
 							// Load indicator LED colors.
 							Color[] indicator_led_data;
 							tmpRet = CMD_GetIndicatorLed(i, out indicator_led_data);
-							if (tmpRet == AppParam.AppError.NoError)
+							if (tmpRet == LibParam.AppError.NoError)
 							{
 								HidWait();
 
 								for (int j = 0; j < KeytopList.Count(); j++)
 								{
-									if (KeytopList[j].Type == AppParam.KeytopEntryType.Button)
+									if (KeytopList[j].Type == LibParam.KeytopEntryType.Button)
 									{
 										KeytopList[j].UserColor[i] = data[KeytopList[j].Code];
 									}
-									else if (KeytopList[j].Type == AppParam.KeytopEntryType.LedIndicator)
+									else if (KeytopList[j].Type == LibParam.KeytopEntryType.LedIndicator)
 									{
 										// Checks whether the code value is over array value.
 										if (KeytopList[j].Code < indicator_led_data.Count())
@@ -622,7 +622,7 @@ namespace GalvaVo
 				// Read device's indicator LED color
 				Color[] data;
 				tmpRet = CMD_GetIndicatorLed(0, out data);
-				if (tmpRet == AppParam.AppError.NoError)
+				if (tmpRet == LibParam.AppError.NoError)
 				{
 					// An empty reply leaves IndicatorLedColor unchanged.
 					if (data.Count() > 0)
@@ -633,25 +633,25 @@ namespace GalvaVo
 			}
 
 			// A failed read leaves DeviceKeyCodeChange and KeyLockEnable as they were.
-			if (tmpRet == AppParam.AppError.NoError)
+			if (tmpRet == LibParam.AppError.NoError)
 			{
 				tmpRet = LoadDeviceStatus(DeviceParamPart.KeyCodeChangeStatus, out changed);
 			}
-			if (tmpRet == AppParam.AppError.NoError)
+			if (tmpRet == LibParam.AppError.NoError)
 			{
 				tmpRet = LoadDeviceStatus(DeviceParamPart.KeyLockStatus, out changed);
 			}
 			if (SupportGamingSetting)
 			{
-				if (tmpRet == AppParam.AppError.NoError)
+				if (tmpRet == LibParam.AppError.NoError)
 				{
-					  AppParam.KeytopLock[] tmpLock;
+					  LibParam.KeytopLock[] tmpLock;
 					tmpRet = CMD_GetKeyLock(out tmpLock);
-					if (tmpRet == AppParam.AppError.NoError)
+					if (tmpRet == LibParam.AppError.NoError)
 					{
 						for (int j = 0; j < KeytopList.Count(); j++)
 						{
-							if (KeytopList[j].Type == AppParam.KeytopEntryType.Button)
+							if (KeytopList[j].Type == LibParam.KeytopEntryType.Button)
 							{
 								if (KeytopList[j].Code < 128)
 								{
@@ -665,11 +665,11 @@ namespace GalvaVo
 			}
 			if (SupportRGBLED)
 			{
-				if (tmpRet == AppParam.AppError.NoError)
+				if (tmpRet == LibParam.AppError.NoError)
 				{
-					AppParam.LedInterval interval;
+					LibParam.LedInterval interval;
 					tmpRet = CMD_GetShootingInfo(out interval);
-					if (tmpRet == AppParam.AppError.NoError)
+					if (tmpRet == LibParam.AppError.NoError)
 					{
 						LedShootingStarInterval = interval;
 					}
@@ -685,9 +685,9 @@ namespace GalvaVo
 		/// Stop keyboard effects.
 		/// </summary>
 		/// <returns>Error code.</returns>
-		public AppParam.AppError StopEffect()
+		public LibParam.AppError StopEffect()
 		{
-			AppParam.AppError result = AppParam.AppError.NoError;
+			LibParam.AppError result = LibParam.AppError.NoError;
 			if (SupportRGBLED)
 			{
 				result = CMD_StopEffect();

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Windows.Media.Imaging;
 
-namespace GalvaVo
+namespace SelviRen
 {
     /// <summary>
     /// Keyboard-specific profile; image fields hold entry names inside the packaged profile file at
@@ -12,7 +12,7 @@ namespace GalvaVo
     {
         public class KeytopEntry
         {
-            public AppParam.KeytopEntryType Type;
+            public LibParam.KeytopEntryType Type;
             public String Name;
             public String VKCode;
             public int Code;
@@ -49,7 +49,7 @@ namespace GalvaVo
             var imageList = new Dictionary<string, object>();
             imageList[this.KeyboardImage] = new BitmapImage();
             var err = ZipUtil.Load(this.ProfilePath, imageList);
-            if (err == AppParam.AppError.NoError)
+            if (err == LibParam.AppError.NoError)
             {
                 thumb = (BitmapImage)imageList[this.KeyboardImage];
             }
@@ -61,9 +61,9 @@ namespace GalvaVo
         /// Both out images are null unless the load succeeds; BadParam is returned when any of the
         /// three requested images came back null, even though only two are handed out.
         /// </summary>
-        public AppParam.AppError GetKeyboardImage(out BitmapImage keyBody, out BitmapImage keyButton)
+        public LibParam.AppError GetKeyboardImage(out BitmapImage keyBody, out BitmapImage keyButton)
         {
-            AppParam.AppError err = AppParam.AppError.NoError;
+            LibParam.AppError err = LibParam.AppError.NoError;
             keyBody = null;
             keyButton = null;
 
@@ -74,7 +74,7 @@ namespace GalvaVo
             imageList[this.KeytopImage] = new BitmapImage();
             imageList[this.KeyboardImage] = new BitmapImage();
             err = ZipUtil.Load(this.ProfilePath, imageList);
-            if (err == AppParam.AppError.NoError)
+            if (err == LibParam.AppError.NoError)
             {
                 keyBody = (BitmapImage)imageList[this.KeyboardBodyImage];
                 keyButton = (BitmapImage)imageList[this.KeytopImage];
@@ -82,7 +82,7 @@ namespace GalvaVo
                 // missing the full keyboard picture fails this call as well.
                 if( ! ((keyBody != null) && (keyButton != null) && imageList[this.KeyboardImage] != null))
                 {
-                    err = AppParam.AppError.BadParam;
+                    err = LibParam.AppError.BadParam;
                 }
             }
 

@@ -4,7 +4,7 @@ using System.Windows.Input;
 using System.Windows;
 
 
-namespace GalvaVo
+namespace SelviRen
 {
     /// <summary>
     /// One key or indicator on the keyboard layout. For Buttons, Code indexes the 128-slot device
@@ -14,7 +14,7 @@ namespace GalvaVo
     {
         public KeytopEntry()
         {
-            Type = AppParam.KeytopEntryType.Button;
+            Type = LibParam.KeytopEntryType.Button;
             Name = "";
             Group = 0;
             Code = 0;
@@ -24,18 +24,18 @@ namespace GalvaVo
             Select = false;
             Press = false;
             Color = Colors.Transparent;
-            ApcLevel = AppParam.ApcLevel.None;
-            Lock = AppParam.KeytopLock.Unlock;
+            ApcLevel = LibParam.ApcLevel.None;
+            Lock = LibParam.KeytopLock.Unlock;
             // Three user colour slots, each starting as transparent black (alpha 0), which a saved
             // profile stores as an empty string.
-            UserColor = AppUtil.Alloc<Color>(3, Color.FromArgb(0, 0, 0, 0));
+            UserColor = LibUtil.Alloc<Color>(3, Color.FromArgb(0, 0, 0, 0));
         }
 
         /// <summary>
         /// Calls the default constructor first, so fields not passed here keep their defaults
         /// (colours, APC None, Unlock).
         /// </summary>
-        public KeytopEntry(AppParam.KeytopEntryType type, string name, int code, Key vkCode, int group, Rect[] keytopMatrix, Rect[] frameMatrix, Rect ledFrame)
+        public KeytopEntry(LibParam.KeytopEntryType type, string name, int code, Key vkCode, int group, Rect[] keytopMatrix, Rect[] frameMatrix, Rect ledFrame)
             : this()
         {
             Type = type;
@@ -48,7 +48,7 @@ namespace GalvaVo
             LedFrame = ledFrame;
         }
     
-        public AppParam.KeytopEntryType Type;
+        public LibParam.KeytopEntryType Type;
         public string Name;
         public int Code;
         public Key VKCode;
@@ -56,8 +56,8 @@ namespace GalvaVo
         public Rect[] Keytop;
         public Rect[] Frame;
         public Rect LedFrame;
-        public AppParam.ApcLevel ApcLevel;
-        public AppParam.KeytopLock Lock;
+        public LibParam.ApcLevel ApcLevel;
+        public LibParam.KeytopLock Lock;
         public Color[] UserColor;
         public bool Select;
         public bool Press;

@@ -3,7 +3,7 @@ using System.IO;
 using System.Diagnostics;
 using System.Reflection;
 
-namespace GalvaVo
+namespace SelviRen
 	{
 	class Log
 		{
@@ -24,7 +24,7 @@ namespace GalvaVo
             if ( logEnable )
                 { 
                 try {
-                    string		logFilePath = AppUtil.PathAddBackslash(System.IO.Path.GetTempPath());
+                    string		logFilePath = LibUtil.PathAddBackslash(System.IO.Path.GetTempPath());
                     logFilePath += "_GalvaVo.log";
                     sw = new StreamWriter(logFilePath);
                     sw.AutoFlush = true;

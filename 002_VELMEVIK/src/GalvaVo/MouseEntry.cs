@@ -4,9 +4,11 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Input;
 using System.Windows.Media.Imaging;
-using static GalvaVo.AppUtil;
+using static SelviRen.LibUtil;
 
-namespace GalvaVo
+using VELMEVIK;
+
+namespace SelviRen
 {
     public class MouseEntry : ObrarixMouse, IDeviceEntry
     {
@@ -23,21 +25,21 @@ namespace GalvaVo
         public byte[] ButtonSettingList;    ////Button functions.... Disable(0), Enable(1)
         public byte IndicatorEnable;  //LED Indicator  0=disable, 1=enable
         public byte LogoEnable;       //Logo LED       0=disable, 1=enable
-        public AppParam.LedColor Color;          //LED color
-        public AppParam.eLuminance Luminance;     //LED Luminance
+        public LibParam.LedColor Color;          //LED color
+        public LibParam.eLuminance Luminance;     //LED Luminance
         //Setting 1 ~ 4   Disable(0), Enable(1)
         public byte[] dpiSettingEnable;
         //Setting 1 ~ 4  （X,Y）200~16000DPI
         public int[] dpiSettingValue;
-        public AppParam.DpiSettingNo DpiSelected;   //current
+        public LibParam.DpiSettingNo DpiSelected;   //current
 
         // common Settings for mouse.
         public MouseSetting_FwBackUp mouseSetting_FWBackUp;
         //MouseSetting 初期値取得できた
         public bool mouseSetting_Initialized;
 
-        public AppParam.LoD LiftOffDistance;
-        public AppParam.ReportDiscriptor ReportDiscriptor;
+        public LibParam.LoD LiftOffDistance;
+        public LibParam.ReportDiscriptor ReportDiscriptor;
         public UserMProfileFile.CustomKeyEntry[] CustomKeyList;
 
         //コンストラクタ
@@ -57,7 +59,7 @@ namespace GalvaVo
                 ButtonSettingList[i] = 0;
             }
             // System.Enum.GetNames() は昇順ソートしているので DPI 1,2,3,4 の順になる
-            int tmpDpiSettingListCount = Enum.GetNames(typeof(AppParam.DpiSettingNo)).Count();
+            int tmpDpiSettingListCount = Enum.GetNames(typeof(LibParam.DpiSettingNo)).Count();
             //DPI組み合わせ
             dpiSettingEnable = new byte[tmpDpiSettingListCount];
             dpiSettingValue = new int[tmpDpiSettingListCount];
@@ -74,7 +76,7 @@ namespace GalvaVo
             for (i = 0; i < CustomKeyList.Count(); i++)
             {
                 CustomKeyList[i] = new UserMProfileFile.CustomKeyEntry();
-                CustomKeyList[i].Code = AppParam.ButtonNo.Button1;
+                CustomKeyList[i].Code = LibParam.ButtonNo.Button1;
                 CustomKeyList[i].Modifier = 0;
                 CustomKeyList[i].KeyCode = 0;
             }
@@ -111,13 +113,13 @@ namespace GalvaVo
             return vkCode;
         }
 
-        public AppParam.AppError LoadProfile(string path)
+        public LibParam.AppError LoadProfile(string path)
         {
-            AppParam.AppError appErr = AppParam.AppError.NoError;
+            LibParam.AppError appErr = LibParam.AppError.NoError;
 
             MouseProfile mp = null;
-            appErr = AppUtil.LoadProfile<MouseProfile>(path, out mp, null);
-            if (appErr == AppParam.AppError.NoError)
+            appErr = LibUtil.LoadProfile<MouseProfile>(path, out mp, null);
+            if (appErr == LibParam.AppError.NoError)
             {
                 try
                 {
@@ -138,51 +140,51 @@ namespace GalvaVo
                         // Align holds the integer value of HorizontalAlignment, for example "1"
                         // gives Center.
                         HorizontalAlignment align = (HorizontalAlignment)System.Int32.Parse(mp.ButtonList[i].Align);
-                        ButtonList[i] = new MButtonEntry(mp.ButtonList[i].Name, (AppParam.ButtonNo)mp.ButtonList[i].Code, margin, align);
+                        ButtonList[i] = new MButtonEntry(mp.ButtonList[i].Name, (LibParam.ButtonNo)mp.ButtonList[i].Code, margin, align);
                     }
                     // Profile file path で loaded-profile を検索可能とする
                     mp.ProfilePath = path;
 
                     mp.LoadMouseTabImages(out _tabBodyImages);
-                    appErr = AppParam.AppError.NoError;
+                    appErr = LibParam.AppError.NoError;
                 }
                 catch
                 {
                     // Any exception while building the buttons or loading the images is reported
                     // as BadParam.
-                    appErr = AppParam.AppError.BadParam;
+                    appErr = LibParam.AppError.BadParam;
                 }
             }
             // ProfilePath is set only on success. IsEnable relies on it staying empty after any
             // failure.
-            ProfilePath = ((appErr == AppParam.AppError.NoError) ? path : "");
+            ProfilePath = ((appErr == LibParam.AppError.NoError) ? path : "");
 
             return appErr;
         }
 
-        public AppParam.AppError Open(string path)
+        public LibParam.AppError Open(string path)
         {
-            AppParam.AppError appErr = AppParam.AppError.NoError;
+            LibParam.AppError appErr = LibParam.AppError.NoError;
 
             appErr = RmOpen(path);
             // An aborted firmware update still counts as open, so the device info is read anyway.
-            if (appErr == AppParam.AppError.NoError ||
-                appErr == AppParam.AppError.AbortFirmwareUpdate)      // <-- for Mouse.
+            if (appErr == LibParam.AppError.NoError ||
+                appErr == LibParam.AppError.AbortFirmwareUpdate)      // <-- for Mouse.
             {
                 // Get Info.
                 //Mouse info get
-                AppParam.AppError appErr2 = CMD_GetDeviceInfo(out _ModelNumber, out _FirmwareVersion, out _FirmwareVersionCompare);
+                LibParam.AppError appErr2 = CMD_GetDeviceInfo(out _ModelNumber, out _FirmwareVersion, out _FirmwareVersionCompare);
                 // A device info error replaces the open result. Otherwise the open result,
                 // including AbortFirmwareUpdate, is returned.
-                appErr = ((appErr2 != AppParam.AppError.NoError) ? appErr2 : appErr);
+                appErr = ((appErr2 != LibParam.AppError.NoError) ? appErr2 : appErr);
             }
             return appErr;
         }
 
         //ボタン設定復元
-        public AppParam.AppError MouseSetting_Restore()
+        public LibParam.AppError MouseSetting_Restore()
         {
-            AppParam.AppError apprErr = AppParam.AppError.Error;
+            LibParam.AppError apprErr = LibParam.AppError.Error;
 
             if (this.mouseSetting_FWBackUp == null)
                 return apprErr;
@@ -194,13 +196,13 @@ namespace GalvaVo
                 apprErr = CMD_SetBtn12Setting((mouseSetting_FWBackUp.ButtonSettingList[0] == 1 ? 0 : 1));
 
                 //ボタン3~6
-                if (apprErr == AppParam.AppError.NoError)
+                if (apprErr == LibParam.AppError.NoError)
                 {
                     // Indexes 2 up to (int)Button6 read the six-entry ButtonSettingList, so
                     // Button6 must map to an index below six.
-                    for (int i = 2; i <= (int)AppParam.ButtonNo.Button6; i++)
+                    for (int i = 2; i <= (int)LibParam.ButtonNo.Button6; i++)
                     {
-                        if (apprErr == AppParam.AppError.NoError)
+                        if (apprErr == LibParam.AppError.NoError)
                         {
                             apprErr = CMD_SetBtnFuncSetting(i, mouseSetting_FWBackUp.ButtonSettingList[i]);
                         }
@@ -208,13 +210,13 @@ namespace GalvaVo
                 }
 
                 //カスタムキー機能
-                if (apprErr == AppParam.AppError.NoError && IsSupportedCustomKeySetting)
+                if (apprErr == LibParam.AppError.NoError && IsSupportedCustomKeySetting)
                 {
                     // Each step runs only while no earlier step failed, so the first error stops
                     // the rest of the restore.
                     for (int i = 0; i < mouseSetting_FWBackUp.CustomKeyList.Count(); i++)
                     {
-                        if (apprErr == AppParam.AppError.NoError)
+                        if (apprErr == LibParam.AppError.NoError)
                         {
                             UserMProfileFile.CustomKeyEntry e = mouseSetting_FWBackUp.CustomKeyList[i];
                             apprErr = CMD_SetCustomKeysSetting((int)e.Code, e.Modifier, e.KeyCode);
@@ -223,13 +225,13 @@ namespace GalvaVo
                 }
 
                 //LED
-                if (apprErr == AppParam.AppError.NoError)
+                if (apprErr == LibParam.AppError.NoError)
                 {
                     apprErr = CMD_SetLedSetting((int)mouseSetting_FWBackUp.Color, (int)mouseSetting_FWBackUp.Luminance, mouseSetting_FWBackUp.IndicatorEnable, mouseSetting_FWBackUp.LogoEnable);
                 }
 
                 //Sensor DPI設定
-                if (apprErr == AppParam.AppError.NoError)
+                if (apprErr == LibParam.AppError.NoError)
                 {
                     //デフォルト設定
                     for (int i = 0; i < 4; i++)
@@ -248,7 +250,7 @@ namespace GalvaVo
                 }
 
                 //レジスト設定
-                if (apprErr == AppParam.AppError.NoError)
+                if (apprErr == LibParam.AppError.NoError)
                 {
                     // CMD_RegistSetting is overridden in this class, so this also copies the
                     // current fields into the backup.
@@ -260,7 +262,7 @@ namespace GalvaVo
         }
 
         //マウス制御終了
-        public AppParam.AppError Close()
+        public LibParam.AppError Close()
         {
             //ボタン設定復元
             MouseSetting_Restore();
@@ -269,17 +271,17 @@ namespace GalvaVo
             return RmClose();
         }
 
-        public AppParam.AppError GetDeviceInfo(string path)
+        public LibParam.AppError GetDeviceInfo(string path)
         {
-            AppParam.AppError appErr = RmGetMouseInfo(path, out _ModelNumber, out _FirmwareVersion, out _FirmwareVersionCompare);
+            LibParam.AppError appErr = RmGetMouseInfo(path, out _ModelNumber, out _FirmwareVersion, out _FirmwareVersionCompare);
             return appErr;
         }
 
         //ファクトリーリセット
-        public override AppParam.AppError CMD_FactorySetting()
+        public override LibParam.AppError CMD_FactorySetting()
         {
-            AppParam.AppError appErr = base.CMD_FactorySetting();
-            if (appErr == AppParam.AppError.NoError)
+            LibParam.AppError appErr = base.CMD_FactorySetting();
+            if (appErr == LibParam.AppError.NoError)
             {
                 //初期化データ復元
                 MouseSetting_FwBackUp  backup = new MouseSetting_FwBackUp(this.mouseSetting_FWBackUp);
@@ -294,10 +296,10 @@ namespace GalvaVo
         }
 
         //設定値をマウスへレジストする
-        public override AppParam.AppError CMD_RegistSetting()
+        public override LibParam.AppError CMD_RegistSetting()
         {
-            AppParam.AppError appErr = base.CMD_RegistSetting();
-            if (appErr == AppParam.AppError.NoError)
+            LibParam.AppError appErr = base.CMD_RegistSetting();
+            if (appErr == LibParam.AppError.NoError)
             {
                 // Refresh the backup only after the device accepted the register command, so Close
                 // writes back what was last registered.
@@ -306,19 +308,19 @@ namespace GalvaVo
             return appErr;
         }
 
-        public AppParam.AppError LoadDeviceStatus(DeviceParamPart param, out bool changed)
+        public LibParam.AppError LoadDeviceStatus(DeviceParamPart param, out bool changed)
         {
             // Always reports success with no change. The parameter is not read.
-            AppParam.AppError appErr = AppParam.AppError.NoError;
+            LibParam.AppError appErr = LibParam.AppError.NoError;
             changed = false;
             return appErr;
         }
 
         //ボタン設定バックアップ
-        public AppParam.AppError MouseSetting_Backup()
+        public LibParam.AppError MouseSetting_Backup()
         {
             if (this.mouseSetting_FWBackUp == null)
-                return AppParam.AppError.Error;
+                return LibParam.AppError.Error;
 
             //ボタン設定、LED, DPI切替等バックアップ
             for (int i = 0; i < 6; i++)
@@ -346,16 +348,16 @@ namespace GalvaVo
 
             // LiftOffDistance is backed up but never written back by MouseSetting_Restore.
             mouseSetting_FWBackUp.LiftOffDistance = LiftOffDistance;
-            return AppParam.AppError.NoError;
+            return LibParam.AppError.NoError;
         }
         //Retrieve mouse settings
-        public AppParam.AppError LoadDeviceParam()
+        public LibParam.AppError LoadDeviceParam()
         {
-            AppParam.AppError apprErr = AppParam.AppError.NoError;
-            AppParam.AppError apprErr2 = AppParam.AppError.NoError;
+            LibParam.AppError apprErr = LibParam.AppError.NoError;
+            LibParam.AppError apprErr2 = LibParam.AppError.NoError;
 
             //rev1.1 ~ rev1.3のファームでButton3,4,5,6が設定ボタン状態で送られてくるため、Nullにして送り返す
-            if (apprErr2 == AppParam.AppError.NoError)
+            if (apprErr2 == LibParam.AppError.NoError)
             {
                 // Only firmware without custom key support gets this pre-pass. Buttons 3 to 6 set
                 // to SpecialButton1 or Custom are reset to their plain button function before the
@@ -364,40 +366,40 @@ namespace GalvaVo
                 {
                     ObrarixMouse.RmSettings _tmpSettings;
                     //マウス本体の設定値をすべて取得
-                    if (CMD_GetMouseSettings(out _tmpSettings, IsSupportedCustomKeySetting) == AppParam.AppError.NoError)
+                    if (CMD_GetMouseSettings(out _tmpSettings, IsSupportedCustomKeySetting) == LibParam.AppError.NoError)
                     {
                         //ボタン7を設定ボタンに割り当てている場合
-                        if (_tmpSettings.Button3Setting == (int)AppParam.ButtonFunctionSetting.SpecialButton1 ||
-                            _tmpSettings.Button3Setting == (int)AppParam.ButtonFunctionSetting.Custom)
+                        if (_tmpSettings.Button3Setting == (int)LibParam.ButtonFunctionSetting.SpecialButton1 ||
+                            _tmpSettings.Button3Setting == (int)LibParam.ButtonFunctionSetting.Custom)
                         {
                             // Wait for the HID device after each successful write before sending
                             // the next command.
-                            apprErr2 = CMD_SetBtnFuncSetting((int)AppParam.ButtonNo.Button3, (int)AppParam.ButtonFunctionSetting.Button3);
-                            if (apprErr2 == AppParam.AppError.NoError)
+                            apprErr2 = CMD_SetBtnFuncSetting((int)LibParam.ButtonNo.Button3, (int)LibParam.ButtonFunctionSetting.Button3);
+                            if (apprErr2 == LibParam.AppError.NoError)
                                 AppParam.Device.HidWait();
                         }
                         //ボタン8を設定ボタンに割り当てている場合
-                        if (_tmpSettings.Button4Setting == (int)AppParam.ButtonFunctionSetting.SpecialButton1 ||
-                            _tmpSettings.Button4Setting == (int)AppParam.ButtonFunctionSetting.Custom)
+                        if (_tmpSettings.Button4Setting == (int)LibParam.ButtonFunctionSetting.SpecialButton1 ||
+                            _tmpSettings.Button4Setting == (int)LibParam.ButtonFunctionSetting.Custom)
                         {
-                            apprErr2 = CMD_SetBtnFuncSetting((int)AppParam.ButtonNo.Button4, (int)AppParam.ButtonFunctionSetting.Button4);
-                            if (apprErr2 == AppParam.AppError.NoError)
+                            apprErr2 = CMD_SetBtnFuncSetting((int)LibParam.ButtonNo.Button4, (int)LibParam.ButtonFunctionSetting.Button4);
+                            if (apprErr2 == LibParam.AppError.NoError)
                                 AppParam.Device.HidWait();
                         }
                         //ボタン9を設定ボタンに割り当てている場合
-                        if (_tmpSettings.Button5Setting == (int)AppParam.ButtonFunctionSetting.SpecialButton1 ||
-                            _tmpSettings.Button5Setting == (int)AppParam.ButtonFunctionSetting.Custom)
+                        if (_tmpSettings.Button5Setting == (int)LibParam.ButtonFunctionSetting.SpecialButton1 ||
+                            _tmpSettings.Button5Setting == (int)LibParam.ButtonFunctionSetting.Custom)
                         {
-                            apprErr2 = CMD_SetBtnFuncSetting((int)AppParam.ButtonNo.Button5, (int)AppParam.ButtonFunctionSetting.Button5);
-                            if (apprErr2 == AppParam.AppError.NoError)
+                            apprErr2 = CMD_SetBtnFuncSetting((int)LibParam.ButtonNo.Button5, (int)LibParam.ButtonFunctionSetting.Button5);
+                            if (apprErr2 == LibParam.AppError.NoError)
                                 AppParam.Device.HidWait();
                         }
                         //ボタン10を設定ボタンに割り当てている場合
-                        if (_tmpSettings.Button6Setting == (int)AppParam.ButtonFunctionSetting.SpecialButton1 ||
-                            _tmpSettings.Button6Setting == (int)AppParam.ButtonFunctionSetting.Custom)
+                        if (_tmpSettings.Button6Setting == (int)LibParam.ButtonFunctionSetting.SpecialButton1 ||
+                            _tmpSettings.Button6Setting == (int)LibParam.ButtonFunctionSetting.Custom)
                         {
-                            apprErr2 = CMD_SetBtnFuncSetting((int)AppParam.ButtonNo.Button6, (int)AppParam.ButtonFunctionSetting.Button6);
-                            if (apprErr2 == AppParam.AppError.NoError)
+                            apprErr2 = CMD_SetBtnFuncSetting((int)LibParam.ButtonNo.Button6, (int)LibParam.ButtonFunctionSetting.Button6);
+                            if (apprErr2 == LibParam.AppError.NoError)
                                 AppParam.Device.HidWait();
                         }
                     }
@@ -406,12 +408,12 @@ namespace GalvaVo
 
             //rev1.0じゃない場合はマウス設定を読み込む
             //リビジョン1.0未満じゃない場合は 設定済み値が取得出来る
-            apprErr2 = AppParam.AppError.NoError;
+            apprErr2 = LibParam.AppError.NoError;
 
             ObrarixMouse.RmSettings recvSettings;
             //マウス本体の設定値をすべて取得(rev1.0に対応)
             apprErr2 = CMD_GetMouseSettings(out recvSettings, IsSupportedCustomKeySetting);
-            if (apprErr2 == AppParam.AppError.NoError)
+            if (apprErr2 == LibParam.AppError.NoError)
             {
                 //ボタン1~6
                 ButtonSettingList[0] = recvSettings.Button1Setting;
@@ -422,9 +424,9 @@ namespace GalvaVo
                 ButtonSettingList[5] = recvSettings.Button6Setting;
 
                 //LED色
-                Color = (AppParam.LedColor)recvSettings.LedColor;
+                Color = (LibParam.LedColor)recvSettings.LedColor;
                 //LED色の輝度
-                Luminance = (AppParam.eLuminance)recvSettings.LedLuminance;
+                Luminance = (LibParam.eLuminance)recvSettings.LedLuminance;
                 //LEDインジケーター
                 IndicatorEnable = recvSettings.LedIndiIndicator;
                 //LEDロゴ
@@ -439,21 +441,21 @@ namespace GalvaVo
                 dpiSettingValue[2] = recvSettings.DpiSetting3;
                 dpiSettingEnable[3] = recvSettings.IsSetting4Enabled;
                 dpiSettingValue[3] = recvSettings.DpiSetting4;
-                DpiSelected = (AppParam.DpiSettingNo)recvSettings.SelectedSetting;
+                DpiSelected = (LibParam.DpiSettingNo)recvSettings.SelectedSetting;
 
-                LiftOffDistance = (AppParam.LoD)recvSettings.LiftOffDistance;
-                ReportDiscriptor = (AppParam.ReportDiscriptor)recvSettings.ReportDiscriptor;
+                LiftOffDistance = (LibParam.LoD)recvSettings.LiftOffDistance;
+                ReportDiscriptor = (LibParam.ReportDiscriptor)recvSettings.ReportDiscriptor;
                 //カスタムキー設定値取得
-                CustomKeyList[0].Code = AppParam.ButtonNo.Button3;
+                CustomKeyList[0].Code = LibParam.ButtonNo.Button3;
                 CustomKeyList[0].Modifier = recvSettings.Button3CustomKeyModifier;
                 CustomKeyList[0].KeyCode = recvSettings.Button3CustomKeyCode;
-                CustomKeyList[1].Code = AppParam.ButtonNo.Button4;
+                CustomKeyList[1].Code = LibParam.ButtonNo.Button4;
                 CustomKeyList[1].Modifier = recvSettings.Button4CustomKeyModifier;
                 CustomKeyList[1].KeyCode = recvSettings.Button4CustomKeyCode;
-                CustomKeyList[2].Code = AppParam.ButtonNo.Button5;
+                CustomKeyList[2].Code = LibParam.ButtonNo.Button5;
                 CustomKeyList[2].Modifier = recvSettings.Button5CustomKeyModifier;
                 CustomKeyList[2].KeyCode = recvSettings.Button5CustomKeyCode;
-                CustomKeyList[3].Code = AppParam.ButtonNo.Button6;
+                CustomKeyList[3].Code = LibParam.ButtonNo.Button6;
                 CustomKeyList[3].Modifier = recvSettings.Button6CustomKeyModifier;
                 CustomKeyList[3].KeyCode = recvSettings.Button6CustomKeyCode;
 

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Windows.Media.Imaging;
 
-namespace GalvaVo
+namespace SelviRen
 {
     /// <summary>
     /// Mouse-specific profile; image fields name entries inside the packaged profile file rather
@@ -67,7 +67,7 @@ namespace GalvaVo
             var imageList = new Dictionary<string, object>();
             imageList[this.MouseImage] = new BitmapImage();
             var err = ZipUtil.Load(this.ProfilePath, imageList);
-            if (err == AppParam.AppError.NoError)
+            if (err == LibParam.AppError.NoError)
             {
                 thumb = (BitmapImage)imageList[this.MouseImage];
             }
@@ -79,9 +79,9 @@ namespace GalvaVo
         /// Result is keyed by entry name, not by tab, so callers look images up with the same
         /// TabBodyImages field values.
         /// </summary>
-        public AppParam.AppError LoadMouseTabImages(out Dictionary<string, BitmapImage> tabImages)
+        public LibParam.AppError LoadMouseTabImages(out Dictionary<string, BitmapImage> tabImages)
         {
-            AppParam.AppError err = AppParam.AppError.NoError;
+            LibParam.AppError err = LibParam.AppError.NoError;
             // Allocated before loading so the out value is an empty dictionary, never null, when
             // loading fails.
             tabImages = new Dictionary<string, BitmapImage>();
@@ -116,7 +116,7 @@ namespace GalvaVo
             imageList[this.TabBodyImages.SensorTabLoDHigh] = new BitmapImage();
             imageList[this.TabBodyImages.SettingTab] = new BitmapImage();
             err = ZipUtil.Load(this.ProfilePath, imageList);
-            if (err == AppParam.AppError.NoError)
+            if (err == LibParam.AppError.NoError)
             {
                 // Stops at the first null image and returns BadParam; images collected before that
                 // point stay in tabImages.
@@ -126,7 +126,7 @@ namespace GalvaVo
                         tabImages[item.Key] = (BitmapImage)item.Value;
                         if (tabImages[item.Key] == null || imageList[item.Key] == null)
                         {
-                            err = AppParam.AppError.BadParam;
+                            err = LibParam.AppError.BadParam;
                             break;
                         }
                     }

@@ -2,7 +2,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 
-namespace GalvaVo
+namespace VELMEVIK
 {
     /// <summary>
     /// A list box using the app font that swallows all key presses, so keyboard navigation is off.
@@ -11,7 +11,7 @@ namespace GalvaVo
     {
         public NKListBox()
         {
-            AppUtil.InitControlFont(this);
+            SelviRen.LibUtil.InitControlFontR3(this);
 
             PreviewKeyDown += Contorl_PreviewKeyDownUp;
             PreviewKeyUp += Contorl_PreviewKeyDownUp;

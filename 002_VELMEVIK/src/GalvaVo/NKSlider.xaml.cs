@@ -3,7 +3,7 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Controls.Primitives;
 
-namespace GalvaVo
+namespace VELMEVIK
 {
     /// <summary>
     /// A slider using the app font that ignores key presses, reports drags through optional
@@ -18,7 +18,7 @@ namespace GalvaVo
 
         public NKSlider()
         {
-            AppUtil.InitControlFont(this);
+            SelviRen.LibUtil.InitControlFontR3(this);
 
             PreviewKeyDown += Contorl_PreviewKeyDownUp;
             PreviewKeyUp += Contorl_PreviewKeyDownUp;

@@ -1,4 +1,4 @@
-namespace GalvaVo
+namespace SelviRen
 {
     using System;
 
@@ -17,21 +17,21 @@ namespace GalvaVo
         /// </summary>
         /// <param name="path"></param>
         /// <returns></returns>
-        public AppParam.AppError RkOpen(string path)
+        public LibParam.AppError RkOpen(string path)
         {
             // ①初回オープンした時、最初の通信でキーボードがエラーを返すため、
             // ここでキーボードをクローズしておく
             RkClose();
 
             // HIDオープン
-            AppParam.AppError ret = base.HidOpen(path);
-            if (AppParam.AppError.NoError == ret)
+            LibParam.AppError ret = base.HidOpen(path);
+            if (LibParam.AppError.NoError == ret)
             {
                 // タイムラグのある応答データを除去する(保険処理)
                 Byte[] rdata = new Byte[RSZ_TOTAL];
                 // Reads are drained until one fails, so stale replies are not taken as the answer
                 // to the start command.
-                while (HidRead(rdata) == AppParam.AppError.NoError)
+                while (HidRead(rdata) == LibParam.AppError.NoError)
                 {
                 }
 
@@ -46,9 +46,9 @@ namespace GalvaVo
         /// キーボードクローズ処理
         /// </summary>
         /// <returns></returns>
-        public AppParam.AppError RkClose()
+        public LibParam.AppError RkClose()
         {
-            AppParam.AppError ret = AppParam.AppError.NoError;
+            LibParam.AppError ret = LibParam.AppError.NoError;
 
             // The end notice is only sent while the handle is open. The handle is closed whatever
             // that notice returns.
@@ -72,7 +72,7 @@ namespace GalvaVo
         /// <param name="FirmwareVersion"></param>
         /// <param name="FirmwareVersionCmp"></param>
         /// <returns></returns>
-        public AppParam.AppError RkGetKeyBoardInfo(string path, out string ModelNumber, out string FirmwareVersion, out string FirmwareVersionCmp)
+        public LibParam.AppError RkGetKeyBoardInfo(string path, out string ModelNumber, out string FirmwareVersion, out string FirmwareVersionCmp)
         {
             // The out strings start empty, so callers get "" when the open fails.
             ModelNumber = "";
@@ -83,12 +83,12 @@ namespace GalvaVo
             HidClose();
 
             // HIDオープン
-            AppParam.AppError ret = base.HidOpen(path);
-            if (AppParam.AppError.NoError == ret)
+            LibParam.AppError ret = base.HidOpen(path);
+            if (LibParam.AppError.NoError == ret)
             {
                 // タイムラグのある応答データを除去する(保険処理)
                 Byte[] rdata = new Byte[RSZ_TOTAL];
-                while (HidRead(rdata) == AppParam.AppError.NoError)
+                while (HidRead(rdata) == LibParam.AppError.NoError)
                 {
                 }
 
@@ -168,11 +168,11 @@ namespace GalvaVo
         /// </summary>
         /// <param name="Brightness"></param>
         /// <returns></returns>
-        public AppParam.AppError CMD_SetBright(int Brightness)
+        public LibParam.AppError CMD_SetBright(int Brightness)
         {
             // When the device is not open, this returns NoError without sending anything. Some
             // other commands return BadDevice in that case instead.
-            AppParam.AppError ret = AppParam.AppError.NoError;
+            LibParam.AppError ret = LibParam.AppError.NoError;
             // キーボードオープン済みか
             if (HidIsOpened())
             {
@@ -201,9 +201,9 @@ namespace GalvaVo
         /// </summary>
         /// <param name="Brightness"></param>
         /// <returns></returns>
-        public AppParam.AppError CMD_GetBright(out int Brightness)
+        public LibParam.AppError CMD_GetBright(out int Brightness)
         {
-            AppParam.AppError ret = AppParam.AppError.NoError;
+            LibParam.AppError ret = LibParam.AppError.NoError;
 
             Brightness = (int)0;
             // キーボードオープン済みか
@@ -222,7 +222,7 @@ namespace GalvaVo
                 Byte[] rdata;
 
                 ret = ObraRixIoControl("CMD_GetBright", sdata, out rdata, 1);
-                if (ret == AppParam.AppError.NoError)
+                if (ret == LibParam.AppError.NoError)
                 {
                     Brightness = rdata[RDO_DAT];
                 }
@@ -235,9 +235,9 @@ namespace GalvaVo
         /// 演出情報停止
         /// </summary>
         /// <returns></returns>
-        public AppParam.AppError CMD_StopEffect()
+        public LibParam.AppError CMD_StopEffect()
         {
-            AppParam.AppError ret = AppParam.AppError.NoError;
+            LibParam.AppError ret = LibParam.AppError.NoError;
             // キーボードオープン済みか
             if (HidIsOpened())
             {
@@ -261,9 +261,9 @@ namespace GalvaVo
         /// LED消灯
         /// </summary>
         /// <returns></returns>
-        public AppParam.AppError CMD_StopLedLight()
+        public LibParam.AppError CMD_StopLedLight()
         {
-            AppParam.AppError ret = AppParam.AppError.NoError;
+            LibParam.AppError ret = LibParam.AppError.NoError;
             // キーボードオープン済みか
             if (HidIsOpened())
             {
@@ -286,9 +286,9 @@ namespace GalvaVo
         /// 演出情報レインボーウェーブ
         /// </summary>
         /// <returns></returns>
-        public AppParam.AppError CMD_EffectRainbowWave()
+        public LibParam.AppError CMD_EffectRainbowWave()
         {
-            AppParam.AppError ret = AppParam.AppError.NoError;
+            LibParam.AppError ret = LibParam.AppError.NoError;
             // キーボードオープン済みか
             if (HidIsOpened())
             {
@@ -305,7 +305,7 @@ namespace GalvaVo
                 ret = ObraRixIoControl("CMD_EffectRainbowWave", sdata);
             }
 
-            return (AppParam.AppError)ret;
+            return (LibParam.AppError)ret;
         }
 
         /// <summary>
@@ -315,7 +315,7 @@ namespace GalvaVo
         /// <param name="UserMode"></param>
         /// <param name="ColorList"></param>
         /// <returns></returns>
-        public AppParam.AppError CMD_GetUserLedSetting(int UserMode, out Color[] ColorList)
+        public LibParam.AppError CMD_GetUserLedSetting(int UserMode, out Color[] ColorList)
         {
             #region "処理概要"
             /* CMDC_GETLEDUSER パラメータ作成
@@ -339,7 +339,7 @@ namespace GalvaVo
              */
             #endregion
 
-            AppParam.AppError ret = AppParam.AppError.NoError;
+            LibParam.AppError ret = LibParam.AppError.NoError;
             Color[] TempColorList = new Color[128];
 
             // キーボードオープン済みか
@@ -365,7 +365,7 @@ namespace GalvaVo
 
                 // The ret check in the loop condition skips decoding when the read failed, so
                 // rdata is never indexed after an error.
-                for (int i = 0; i < 128 && (AppParam.AppError.NoError == ret); i++)
+                for (int i = 0; i < 128 && (LibParam.AppError.NoError == ret); i++)
                 {
                     // Key i is colour i % 19 within chunk i / 19; for example i = 127 is colour 13
                     // of chunk 6.
@@ -386,7 +386,7 @@ namespace GalvaVo
                 }
             }
 
-            ColorList = (ret == AppParam.AppError.NoError) ? TempColorList : new Color[0];
+            ColorList = (ret == LibParam.AppError.NoError) ? TempColorList : new Color[0];
 
             return ret;
         }
@@ -398,9 +398,9 @@ namespace GalvaVo
         /// <param name="UserMode"></param>
         /// <param name="ColorList"></param>
         /// <returns></returns>
-        public AppParam.AppError CMD_GetIndicatorLed(int UserMode, out Color[] ColorList)
+        public LibParam.AppError CMD_GetIndicatorLed(int UserMode, out Color[] ColorList)
         {
-            AppParam.AppError ret = AppParam.AppError.NoError;
+            LibParam.AppError ret = LibParam.AppError.NoError;
             Color[] TempColorList = new Color[0];
 
             // キーボードオープン済みか
@@ -421,7 +421,7 @@ namespace GalvaVo
 
                 ret = ObraRixIoControl("CMD_GetIndicatorLed", sdata, out rdata, (4 * 3));
 
-                if (ret == AppParam.AppError.NoError)
+                if (ret == LibParam.AppError.NoError)
                 {
                     // The colour count comes from the reply length byte, not from the 12 bytes
                     // requested, so a shorter reply gives fewer than 4 colours.
@@ -446,7 +446,7 @@ namespace GalvaVo
                 }
             }
 
-            ColorList = (ret == AppParam.AppError.NoError) ? TempColorList : new Color[0];
+            ColorList = (ret == LibParam.AppError.NoError) ? TempColorList : new Color[0];
 
             return ret;
         }
@@ -457,7 +457,7 @@ namespace GalvaVo
         /// <param name="UserMode"></param>
         /// <param name="ColorList"></param>
         /// <returns></returns>
-        public AppParam.AppError CMD_SetUserLedSetting(int UserMode, Color[] ColorList, bool ledReflection)
+        public LibParam.AppError CMD_SetUserLedSetting(int UserMode, Color[] ColorList, bool ledReflection)
         {
             #region "処理概要"
             /* CMDC_SETLEDUSER パラメータ作成
@@ -472,12 +472,12 @@ namespace GalvaVo
              */
             #endregion
 
-            AppParam.AppError ret = AppParam.AppError.NoError;
+            LibParam.AppError ret = LibParam.AppError.NoError;
 
             // 個数の確認
             if (Enumerable.Count(ColorList) != 128)
             {
-                ret = AppParam.AppError.BadParam;
+                ret = LibParam.AppError.BadParam;
                 return ret;
             }
 
@@ -488,7 +488,7 @@ namespace GalvaVo
 
                 // The loop stops at the first failed chunk; chunks already sent are not rolled
                 // back.
-                for (int step = 0; step < 7 && (AppParam.AppError.NoError == ret); step++)
+                for (int step = 0; step < 7 && (LibParam.AppError.NoError == ret); step++)
                 {
                     // パケットの作成
                     sdata[SDO_HEAD] = 0;
@@ -536,43 +536,43 @@ namespace GalvaVo
         /// </summary>
         /// <param name="level"></param>
         /// <returns></returns>
-        public AppParam.AppError CMD_SetOnPos_AllKey(AppParam.ApcLevel level)
+        public LibParam.AppError CMD_SetOnPos_AllKey(LibParam.ApcLevel level)
         {
-            AppParam.AppError ret = AppParam.AppError.NoError;
+            LibParam.AppError ret = LibParam.AppError.NoError;
             Byte send_level = 0;
 
             // キーボードオープン済みか
-            if (ret == AppParam.AppError.NoError)
+            if (ret == LibParam.AppError.NoError)
             {
                 if (!HidIsOpened())
                 {
-                    ret = AppParam.AppError.BadDevice;
+                    ret = LibParam.AppError.BadDevice;
                 }
             }
 
             // 引数の確認
-            if ((AppParam.AppError.NoError == ret))
+            if ((LibParam.AppError.NoError == ret))
             {
                 // The wire value is 0 for High, 1 for Middle and 2 for Low; any other level gives
                 // BadParam and sends nothing.
                 switch (level)
                 {
-                    case AppParam.ApcLevel.High:
+                    case LibParam.ApcLevel.High:
                         send_level = 0;
                         break;
-                    case AppParam.ApcLevel.Middle:
+                    case LibParam.ApcLevel.Middle:
                         send_level = 1;
                         break;
-                    case AppParam.ApcLevel.Low:
+                    case LibParam.ApcLevel.Low:
                         send_level = 2;
                         break;
                     default:
-                        ret = AppParam.AppError.BadParam;
+                        ret = LibParam.AppError.BadParam;
                         break;
                 }
             }
 
-            if (AppParam.AppError.NoError == ret)
+            if (LibParam.AppError.NoError == ret)
             {
                 Byte[] sdata = new Byte[SSZ_TOTAL];
 
@@ -597,14 +597,14 @@ namespace GalvaVo
         /// </summary>
         /// <param name="levelList"></param>
         /// <returns></returns>
-        public AppParam.AppError CMD_SetOnPos_Indi(AppParam.ApcLevel[] levelList, bool ledReflection)
+        public LibParam.AppError CMD_SetOnPos_Indi(LibParam.ApcLevel[] levelList, bool ledReflection)
         {
-            AppParam.AppError ret = AppParam.AppError.NoError;
+            LibParam.AppError ret = LibParam.AppError.NoError;
 
             // 個数の確認
             if (Enumerable.Count(levelList) != 128)
             {
-                ret = AppParam.AppError.BadParam;
+                ret = LibParam.AppError.BadParam;
                 return ret;
             }
 
@@ -613,7 +613,7 @@ namespace GalvaVo
             {
                 Byte[] sdata = new Byte[SSZ_TOTAL];
 
-                for (int step = 0; step < 3 && (AppParam.AppError.NoError == ret); step++)
+                for (int step = 0; step < 3 && (LibParam.AppError.NoError == ret); step++)
                 {
                     // パケットの作成
                     sdata[SDO_HEAD] = 0;
@@ -638,9 +638,9 @@ namespace GalvaVo
                         // last key.
                         int clnum = step * 59 + cnt;
                         // A level outside High, Middle and Low is sent as 0, the same as High.
-                        send_level = (levelList[clnum] == AppParam.ApcLevel.High) ? (Byte)0 :
-                            (levelList[clnum] == AppParam.ApcLevel.Middle) ? (Byte)1 :
-                            (levelList[clnum] == AppParam.ApcLevel.Low) ? (Byte)2 :
+                        send_level = (levelList[clnum] == LibParam.ApcLevel.High) ? (Byte)0 :
+                            (levelList[clnum] == LibParam.ApcLevel.Middle) ? (Byte)1 :
+                            (levelList[clnum] == LibParam.ApcLevel.Low) ? (Byte)2 :
                             (Byte)0;
 
                         sdata[SDO_DAT_1 + cnt] = send_level;
@@ -660,21 +660,21 @@ namespace GalvaVo
         /// </summary>
         /// <param name="LevelList"></param>
         /// <returns></returns>
-        public AppParam.AppError CMD_GetOnPos(out AppParam.ApcLevel[] LevelList)
+        public LibParam.AppError CMD_GetOnPos(out LibParam.ApcLevel[] LevelList)
         {
-            AppParam.AppError ret = AppParam.AppError.NoError;
-            AppParam.ApcLevel[] TempLevelList = new AppParam.ApcLevel[128];
+            LibParam.AppError ret = LibParam.AppError.NoError;
+            LibParam.ApcLevel[] TempLevelList = new LibParam.ApcLevel[128];
 
             // キーボードオープン済みか
-            if (ret == AppParam.AppError.NoError)
+            if (ret == LibParam.AppError.NoError)
             {
                 if (!HidIsOpened())
                 {
-                    ret = AppParam.AppError.BadDevice;
+                    ret = LibParam.AppError.BadDevice;
                 }
             }
 
-            if (AppParam.AppError.NoError == ret)
+            if (LibParam.AppError.NoError == ret)
             {
                 Byte[] sdata = new Byte[SSZ_TOTAL];
 
@@ -700,13 +700,13 @@ namespace GalvaVo
                     Byte sr = rdata[(i / 58)][RDO_DAT + i % 58];
                     // An unknown byte maps to Low here, while the all-key read maps an unknown
                     // byte to None.
-                    TempLevelList[i] = (sr == 0x00) ? AppParam.ApcLevel.High :
-                        (sr == 0x01) ? AppParam.ApcLevel.Middle :
-                        (sr == 0x02) ? AppParam.ApcLevel.Low :
-                        AppParam.ApcLevel.Low;
+                    TempLevelList[i] = (sr == 0x00) ? LibParam.ApcLevel.High :
+                        (sr == 0x01) ? LibParam.ApcLevel.Middle :
+                        (sr == 0x02) ? LibParam.ApcLevel.Low :
+                        LibParam.ApcLevel.Low;
                 }
             }
-            LevelList = (ret == AppParam.AppError.NoError) ? TempLevelList : new AppParam.ApcLevel[0];
+            LevelList = (ret == LibParam.AppError.NoError) ? TempLevelList : new LibParam.ApcLevel[0];
 
             return ret;
 
@@ -718,11 +718,11 @@ namespace GalvaVo
         /// </summary>
         /// <param name="level"></param>
         /// <returns></returns>
-        public AppParam.AppError CMD_GetOnPos_AllKey(out AppParam.ApcLevel level)
+        public LibParam.AppError CMD_GetOnPos_AllKey(out LibParam.ApcLevel level)
         {
-            AppParam.AppError ret = AppParam.AppError.NoError;
+            LibParam.AppError ret = LibParam.AppError.NoError;
 
-            level = AppParam.ApcLevel.None;
+            level = LibParam.ApcLevel.None;
 
             // キーボードオープン済みか
             if (HidIsOpened())
@@ -741,12 +741,12 @@ namespace GalvaVo
 
                 ret = ObraRixIoControl("CMD_GetOnPos_AllKey", sdata, out rdata, 1);
 
-                if (ret == AppParam.AppError.NoError)
+                if (ret == LibParam.AppError.NoError)
                 {
-                    level = (rdata[RDO_DAT] == 0x00) ? AppParam.ApcLevel.High :
-                        (rdata[RDO_DAT] == 0x01) ? AppParam.ApcLevel.Middle :
-                        (rdata[RDO_DAT] == 0x02) ? AppParam.ApcLevel.Low :
-                        AppParam.ApcLevel.None;
+                    level = (rdata[RDO_DAT] == 0x00) ? LibParam.ApcLevel.High :
+                        (rdata[RDO_DAT] == 0x01) ? LibParam.ApcLevel.Middle :
+                        (rdata[RDO_DAT] == 0x02) ? LibParam.ApcLevel.Low :
+                        LibParam.ApcLevel.None;
                 }
             }
 
@@ -759,47 +759,47 @@ namespace GalvaVo
         /// <param name="colorSelect"></param>
         /// <param name="color"></param>
         /// <returns></returns>
-        public AppParam.AppError CMD_EffectKeyDown(AppParam.ColorSelect colorSelect, Color color)
+        public LibParam.AppError CMD_EffectKeyDown(LibParam.ColorSelect colorSelect, Color color)
         {
-            AppParam.AppError ret = AppParam.AppError.NoError;
+            LibParam.AppError ret = LibParam.AppError.NoError;
             Byte send_color = 0;
 
             // キーボードオープン済みか
-            if (ret == AppParam.AppError.NoError)
+            if (ret == LibParam.AppError.NoError)
             {
                 if (!HidIsOpened())
                 {
-                    ret = AppParam.AppError.BadDevice;
+                    ret = LibParam.AppError.BadDevice;
                 }
             }
 
             // 引数の確認
-            if ((AppParam.AppError.NoError == ret))
+            if ((LibParam.AppError.NoError == ret))
             {
                 // The colour selection is sent as 0 to 3; an unknown value gives BadParam and no
                 // packet.
                 switch (colorSelect)
                 {
-                    case AppParam.ColorSelect.DirectSelect:
+                    case LibParam.ColorSelect.DirectSelect:
                         send_color = 0x00;
                         break;
-                    case AppParam.ColorSelect.UserSetting1:
+                    case LibParam.ColorSelect.UserSetting1:
                         send_color = 0x01;
                         break;
-                    case AppParam.ColorSelect.UserSetting2:
+                    case LibParam.ColorSelect.UserSetting2:
                         send_color = 0x02;
                         break;
-                    case AppParam.ColorSelect.UserSetting3:
+                    case LibParam.ColorSelect.UserSetting3:
                         send_color = 0x03;
                         break;
                     default:
-                        ret = AppParam.AppError.BadParam;
+                        ret = LibParam.AppError.BadParam;
                         break;
                 }
             }
 
 
-            if (AppParam.AppError.NoError == ret)
+            if (LibParam.AppError.NoError == ret)
             {
                 Byte[] sdata = new Byte[SSZ_TOTAL];
 
@@ -827,44 +827,44 @@ namespace GalvaVo
         /// <param name="colorSelect"></param>
         /// <param name="color"></param>
         /// <returns></returns>
-        public AppParam.AppError CMD_EffectKeyDownWhite(AppParam.ColorSelect colorSelect, Color color)
+        public LibParam.AppError CMD_EffectKeyDownWhite(LibParam.ColorSelect colorSelect, Color color)
         {
-            AppParam.AppError ret = AppParam.AppError.NoError;
+            LibParam.AppError ret = LibParam.AppError.NoError;
             Byte send_color = 0;
 
             // キーボードオープン済みか
-            if (ret == AppParam.AppError.NoError)
+            if (ret == LibParam.AppError.NoError)
             {
                 if (!HidIsOpened())
                 {
-                    ret = AppParam.AppError.BadDevice;
+                    ret = LibParam.AppError.BadDevice;
                 }
             }
 
             // 引数の確認
-            if ((AppParam.AppError.NoError == ret))
+            if ((LibParam.AppError.NoError == ret))
             {
                 switch (colorSelect)
                 {
-                    case AppParam.ColorSelect.DirectSelect:
+                    case LibParam.ColorSelect.DirectSelect:
                         send_color = 0x00;
                         break;
-                    case AppParam.ColorSelect.UserSetting1:
+                    case LibParam.ColorSelect.UserSetting1:
                         send_color = 0x01;
                         break;
-                    case AppParam.ColorSelect.UserSetting2:
+                    case LibParam.ColorSelect.UserSetting2:
                         send_color = 0x02;
                         break;
-                    case AppParam.ColorSelect.UserSetting3:
+                    case LibParam.ColorSelect.UserSetting3:
                         send_color = 0x03;
                         break;
                     default:
-                        ret = AppParam.AppError.BadParam;
+                        ret = LibParam.AppError.BadParam;
                         break;
                 }
             }
 
-            if (AppParam.AppError.NoError == ret)
+            if (LibParam.AppError.NoError == ret)
             {
                 Byte[] sdata = new Byte[SSZ_TOTAL];
 
@@ -893,52 +893,52 @@ namespace GalvaVo
         /// <param name="ledInterval"></param>
         /// <param name="color"></param>
         /// <returns></returns>
-        public AppParam.AppError CMD_EffectShootingStar(AppParam.ColorSelect colorSelect, AppParam.LedInterval ledInterval, Color color)
+        public LibParam.AppError CMD_EffectShootingStar(LibParam.ColorSelect colorSelect, LibParam.LedInterval ledInterval, Color color)
         {
-            AppParam.AppError ret = AppParam.AppError.NoError;
+            LibParam.AppError ret = LibParam.AppError.NoError;
             Byte send_color = 0;
 
             // キーボードオープン済みか
-            if (ret == AppParam.AppError.NoError)
+            if (ret == LibParam.AppError.NoError)
             {
                 if (!HidIsOpened())
                 {
-                    ret = AppParam.AppError.BadDevice;
+                    ret = LibParam.AppError.BadDevice;
                 }
             }
 
             // 引数の確認
-            if ((AppParam.AppError.NoError == ret))
+            if ((LibParam.AppError.NoError == ret))
             {
                 switch (colorSelect)
                 {
-                    case AppParam.ColorSelect.DirectSelect:
+                    case LibParam.ColorSelect.DirectSelect:
                         send_color = 0x00;
                         break;
-                    case AppParam.ColorSelect.UserSetting1:
+                    case LibParam.ColorSelect.UserSetting1:
                         send_color = 0x01;
                         break;
-                    case AppParam.ColorSelect.UserSetting2:
+                    case LibParam.ColorSelect.UserSetting2:
                         send_color = 0x02;
                         break;
-                    case AppParam.ColorSelect.UserSetting3:
+                    case LibParam.ColorSelect.UserSetting3:
                         send_color = 0x03;
                         break;
                     default:
-                        ret = AppParam.AppError.BadParam;
+                        ret = LibParam.AppError.BadParam;
                         break;
                 }
             }
 
             // The interval has to lie between 0 and 9 inclusive; anything else is rejected before
             // a packet is built.
-            if ((AppParam.AppError.NoError == ret) && (((int)ledInterval < 0)
+            if ((LibParam.AppError.NoError == ret) && (((int)ledInterval < 0)
                 || (9 < (int)ledInterval)))
             {
-                ret = AppParam.AppError.BadParam;
+                ret = LibParam.AppError.BadParam;
             }
 
-            if (AppParam.AppError.NoError == ret)
+            if (LibParam.AppError.NoError == ret)
             {
                 Byte[] sdata = new Byte[SSZ_TOTAL];
 
@@ -952,7 +952,7 @@ namespace GalvaVo
                 sdata[SDO_DAT_1] = (Byte)send_color;
                 sdata[SDO_DAT_2] = (Byte)ledInterval;
                 // ダイレクト選択したときのみ設定
-                if (colorSelect == AppParam.ColorSelect.DirectSelect)
+                if (colorSelect == LibParam.ColorSelect.DirectSelect)
                 {
                     sdata[SDO_DAT_3] = color.R;
                     sdata[SDO_DAT_4] = color.G;
@@ -976,12 +976,12 @@ namespace GalvaVo
         /// </summary>
         /// <param name="Interval"></param>
         /// <returns></returns>
-        public AppParam.AppError CMD_GetShootingInfo(out AppParam.LedInterval Interval)
+        public LibParam.AppError CMD_GetShootingInfo(out LibParam.LedInterval Interval)
         {
-            AppParam.AppError ret = AppParam.AppError.NoError;
+            LibParam.AppError ret = LibParam.AppError.NoError;
             // Level5 is returned when the device is not open or the read fails, and the return
             // code still has to be checked.
-            Interval = AppParam.LedInterval.Level5;
+            Interval = LibParam.LedInterval.Level5;
 
             // キーボードオープン済みか
             if (HidIsOpened())
@@ -1000,10 +1000,10 @@ namespace GalvaVo
 
                 ret = ObraRixIoControl("CMD_GetShootingInfo", sdata, out rdata, 1);
 
-                if (ret == AppParam.AppError.NoError)
+                if (ret == LibParam.AppError.NoError)
                 {
                     // The raw byte is cast straight to the enum with no range check.
-                    Interval = (AppParam.LedInterval)rdata[RDO_DAT];
+                    Interval = (LibParam.LedInterval)rdata[RDO_DAT];
                 }
             }
 
@@ -1014,9 +1014,9 @@ namespace GalvaVo
         /// デモモードの起動
         /// </summary>
         /// <returns></returns>
-        public AppParam.AppError CMD_EffectDemoMode()
+        public LibParam.AppError CMD_EffectDemoMode()
         {
-            AppParam.AppError ret = AppParam.AppError.NoError;
+            LibParam.AppError ret = LibParam.AppError.NoError;
             // キーボードオープン済みか
             if (HidIsOpened())
             {
@@ -1040,9 +1040,9 @@ namespace GalvaVo
         /// ランダムカラーモードの起動
         /// </summary>
         /// <returns></returns>
-        public AppParam.AppError CMD_EffectRandomMode()
+        public LibParam.AppError CMD_EffectRandomMode()
         {
-            AppParam.AppError ret = AppParam.AppError.NoError;
+            LibParam.AppError ret = LibParam.AppError.NoError;
             // キーボードオープン済みか
             if (HidIsOpened())
             {
@@ -1066,9 +1066,9 @@ namespace GalvaVo
         /// カラーバー起動
         /// </summary>
         /// <returns></returns>
-        public AppParam.AppError CMD_EffectColorBar()
+        public LibParam.AppError CMD_EffectColorBar()
         {
-            AppParam.AppError ret = AppParam.AppError.NoError;
+            LibParam.AppError ret = LibParam.AppError.NoError;
             // キーボードオープン済みか
             if (HidIsOpened())
             {
@@ -1093,9 +1093,9 @@ namespace GalvaVo
         /// </summary>
         /// <param name="KeyLockEnable"></param>
         /// <returns></returns>
-        public AppParam.AppError CMD_SetKeyLockEnable(AppParam.KeyLockFunction KeyLockEnable)
+        public LibParam.AppError CMD_SetKeyLockEnable(LibParam.KeyLockFunction KeyLockEnable)
         {
-            AppParam.AppError ret = AppParam.AppError.NoError;
+            LibParam.AppError ret = LibParam.AppError.NoError;
 
             // キーボードオープン済みか
             if (HidIsOpened())
@@ -1109,7 +1109,7 @@ namespace GalvaVo
                 sdata[SDO_CMD] = CMDC_SETKEYLOCKENA;
                 sdata[SDO_FLG] = SRF_NOT_CONTINUE;
                 sdata[SDO_LEN] = 0x01;
-                sdata[SDO_DAT_1] = (Byte)((KeyLockEnable == AppParam.KeyLockFunction.Enable) ? eKeyLockEna.KeyLock_Enable : eKeyLockEna.KeyLock_Disable);
+                sdata[SDO_DAT_1] = (Byte)((KeyLockEnable == LibParam.KeyLockFunction.Enable) ? eKeyLockEna.KeyLock_Enable : eKeyLockEna.KeyLock_Disable);
 
                 ret = ObraRixIoControl("CMD_SetKeyLockEnable", sdata);
             }
@@ -1122,11 +1122,11 @@ namespace GalvaVo
         /// </summary>
         /// <param name="KeyLockEnable"></param>
         /// <returns></returns>
-        public AppParam.AppError CMD_GetKeyLockEnable(out AppParam.KeyLockFunction KeyLockEnable)
+        public LibParam.AppError CMD_GetKeyLockEnable(out LibParam.KeyLockFunction KeyLockEnable)
         {
-            AppParam.AppError ret = AppParam.AppError.NoError;
+            LibParam.AppError ret = LibParam.AppError.NoError;
 
-            KeyLockEnable = AppParam.KeyLockFunction.Disable;
+            KeyLockEnable = LibParam.KeyLockFunction.Disable;
             // キーボードオープン済みか
             if (HidIsOpened())
             {
@@ -1144,11 +1144,11 @@ namespace GalvaVo
 
                 ret = ObraRixIoControl("CMD_GetKeyLockEnable", sdata, out rdata, 1);
 
-                if (ret == AppParam.AppError.NoError)
+                if (ret == LibParam.AppError.NoError)
                 {
                     // Any byte other than the two known values is read as Disable.
-                    KeyLockEnable = rdata[RDO_DAT] == (Byte)eKeyLockEna.KeyLock_Disable ? AppParam.KeyLockFunction.Disable :
-                        rdata[RDO_DAT] == (Byte)eKeyLockEna.KeyLock_Enable ? AppParam.KeyLockFunction.Enable : AppParam.KeyLockFunction.Disable;
+                    KeyLockEnable = rdata[RDO_DAT] == (Byte)eKeyLockEna.KeyLock_Disable ? LibParam.KeyLockFunction.Disable :
+                        rdata[RDO_DAT] == (Byte)eKeyLockEna.KeyLock_Enable ? LibParam.KeyLockFunction.Enable : LibParam.KeyLockFunction.Disable;
                 }
             }
 
@@ -1160,21 +1160,21 @@ namespace GalvaVo
         /// </summary>
         /// <param name="KeytopLockList"></param>
         /// <returns></returns>
-        public AppParam.AppError CMD_GetKeyLock(out AppParam.KeytopLock[] KeytopLockList)
+        public LibParam.AppError CMD_GetKeyLock(out LibParam.KeytopLock[] KeytopLockList)
         {
-            AppParam.AppError ret = AppParam.AppError.NoError;
-            AppParam.KeytopLock[] TempKeytopLock = new AppParam.KeytopLock[128];
+            LibParam.AppError ret = LibParam.AppError.NoError;
+            LibParam.KeytopLock[] TempKeytopLock = new LibParam.KeytopLock[128];
 
             // キーボードオープン済みか
-            if (ret == AppParam.AppError.NoError)
+            if (ret == LibParam.AppError.NoError)
             {
                 if (!HidIsOpened())
                 {
-                    ret = AppParam.AppError.BadDevice;
+                    ret = LibParam.AppError.BadDevice;
                 }
             }
 
-            if (AppParam.AppError.NoError == ret)
+            if (LibParam.AppError.NoError == ret)
             {
                 Byte[] sdata = new Byte[SSZ_TOTAL];
 
@@ -1195,12 +1195,12 @@ namespace GalvaVo
                 for (int i = 0; i < 128; i++)
                 {
                     Byte sr = rdata[(i / 58)][RDO_DAT + i % 58];
-                    TempKeytopLock[i] = (sr == 0x00) ? AppParam.KeytopLock.UnLock :
-                        (sr == 0x01) ? AppParam.KeytopLock.Lock : AppParam.KeytopLock.UnLock;
+                    TempKeytopLock[i] = (sr == 0x00) ? LibParam.KeytopLock.UnLock :
+                        (sr == 0x01) ? LibParam.KeytopLock.Lock : LibParam.KeytopLock.UnLock;
                 }
             }
 
-            KeytopLockList = (ret == AppParam.AppError.NoError) ? TempKeytopLock : new AppParam.KeytopLock[0];
+            KeytopLockList = (ret == LibParam.AppError.NoError) ? TempKeytopLock : new LibParam.KeytopLock[0];
 
             return ret;
         }
@@ -1210,14 +1210,14 @@ namespace GalvaVo
         /// </summary>
         /// <param name="KeytopLockList"></param>
         /// <returns></returns>
-        public AppParam.AppError CMD_SetKeyLock(AppParam.KeytopLock[] KeytopLockList, bool ledReflection)
+        public LibParam.AppError CMD_SetKeyLock(LibParam.KeytopLock[] KeytopLockList, bool ledReflection)
         {
-            AppParam.AppError ret = AppParam.AppError.NoError;
+            LibParam.AppError ret = LibParam.AppError.NoError;
 
             // 個数の確認
             if (Enumerable.Count(KeytopLockList) != 128)
             {
-                ret = AppParam.AppError.BadParam;
+                ret = LibParam.AppError.BadParam;
                 return ret;
             }
 
@@ -1226,7 +1226,7 @@ namespace GalvaVo
             {
                 Byte[] sdata = new Byte[SSZ_TOTAL];
 
-                for (int step = 0; step < 3 && (AppParam.AppError.NoError == ret); step++)
+                for (int step = 0; step < 3 && (LibParam.AppError.NoError == ret); step++)
                 {
                     // パケットの作成
                     sdata[SDO_HEAD] = 0;
@@ -1246,8 +1246,8 @@ namespace GalvaVo
 
                         int clnum = step * 59 + cnt;
                         // A value other than UnLock or Lock is sent as 0 (unlocked).
-                        send_level = KeytopLockList[clnum] == AppParam.KeytopLock.UnLock ? (Byte)0 :  
-                            KeytopLockList[clnum] == AppParam.KeytopLock.Lock ? (Byte)1 : (Byte)0;
+                        send_level = KeytopLockList[clnum] == LibParam.KeytopLock.UnLock ? (Byte)0 :  
+                            KeytopLockList[clnum] == LibParam.KeytopLock.Lock ? (Byte)1 : (Byte)0;
 
                         sdata[SDO_DAT_1 + cnt] = send_level;
                     }
@@ -1264,9 +1264,9 @@ namespace GalvaVo
         /// </summary>
         /// <param name="CodeChange"></param>
         /// <returns></returns>
-        public AppParam.AppError CMD_SetKeyCodeChange(AppParam.KeyCodeChange CodeChange)
+        public LibParam.AppError CMD_SetKeyCodeChange(LibParam.KeyCodeChange CodeChange)
         {
-            AppParam.AppError ret = AppParam.AppError.NoError;
+            LibParam.AppError ret = LibParam.AppError.NoError;
 
             // キーボードオープン済みか
             if (HidIsOpened())
@@ -1280,7 +1280,7 @@ namespace GalvaVo
                 sdata[SDO_CMD] = CMDC_SETCODECHG;
                 sdata[SDO_FLG] = SRF_NOT_CONTINUE;
                 sdata[SDO_LEN] = 0x01;
-                sdata[SDO_DAT_1] = (Byte)((CodeChange == AppParam.KeyCodeChange.Enable) ? eKeyChg.Key_Chg : eKeyChg.Key_NoChg);
+                sdata[SDO_DAT_1] = (Byte)((CodeChange == LibParam.KeyCodeChange.Enable) ? eKeyChg.Key_Chg : eKeyChg.Key_NoChg);
 
                 ret = ObraRixIoControl("CMD_SetKeyCodeChange", sdata);
             }
@@ -1293,11 +1293,11 @@ namespace GalvaVo
         /// </summary>
         /// <param name="CodeChange"></param>
         /// <returns></returns>
-        public AppParam.AppError CMD_GetKeyCodeChange(out AppParam.KeyCodeChange CodeChange)
+        public LibParam.AppError CMD_GetKeyCodeChange(out LibParam.KeyCodeChange CodeChange)
         {
-            AppParam.AppError ret = AppParam.AppError.NoError;
+            LibParam.AppError ret = LibParam.AppError.NoError;
 
-            CodeChange = AppParam.KeyCodeChange.Disable;
+            CodeChange = LibParam.KeyCodeChange.Disable;
             // キーボードオープン済みか
             if (HidIsOpened())
             {
@@ -1315,11 +1315,11 @@ namespace GalvaVo
 
                 ret = ObraRixIoControl("CMD_GetKeyCodeChange", sdata, out rdata, 1);
 
-                if (ret == AppParam.AppError.NoError)
+                if (ret == LibParam.AppError.NoError)
                 {
                     // Any byte other than the two known values is read as Disable.
-                    CodeChange = rdata[RDO_DAT] == (Byte)eKeyChg.Key_NoChg ? AppParam.KeyCodeChange.Disable :
-                        rdata[RDO_DAT] == (Byte)eKeyChg.Key_Chg ? AppParam.KeyCodeChange.Enable : AppParam.KeyCodeChange.Disable;
+                    CodeChange = rdata[RDO_DAT] == (Byte)eKeyChg.Key_NoChg ? LibParam.KeyCodeChange.Disable :
+                        rdata[RDO_DAT] == (Byte)eKeyChg.Key_Chg ? LibParam.KeyCodeChange.Enable : LibParam.KeyCodeChange.Disable;
                 }
             }
 
@@ -1333,14 +1333,14 @@ namespace GalvaVo
         /// <param name="UserMode"></param>
         /// <param name="ColorList"></param>
         /// <returns></returns>
-        public AppParam.AppError CMD_SetIndicatorLed(int UserMode, Color[] ColorList, bool ledReflection)
+        public LibParam.AppError CMD_SetIndicatorLed(int UserMode, Color[] ColorList, bool ledReflection)
         {
-            AppParam.AppError ret = AppParam.AppError.NoError;
+            LibParam.AppError ret = LibParam.AppError.NoError;
 
             // 個数の確認
             if (Enumerable.Count(ColorList) != 4)
             {
-                ret = AppParam.AppError.BadParam;
+                ret = LibParam.AppError.BadParam;
                 return ret;
             }
 

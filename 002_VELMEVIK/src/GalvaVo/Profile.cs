@@ -5,7 +5,9 @@ using System.Windows.Media.Imaging;
 using System.Windows.Controls;
 
 //Contents to be shown here while using the program (standardized value setting document)
-namespace GalvaVo
+using VELMEVIK;
+
+namespace SelviRen
 	{
 	//Font distortion
 	public class DefaultProfile
@@ -17,20 +19,20 @@ namespace GalvaVo
 		/// Loads the language list and the standard colours from the Profile folder next to the
 		/// application.
 		/// </summary>
-		public static AppParam.AppError Load()
+		public static LibParam.AppError Load()
 			{
-			AppParam.AppError err = AppParam.AppError.NoError;
+			LibParam.AppError err = LibParam.AppError.NoError;
 			DefaultProfile profileFile = null;
-			string filePath = AppUtil.GetApplicationFolderPath() + "Profile\\" + AppParam.APP_DEFALUT_INI;
-			err = AppUtil.LoadProfile<DefaultProfile>(filePath, out profileFile);
-			if (err == AppParam.AppError.NoError)
+			string filePath = LibUtil.GetApplicationFolderPath() + "Profile\\" + AppParam.APP_DEFALUT_INI;
+			err = LibUtil.LoadProfile<DefaultProfile>(filePath, out profileFile);
+			if (err == LibParam.AppError.NoError)
 				{
 				AppParam.LocalizeList = profileFile.LocalizeList;
 				// Each colour string goes into the matching slot of AppParam.StanderdColor. That
 				// array has to be at least as long as the list in the file.
 				for (int i = 0; i < profileFile.StanderdColor.Count(); i++)
 					{
-					AppParam.StanderdColor[i] = AppUtil.StrToColor(profileFile.StanderdColor[i]);
+					AppParam.StanderdColor[i] = LibUtil.StrToColor(profileFile.StanderdColor[i]);
 					}
 				}
 			return err;

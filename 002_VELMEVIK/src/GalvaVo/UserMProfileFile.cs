@@ -3,7 +3,7 @@ using System.Xml.Serialization;
 
 using System.Windows;
 
-namespace GalvaVo
+namespace SelviRen
 {
     /// <summary>
     /// XML-serialized shape of a mouse user profile as stored inside the profile package; field
@@ -14,20 +14,20 @@ namespace GalvaVo
         public class ButtonSetting
         {
             public String Name;
-            public AppParam.ButtonNo Code;
-            public AppParam.ButtonAssignCode Data;
+            public LibParam.ButtonNo Code;
+            public LibParam.ButtonAssignCode Data;
         };
 
         public class DpiSetting
         {
-            public AppParam.DpiSettingNo Setting;
+            public LibParam.DpiSettingNo Setting;
             public Byte Enable;
             public int Value;
         };
 
         public class CustomKeyEntry
         {
-            public AppParam.ButtonNo Code;
+            public LibParam.ButtonNo Code;
             public Byte Modifier;
             public Byte KeyCode;
         };
@@ -42,11 +42,11 @@ namespace GalvaVo
         public ButtonSetting[] buttonList;
         public Byte IndicatorEnable;
         public Byte LogoEnable;
-        public AppParam.LedColor Color;
-        public AppParam.eLuminance Luminance;
+        public LibParam.LedColor Color;
+        public LibParam.eLuminance Luminance;
         public DpiSetting[] dpiSettings;
-        public AppParam.DpiSettingNo DpiSelected;
-        public AppParam.LoD LiftOffDistance;
+        public LibParam.DpiSettingNo DpiSelected;
+        public LibParam.LoD LiftOffDistance;
         /// <summary>
         /// Write always stores four entries; Apply reads entry i - 2 for button position i.
         /// </summary>

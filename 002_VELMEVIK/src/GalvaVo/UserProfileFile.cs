@@ -3,7 +3,7 @@ using System.Xml.Serialization;
 
 using System.Windows;
 
-namespace GalvaVo
+namespace SelviRen
 {
     /// <summary>
     /// XML-serialized keyboard user profile; field names are element names, so renaming them breaks
@@ -13,15 +13,15 @@ namespace GalvaVo
     {
         public class KeytopEntry
         {
-            public AppParam.KeytopEntryType Type;
+            public LibParam.KeytopEntryType Type;
             public String Name;
             public int Code;
-            public AppParam.ApcLevel ApcLevel;
+            public LibParam.ApcLevel ApcLevel;
             /// <summary>
             /// Colors are kept as strings as stored in the XML, one per entry.
             /// </summary>
             public String[] UserColor;
-            public AppParam.KeytopLock KeytopLock;
+            public LibParam.KeytopLock KeytopLock;
         };
 
         public String Type;
@@ -36,21 +36,21 @@ namespace GalvaVo
         // KEY LOCK
         public Boolean KeyLockFunctionEnable;
 
-        public AppParam.FunctionItem ApcFunction;
-        public AppParam.ApcLevel ApcLevel;
+        public LibParam.FunctionItem ApcFunction;
+        public LibParam.ApcLevel ApcLevel;
 
-        public AppParam.LedBrightness LedBrightness;
-        public AppParam.FunctionItem LedFunction;
-        public AppParam.ColorSelect LedUserColorLedSelect;
-        public AppParam.ColorSelect LedPressedKeyLightingLedSelect;
+        public LibParam.LedBrightness LedBrightness;
+        public LibParam.FunctionItem LedFunction;
+        public LibParam.ColorSelect LedUserColorLedSelect;
+        public LibParam.ColorSelect LedPressedKeyLightingLedSelect;
         public String LedPressedKeyLightingColor;
-        public AppParam.ColorSelect LedPressedKeyLightingWithBLLedSelect;
+        public LibParam.ColorSelect LedPressedKeyLightingWithBLLedSelect;
         public String LedPressedKeyLightingWithBLColor;
-        public AppParam.ColorSelect LedShootingStarLedSelect;
-        public AppParam.LedInterval LedShootingStarInterval;
+        public LibParam.ColorSelect LedShootingStarLedSelect;
+        public LibParam.LedInterval LedShootingStarInterval;
         public String LedShootingStarColor;
 
-        public AppParam.KeyLockFunction KeyLock;
+        public LibParam.KeyLockFunction KeyLock;
 
         /// <summary>
         /// Matched to the keyboard's keytop list by Type and Code, not by position.

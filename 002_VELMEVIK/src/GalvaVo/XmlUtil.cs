@@ -4,7 +4,7 @@ using System.Xml.Serialization;
 using System.Security.Cryptography;
 using System.IO.Compression;
 
-namespace GalvaVo
+namespace SelviRen
 	{
 	/// <summary>
 	/// Reads and writes objects as BOM-less UTF-8 XML, to a file path or a stream, and logs any
@@ -14,7 +14,7 @@ namespace GalvaVo
 		{
 		public static bool Save<T>(T ProfileObject, string FilePath)
 			{
-			AppParam.AppError	err = AppParam.AppError.NoError;
+			LibParam.AppError	err = LibParam.AppError.NoError;
 
 			try	{
 				XmlSerializer xs = new XmlSerializer(typeof(T));
@@ -30,10 +30,10 @@ namespace GalvaVo
 				}
 			catch (Exception exp)
 				{
-				err	= AppParam.AppError.Error;
+				err	= LibParam.AppError.Error;
 				Log.WriteLine(exp, "Save");
 				}
-            return err == AppParam.AppError.NoError ? true : false;
+            return err == LibParam.AppError.NoError ? true : false;
 			}
 
 		/// <summary>
@@ -42,15 +42,15 @@ namespace GalvaVo
 		/// </summary>
 		public static bool Load<T>(out T ProfileObject, string FilePath) where T : new()
 			{
-			AppParam.AppError	err = AppParam.AppError.NoError;
+			LibParam.AppError	err = LibParam.AppError.NoError;
 			ProfileObject = new T();
 
 			if ( !File.Exists(FilePath) )
 				{
-				err = AppParam.AppError.FileNotExist;
+				err = LibParam.AppError.FileNotExist;
 				}
 
-			if (err == AppParam.AppError.NoError)
+			if (err == LibParam.AppError.NoError)
 				{
 				try {
 					XmlSerializer xs = new XmlSerializer(typeof(T));
@@ -60,21 +60,21 @@ namespace GalvaVo
 					}
 				catch (Exception exp)
 					{
-					err	= AppParam.AppError.Error;
+					err	= LibParam.AppError.Error;
 					Log.WriteLine(exp, "Load");
 					}
 				}
 
-            return err == AppParam.AppError.NoError ? true : false;
+            return err == LibParam.AppError.NoError ? true : false;
 			}
 
 		/// <summary>
 		/// The stream is rewound to 0 afterwards so that callers can CopyTo it straight away, as
 		/// ZipUtil does when writing index.xml.
 		/// </summary>
-		public static AppParam.AppError Save<T>(T ProfileObject, MemoryStream memoryStream)
+		public static LibParam.AppError Save<T>(T ProfileObject, MemoryStream memoryStream)
 			{
-			AppParam.AppError	err = AppParam.AppError.NoError;
+			LibParam.AppError	err = LibParam.AppError.NoError;
 			try	{
 				XmlSerializer xs = new XmlSerializer(typeof(T));
 				StreamWriter sw = new StreamWriter(memoryStream, new System.Text.UTF8Encoding(false));
@@ -88,7 +88,7 @@ namespace GalvaVo
 				}
 			catch (Exception exp)
 				{
-				err	= AppParam.AppError.Error;
+				err	= LibParam.AppError.Error;
 				Log.WriteLine(exp, "Save");
 				}
             return err;
@@ -98,12 +98,12 @@ namespace GalvaVo
 		/// Closing the reader also closes the memory stream passed in, so the caller cannot reuse
 		/// it after this call.
 		/// </summary>
-		public static AppParam.AppError Load<T>(out T ProfileObject, MemoryStream memoryStream) where T : new()
+		public static LibParam.AppError Load<T>(out T ProfileObject, MemoryStream memoryStream) where T : new()
 			{
-			AppParam.AppError	err = AppParam.AppError.NoError;
+			LibParam.AppError	err = LibParam.AppError.NoError;
 			ProfileObject = new T();
 
-			if (err == AppParam.AppError.NoError)
+			if (err == LibParam.AppError.NoError)
 				{
 				try {
 					XmlSerializer xs = new XmlSerializer(typeof(T));
@@ -113,7 +113,7 @@ namespace GalvaVo
 					}
 				catch (Exception exp)
 					{
-					err	= AppParam.AppError.Error;
+					err	= LibParam.AppError.Error;
 					Log.WriteLine(exp, "Load");
 					}
 				}
@@ -123,12 +123,12 @@ namespace GalvaVo
 		/// <summary>
 		/// Used for zip entry streams, and this also closes the stream passed in.
 		/// </summary>
-		public static AppParam.AppError Load<T>(out T ProfileObject, Stream memoryStream) where T : new()
+		public static LibParam.AppError Load<T>(out T ProfileObject, Stream memoryStream) where T : new()
 			{
-			AppParam.AppError	err = AppParam.AppError.NoError;
+			LibParam.AppError	err = LibParam.AppError.NoError;
 			ProfileObject = new T();
 
-			if (err == AppParam.AppError.NoError)
+			if (err == LibParam.AppError.NoError)
 				{
 				try {
 					XmlSerializer xs = new XmlSerializer(typeof(T));
@@ -138,7 +138,7 @@ namespace GalvaVo
 					}
 				catch (Exception exp)
 					{
-					err	= AppParam.AppError.Error;
+					err	= LibParam.AppError.Error;
 					Log.WriteLine(exp, "Load");
 					}
 				}

@@ -6,7 +6,7 @@ using System.IO.Compression;
 using System.Windows.Media.Imaging;
 using System.Linq;
 
-namespace GalvaVo
+namespace SelviRen
 	{
 	//Index file
 	public class FileIndex
@@ -23,21 +23,21 @@ namespace GalvaVo
 	class ZipUtil
 		{
 		//Preservation
-		public static AppParam.AppError Save(string filePath, Dictionary<string, Stream> fileList)
+		public static LibParam.AppError Save(string filePath, Dictionary<string, Stream> fileList)
 			{
-			AppParam.AppError err = AppParam.AppError.NoError;
+			LibParam.AppError err = LibParam.AppError.NoError;
 
 			//There is no zip file
 			if (fileList.Count == 0)
 				{
 				// This only flags the error; the check on the next step skips all the work.
-				err = AppParam.AppError.BadParam;
+				err = LibParam.AppError.BadParam;
 				}
 
-			if (err == AppParam.AppError.NoError)
+			if (err == LibParam.AppError.NoError)
 				{
 				//Temporal path
-				string tempFilePath = AppUtil.GetTempFilePath(AppUtil.GetDirectoryName(filePath));
+				string tempFilePath = LibUtil.GetTempFilePath(LibUtil.GetDirectoryName(filePath));
 
 				//Zip compression file publication
 				try {
@@ -55,7 +55,7 @@ namespace GalvaVo
 								// The CRC is taken before CopyTo, so calc_crc must leave the
 								// stream where the copy can still read the whole content. Load
 								// recomputes it the same way from a MemoryStream.
-								index.List[count].Sign = string.Format("{0:X4}", AppUtil.calc_crc(s.Value));
+								index.List[count].Sign = string.Format("{0:X4}", LibUtil.calc_crc(s.Value));
 								ZipArchiveEntry entry = za.CreateEntry(s.Key);
 								using ( Stream destination = entry.Open() )
 									{
@@ -63,13 +63,13 @@ namespace GalvaVo
 									}
 								count++;
 								}
-							if (err == AppParam.AppError.NoError)
+							if (err == LibParam.AppError.NoError)
 								{
 								MemoryStream memoryStream = new MemoryStream();
 								// index.xml is written last, after every data entry, and is
 								// created only if serialization succeeded.
 								err = XmlUtil.Save(index, memoryStream);
-								if (err == AppParam.AppError.NoError)
+								if (err == LibParam.AppError.NoError)
 									{
 									ZipArchiveEntry entry = za.CreateEntry("index.xml");
 									using ( Stream destination = entry.Open() )
@@ -83,27 +83,27 @@ namespace GalvaVo
 					}
 				catch (System.SystemException)
 					{
-					err = AppParam.AppError.FileWrite;
+					err = LibParam.AppError.FileWrite;
 					}
 
 				//Temporary file release
-				if (err == AppParam.AppError.NoError)
+				if (err == LibParam.AppError.NoError)
 					{
 					try {
 						// The old file is deleted before the move because File.Move will not
 						// overwrite an existing target.
-						AppUtil.FileDelete(filePath);
+						LibUtil.FileDelete(filePath);
 						File.Move(tempFilePath, filePath);
 						}
 					catch (System.SystemException)
 						{
-						err = AppParam.AppError.FileWrite;
+						err = LibParam.AppError.FileWrite;
 						}
 					}
                 //Release temporary path
 				if (File.Exists(tempFilePath))
 					{
-					AppUtil.FileDelete(tempFilePath);
+					LibUtil.FileDelete(tempFilePath);
 					}
 				}
 
@@ -111,9 +111,9 @@ namespace GalvaVo
 			}
 
 		//File addition
-		public static AppParam.AppError Append(string filePath, Dictionary<string, Stream> fileList)
+		public static LibParam.AppError Append(string filePath, Dictionary<string, Stream> fileList)
 			{
-			AppParam.AppError err = AppParam.AppError.NoError;
+			LibParam.AppError err = LibParam.AppError.NoError;
 			FileIndex index = new FileIndex();
 			ZipArchiveEntry entry;
 			int fileCount = 0;
@@ -121,11 +121,11 @@ namespace GalvaVo
 			//There is no zip file
 			if (fileList.Count == 0)
 				{
-				err = AppParam.AppError.BadParam;
+				err = LibParam.AppError.BadParam;
 				}
 
 			//Confirmation of index file existence
-			if (err == AppParam.AppError.NoError)
+			if (err == LibParam.AppError.NoError)
 				{
 				bool IndexExists = false;
 				if (File.Exists(filePath))
@@ -141,7 +141,7 @@ namespace GalvaVo
 								// case.
 								if ( string.Compare(d[i].Name, "index.xml", true) == 0 )
 									{
-									if (XmlUtil.Load(out index, d[i].Open()) == AppParam.AppError.NoError)
+									if (XmlUtil.Load(out index, d[i].Open()) == LibParam.AppError.NoError)
 										{
 										IndexExists = true;
 										}
@@ -159,9 +159,9 @@ namespace GalvaVo
 					}
 				}
 
-			if (err == AppParam.AppError.NoError)
+			if (err == LibParam.AppError.NoError)
 				{
-				string tempFilePath = AppUtil.GetTempFilePath(AppUtil.GetDirectoryName(filePath));
+				string tempFilePath = LibUtil.GetTempFilePath(LibUtil.GetDirectoryName(filePath));
 				//Copy of zip file
 				try {
 					// Changes are made on a copy, so the original survives until the final swap.
@@ -212,7 +212,7 @@ namespace GalvaVo
 							Array.Resize(ref index.List, index.List.Count() + 1);
 							index.List[fileCount] = new FileIndex.FileIndexEntry();
 							index.List[fileCount].Name = s.Key;
-							index.List[fileCount].Sign = string.Format("{0:X4}", AppUtil.calc_crc(s.Value));
+							index.List[fileCount].Sign = string.Format("{0:X4}", LibUtil.calc_crc(s.Value));
 							ZipArchiveEntry s_entry = za.CreateEntry(s.Key);
 							using ( Stream destination = s_entry.Open() )
 								{
@@ -221,11 +221,11 @@ namespace GalvaVo
 							}
 
                         //write index
-						if (err == AppParam.AppError.NoError)
+						if (err == LibParam.AppError.NoError)
 							{
 							MemoryStream memoryStream = new MemoryStream();
 							err = XmlUtil.Save(index, memoryStream);
-							if (err == AppParam.AppError.NoError)
+							if (err == LibParam.AppError.NoError)
 								{
 								ZipArchiveEntry d_entry = za.CreateEntry("index.xml");
 								using ( Stream destination = d_entry.Open() )
@@ -238,24 +238,24 @@ namespace GalvaVo
 					}
 				catch	(System.SystemException)
 					{
-					err = AppParam.AppError.FileWrite;
+					err = LibParam.AppError.FileWrite;
 					}
 
 				//Temporary file rewriting
-				if (err == AppParam.AppError.NoError)
+				if (err == LibParam.AppError.NoError)
 					{
 					try {
-						AppUtil.FileDelete(filePath);
+						LibUtil.FileDelete(filePath);
 						File.Move(tempFilePath, filePath);
 						}
 					catch	(System.SystemException)
 						{
-						err = AppParam.AppError.FileWrite;
+						err = LibParam.AppError.FileWrite;
 						}
 					}
 				else
 					{
-					AppUtil.FileDelete(tempFilePath);
+					LibUtil.FileDelete(tempFilePath);
 					}
 				}
 
@@ -263,9 +263,9 @@ namespace GalvaVo
 			}
 
 		//CRC Acquisition
-		public static AppParam.AppError Load(string filePath, Dictionary<string, object> fileList)
+		public static LibParam.AppError Load(string filePath, Dictionary<string, object> fileList)
 			{
-			AppParam.AppError err = AppParam.AppError.NoError;
+			LibParam.AppError err = LibParam.AppError.NoError;
 
 			//Zip Expansion
 			try {
@@ -286,7 +286,7 @@ namespace GalvaVo
 							}
 						}
 					//CRC Confirmation
-					for (int i = 0; (i < fileList.Count()) && (err == AppParam.AppError.NoError); i++)
+					for (int i = 0; (i < fileList.Count()) && (err == LibParam.AppError.NoError); i++)
 						{
 						string tag = fileList.Keys.ElementAt(i);
 						object f = fileList[tag];	//tagPoint preservation
@@ -312,29 +312,29 @@ namespace GalvaVo
 						if (j == index.List.Count() || k == d.Count())
 							{
 							//FileNotExist
-							err = AppParam.AppError.FileNotExist;
+							err = LibParam.AppError.FileNotExist;
 							}
-						if (err == AppParam.AppError.NoError)
+						if (err == LibParam.AppError.NoError)
 							{
 							Stream s = d[k].Open();
 							MemoryStream memoryStream = new MemoryStream();
 							s.CopyTo( memoryStream );
-							string crc = string.Format("{0:X4}", AppUtil.calc_crc(memoryStream));
+							string crc = string.Format("{0:X4}", LibUtil.calc_crc(memoryStream));
 							memoryStream.Close();
 							s.Close();
 							if (!index.List[j].Sign.Equals(crc))
 								{
 								//CrcError
-								err = AppParam.AppError.CrcError;
+								err = LibParam.AppError.CrcError;
 								}
 							}
-						if (err == AppParam.AppError.NoError)
+						if (err == LibParam.AppError.NoError)
 							{
 							if (f is UserProfileFile)
 								{
 								UserProfileFile appProflleFile;
 								err = XmlUtil.Load(out appProflleFile, d[k].Open());
-								if (err == AppParam.AppError.NoError)
+								if (err == LibParam.AppError.NoError)
 									{
 									fileList[tag] = appProflleFile;
 									}
@@ -343,7 +343,7 @@ namespace GalvaVo
 								{
 								UserMProfileFile appProflleFile;
 								err = XmlUtil.Load(out appProflleFile, d[k].Open());
-								if (err == AppParam.AppError.NoError)
+								if (err == LibParam.AppError.NoError)
 									{
 									fileList[tag] = appProflleFile;
 									}
@@ -352,7 +352,7 @@ namespace GalvaVo
 								{
 								KeyboardProfile profile;
 								err = XmlUtil.Load(out profile, d[k].Open());
-								if (err == AppParam.AppError.NoError)
+								if (err == LibParam.AppError.NoError)
 									{
 									fileList[tag] = profile;
 									}
@@ -361,7 +361,7 @@ namespace GalvaVo
 								{
 								MouseProfile profile;
 								err = XmlUtil.Load(out profile, d[k].Open());
-								if (err == AppParam.AppError.NoError)
+								if (err == LibParam.AppError.NoError)
 									{
 									fileList[tag] = profile;
 									}
@@ -370,7 +370,7 @@ namespace GalvaVo
 								{
 								DefaultProfile profile;
 								err = XmlUtil.Load(out profile, d[k].Open());
-								if (err == AppParam.AppError.NoError)
+								if (err == LibParam.AppError.NoError)
 									{
 									fileList[tag] = profile;
 									}
@@ -379,7 +379,7 @@ namespace GalvaVo
 								{
 								ApplicationProfile profile;
 								err = XmlUtil.Load(out profile, d[k].Open());
-								if (err == AppParam.AppError.NoError)
+								if (err == LibParam.AppError.NoError)
 									{
 									fileList[tag] = profile;
 									}
@@ -402,7 +402,7 @@ namespace GalvaVo
 								}
 							else
 								{
-								err = AppParam.AppError.BadParam;
+								err = LibParam.AppError.BadParam;
 								}
 							}
 						}
@@ -410,28 +410,28 @@ namespace GalvaVo
 				}
 			catch
 				{
-				err = AppParam.AppError.FileRead;
+				err = LibParam.AppError.FileRead;
 				}
 			return err;
 			}
 
         //Updating index files
-		public static AppParam.AppError UpdateCRC(string filePath)
+		public static LibParam.AppError UpdateCRC(string filePath)
 			{
-			AppParam.AppError err = AppParam.AppError.NoError;
+			LibParam.AppError err = LibParam.AppError.NoError;
 			FileIndex index = new FileIndex();
 			//File existence determining
 			if (!File.Exists(filePath))
 				{
 				//BadParam
-				err = AppParam.AppError.BadParam;
+				err = LibParam.AppError.BadParam;
 				}
 
-			if (err == AppParam.AppError.NoError)
+			if (err == LibParam.AppError.NoError)
 				{
 				ZipArchiveEntry entry;
 
-				string tempPath = AppUtil.GetTempFilePath(AppUtil.GetDirectoryName(filePath));
+				string tempPath = LibUtil.GetTempFilePath(LibUtil.GetDirectoryName(filePath));
 				//Copy of zip file
 				try {
 					File.Copy(filePath, tempPath);
@@ -456,7 +456,7 @@ namespace GalvaVo
 							Stream s = d[k].Open();
 							MemoryStream memoryStream = new MemoryStream();
 							s.CopyTo( memoryStream );
-							string crc = string.Format("{0:X4}", AppUtil.calc_crc(memoryStream));
+							string crc = string.Format("{0:X4}", LibUtil.calc_crc(memoryStream));
 							memoryStream.Close();
 							s.Close();
 							//Update index name
@@ -465,11 +465,11 @@ namespace GalvaVo
 							index.List[k].Sign = crc;
 							}
 						//Publication of index files
-						if (err == AppParam.AppError.NoError)
+						if (err == LibParam.AppError.NoError)
 							{
 							MemoryStream memoryStream = new MemoryStream();
 							err = XmlUtil.Save(index, memoryStream);
-							if (err == AppParam.AppError.NoError)
+							if (err == LibParam.AppError.NoError)
 								{
 								ZipArchiveEntry d_entry = za.CreateEntry("index.xml");
 								using ( Stream destination = d_entry.Open() )
@@ -482,24 +482,24 @@ namespace GalvaVo
 					}
 				catch	(System.SystemException)
 					{
-					err = AppParam.AppError.FileWrite;
+					err = LibParam.AppError.FileWrite;
 					}
 
 				//Copy new policy
-				if (err == AppParam.AppError.NoError)
+				if (err == LibParam.AppError.NoError)
 					{
 					try {
-						AppUtil.FileDelete(filePath);
+						LibUtil.FileDelete(filePath);
 						File.Move(tempPath, filePath);
 						}
 					catch	(System.SystemException)
 						{
-						err = AppParam.AppError.FileWrite;
+						err = LibParam.AppError.FileWrite;
 						}
 					}
 				else
 					{
-					AppUtil.FileDelete(tempPath);
+					LibUtil.FileDelete(tempPath);
 					}
 				}
 			return err;
@@ -517,7 +517,7 @@ namespace GalvaVo
 					FileIndex index = new FileIndex();
 					for (int i = 0; i < d.Count; i++)
 						{
-						if ( AppUtil.ContainsI(d[i].Name, name) )
+						if ( LibUtil.ContainsI(d[i].Name, name) )
 							{
 							OK = true;
 							break;

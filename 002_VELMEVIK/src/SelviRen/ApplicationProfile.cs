@@ -9,7 +9,6 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Media;
 using VELMEVIK;
-using RFDevice;
 
 namespace SelviRen
 {

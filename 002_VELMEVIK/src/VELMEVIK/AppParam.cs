@@ -1,7 +1,5 @@
 using SelviRen;
-using SelviRen.Keyboard;
-using SelviRen.Mouse;
-using SelviRen.Win32Api;
+using static SelviRen.Win32Api;
 using System;
 using System.Collections.Generic;
 using System.Linq;

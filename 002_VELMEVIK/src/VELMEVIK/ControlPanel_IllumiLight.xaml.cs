@@ -12,7 +12,7 @@ using System.Windows.Markup;
 using System.Windows.Media.Animation;
 
 using SelviRen;
-using SelviRen.LibParam;
+using static SelviRen.LibParam;
 
 using W3h = System.Windows.Input.Keyboard;
 using Res = VELMEVIK.Properties.Resources;

@@ -10,7 +10,6 @@ using System.Windows.Media.Imaging;
 using SelviRen;
 using VELMEVIK.Properties;
 using System.Windows.Shell;
-using Microsoft.WindowsAPICodePack.Taskbar;
 using System.Windows.Media.Animation;
 
 namespace VELMEVIK {

@@ -1,6 +1,6 @@
 using Microsoft.Win32;
 using SelviRen;
-using SelviRen.LibParam;
+using static SelviRen.LibParam;
 using System;
 using System.CodeDom.Compiler;
 using System.Collections.ObjectModel;

@@ -1,4 +1,3 @@
-using VELMEVIK.Lib;
 
 namespace VELMEVIK
 {

@@ -6,7 +6,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using SelviRen;
-using SelviRen.LibParam;
+using static SelviRen.LibParam;
 
 namespace VELMEVIK
 {

@@ -5,7 +5,7 @@ using SelviRen;
 using static SelviRen.KeyboardEntryR3;
 using System.Windows.Media;
 using static VELMEVIK.AppParam;
-using static VELMEVIK.Keymap;
+using static VELMEVIK.KeyMap;
 using System.Windows.Input;
 using System.Windows.Documents;
 

@@ -7,7 +7,7 @@ using System.Windows.Media.Imaging;
 using System.Windows.Controls;
 
 using SelviRen;
-using SelviRen.LibParam;
+using static SelviRen.LibParam;
 
 namespace VELMEVIK
 {
