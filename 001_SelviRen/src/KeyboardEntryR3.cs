@@ -1280,7 +1280,7 @@ namespace SelviRen
             else
             {
                 EditMemoryMapRAM[block * R3_MEM_BLOCK_LEGTH + index * 2 + 0] = valueH;
-                EditMemoryMapRAM[block * R3_MEM_BLOCK_LEGTH + index * 2 + 2] = valueL;
+                EditMemoryMapRAM[block * R3_MEM_BLOCK_LEGTH + index * 2 + 1] = valueL;
             }
 
             return result;
@@ -1816,7 +1816,7 @@ namespace SelviRen
             LibParam.AppError result = CMD_ReadRAM(R3_RAM_BLOCK_SUPPORTED_FUNC_INFO, out readReport);
             if (result == LibParam.AppError.NoError)
             {
-                Array.Copy(readReport, 0, DefalutMemoryMapRAM, R3_RAM_BLOCK_SLOT_PAIRING * R3_MEM_BLOCK_LEGTH, readReport.Length);
+                Array.Copy(readReport, 0, DefalutMemoryMapRAM, R3_RAM_BLOCK_SUPPORTED_FUNC_INFO * R3_MEM_BLOCK_LEGTH, readReport.Length);
                 Array.Copy(readReport, 0, functionInfo, 0, Math.Min(readReport.Length, functionInfo.Length));
             }
             return result;
@@ -1897,7 +1897,7 @@ namespace SelviRen
 
             if (keyboardSupport_3rdGenAPC)
             {
-                if (LibParam.ApcLevel.User01 <= apcLevel && apcLevel <= LibParam.ApcLevel.Custom3)
+                if (LibParam.ApcLevel.User01 <= apcLevel && apcLevel <= LibParam.ApcLevel.User16)
                 {
                     keyboardAPC = ((int)apcLevel - (int)LibParam.ApcLevel.User01);
                 }
@@ -1908,7 +1908,7 @@ namespace SelviRen
                 {
                     keyboardAPC = ((int)apcLevel - (int)LibParam.ApcLevel.Level1);
                 }
-                else if (LibParam.ApcLevel.User01 <= apcLevel && apcLevel <= LibParam.ApcLevel.Custom3)
+                else if (LibParam.ApcLevel.User01 <= apcLevel && apcLevel <= LibParam.ApcLevel.User16)
                 {
                     keyboardAPC = ((int)apcLevel - (int)LibParam.ApcLevel.User01 + 6);
 
@@ -2309,7 +2309,7 @@ namespace SelviRen
         {
 			int result = 0;
 			int BitMapOffset = keyButton / 8;
-			dynamicSwitch = RefMemoryMapByte(R3_MemorySurface.ROM, R3_ROM_BLOCK_DYNAMIC_APC_1, BitMapOffset) != 0;
+			dynamicSwitch = (RefMemoryMapByte(R3_MemorySurface.ROM, R3_ROM_BLOCK_DYNAMIC_APC_1, BitMapOffset) & (1 << (keyButton % 8))) != 0;
 			return (LibParam.AppError)result;
 		}
 
@@ -2318,9 +2318,7 @@ namespace SelviRen
             LibParam.AppError result = LibParam.AppError.NoError;
 
 			int BitMapOffset = keyButton / 8;
-			// This bit mask is most-significant-bit first for keyButton % 8, unlike the per-key
-			// loops above, which use 1 << (index % 8).
-			byte Bitmap = (byte)(0x80 >> (keyButton % 8));
+			byte Bitmap = (byte)(1 << (keyButton % 8));
 			if (dynamicSwitch) EditMemoryMapROM[R3_ROM_BLOCK_DYNAMIC_APC_1 * 32 + BitMapOffset] |= Bitmap;
 			else EditMemoryMapROM[R3_ROM_BLOCK_DYNAMIC_APC_1 * 32 + BitMapOffset] &= (byte)~Bitmap;
 
@@ -2336,7 +2334,7 @@ namespace SelviRen
         {
 			int result = 0;
 			int BitMapOffset = keyButton / 8;
-			dynamicSwitch = RefMemoryMapByte(R3_MemorySurface.ROM, R3_ROM_BLOCK_DYNAMIC_APC_2, BitMapOffset) != 0;
+			dynamicSwitch = (RefMemoryMapByte(R3_MemorySurface.ROM, R3_ROM_BLOCK_DYNAMIC_APC_2, BitMapOffset) & (1 << (keyButton % 8))) != 0;
 			return (LibParam.AppError)result;
 		}
 
@@ -2345,7 +2343,7 @@ namespace SelviRen
             LibParam.AppError result = LibParam.AppError.NoError;
 
 			int BitMapOffset = keyButton / 8;
-			byte Bitmap = (byte)(0x80 >> (keyButton % 8));
+			byte Bitmap = (byte)(1 << (keyButton % 8));
 			if (dynamicSwitch) EditMemoryMapROM[R3_ROM_BLOCK_DYNAMIC_APC_2 * 32 + BitMapOffset] |= Bitmap;
 			else EditMemoryMapROM[R3_ROM_BLOCK_DYNAMIC_APC_2 * 32 + BitMapOffset] &= (byte)~Bitmap;
 
@@ -3037,7 +3035,7 @@ namespace SelviRen
         {
             LibParam.AppError result = LibParam.AppError.NoError;
 
-            if (keyboardSupport_ShortcutKey)
+            if (keyboardSupport_ProximitySensor)
             {
             }
             else

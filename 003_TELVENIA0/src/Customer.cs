@@ -106,13 +106,13 @@ namespace VELMEVIK
             GradPoint0 = new Point(0.6, 0.5);
             GradPoint1 = new Point(1.0, 0.5);
             // The label text is white on the Black theme and near-black RGB(20,20,20) otherwise.
-            DeviceLabelColor = new SolidColorBrush((AppParam.AppTheme == LibParam.AppTheme.Black) ? Colors.White : Color.FromRgb(20, 20, 20));
-            FirmwareLabelColor = new SolidColorBrush((AppParam.AppTheme == LibParam.AppTheme.Black) ? Colors.White : Color.FromRgb(20, 20, 20));
+            DeviceLabelColor = new SolidColorBrush((AppParam.AppTheme == LibParam.AppTheme.Dark) ? Colors.White : Color.FromRgb(20, 20, 20));
+            FirmwareLabelColor = new SolidColorBrush((AppParam.AppTheme == LibParam.AppTheme.Dark) ? Colors.White : Color.FromRgb(20, 20, 20));
 
             // Both stops are assigned the same colour, so the background starts out flat. A
             // gradient appears only if a caller later sets different values.
-            GradColorNormal0 = GradColorNormal1 = (AppParam.AppTheme == LibParam.AppTheme.Black) ? Color.FromRgb(60, 60, 60) : Color.FromRgb(240, 240, 240);
-            GradColorSelect0 = GradColorSelect1 = (AppParam.AppTheme == LibParam.AppTheme.Black) ? Color.FromRgb(76, 76, 76) : Color.FromRgb(249, 249, 249);
+            GradColorNormal0 = GradColorNormal1 = (AppParam.AppTheme == LibParam.AppTheme.Dark) ? Color.FromRgb(60, 60, 60) : Color.FromRgb(240, 240, 240);
+            GradColorSelect0 = GradColorSelect1 = (AppParam.AppTheme == LibParam.AppTheme.Dark) ? Color.FromRgb(76, 76, 76) : Color.FromRgb(249, 249, 249);
 
             string imagePath = AppParam.AppTheme.ToString() + "/connect@2x.png";
             ImageArrow = new BitmapImage(new Uri("pack://application:,,,/OBRARIX CONNECT;component/Resource/" + imagePath, UriKind.RelativeOrAbsolute));

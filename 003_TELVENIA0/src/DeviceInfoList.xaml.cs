@@ -57,7 +57,7 @@ namespace VELMEVIK
 					bool isBtDeviceConnect = SelviRen.KeyboardEnumurator.isBleConnect(searchList[i].DevicePath);
 					// Collaboration models that isGundom matches always use the DARK interface
 					// icons, whatever the app theme is.
-					string imagePath = (isGundom(searchList[i].CollaboModel) ? SelviRen.LibParam.AppTheme.DARK.ToString() : AppParam.AppTheme.ToString()) + (isBtDeviceConnect ? "/icon-if-bt.png" : "/icon-if-usb.png");
+					string imagePath = (isGundom(searchList[i].CollaboModel) ? SelviRen.LibParam.AppTheme.Dark.ToString() : AppParam.AppTheme.ToString()) + (isBtDeviceConnect ? "/icon-if-bt.png" : "/icon-if-usb.png");
 
 					BitmapImage imageIF = imagePath == null ? null : new BitmapImage(new Uri("pack://application:,,,/OBRARIX CONNECT;component/Resource/" + imagePath, UriKind.Absolute));
 
@@ -108,7 +108,7 @@ namespace VELMEVIK
 
 								c.GradColorNormal1 = System.Windows.Media.Colors.White;
 
-								c.GradColorSelect1 = (AppParam.AppTheme == SelviRen.LibParam.AppTheme.DARK) ?
+								c.GradColorSelect1 = (AppParam.AppTheme == SelviRen.LibParam.AppTheme.Dark) ?
 									System.Windows.Media.Color.FromRgb(0xE8, 0xE8, 0xE8) :
 									System.Windows.Media.Color.FromRgb(0xF9, 0xF9, 0xF9);
 
@@ -132,8 +132,8 @@ namespace VELMEVIK
 
 								if (searchList[i].CollaboModel == SelviRen.KeyboardEntryR3.ColorsRF.HYBRID_RGB_X1PCNT)
 								{
-									c.GradPoint0 = new Point(((AppParam.AppTheme == SelviRen.LibParam.AppTheme.DARK) ? 0.55 : 0.68), 0.5);
-									c.GradPoint1 = new Point(((AppParam.AppTheme == SelviRen.LibParam.AppTheme.DARK) ? 0.98 : 1.00), 0.5);
+									c.GradPoint0 = new Point(((AppParam.AppTheme == SelviRen.LibParam.AppTheme.Dark) ? 0.55 : 0.68), 0.5);
+									c.GradPoint1 = new Point(((AppParam.AppTheme == SelviRen.LibParam.AppTheme.Dark) ? 0.98 : 1.00), 0.5);
 
 									c.GradColorNormal1 = System.Windows.Media.Color.FromRgb(0x38, 0x3C, 0x57);
 
@@ -141,7 +141,7 @@ namespace VELMEVIK
 									// the light theme this is 0x38+0x10=0x48, 0x3C+0x10=0x4C,
 									// 0x57+0x10=0x67. All results stay below 0xFF, so
 									// Convert.ToByte does not throw.
-									int addColor = (AppParam.AppTheme == SelviRen.LibParam.AppTheme.DARK) ? 0x08 : 0x10;
+									int addColor = (AppParam.AppTheme == SelviRen.LibParam.AppTheme.Dark) ? 0x08 : 0x10;
 
 									c.GradColorSelect1 = System.Windows.Media.Color.FromRgb(
 										System.Convert.ToByte(0x38 + addColor),
@@ -436,7 +436,7 @@ namespace VELMEVIK
 
 				// The checks run in order and short-circuit. ConnectDevice is only called after
 				// the R3 application check passes.
-				if (w != null && w.Check_R3AppExist(w) == true && w.ConnectDevice(c.ModelNumber, c.ConnectUSBPath) == SelviRen.LibParam.AppError.RESULT_SUCCESS)
+				if (w != null && w.Check_R3AppExist(w) == true && w.ConnectDevice(c.ModelNumber, c.ConnectUSBPath) == SelviRen.LibParam.AppError.NoError)
 				{
 					SelviRen.KeyboardEntryR3 device = AppParam.Device as SelviRen.KeyboardEntryR3;
 

@@ -23,6 +23,11 @@ namespace VELMEVIK
         /// </summary>
         public ResultType resultType = ResultType.Ok;
 
+        /// <summary>
+        /// Set this before the window loads to show chkAgain ("don't show again").
+        /// </summary>
+        public bool askDispAgein = false;
+
         public DialogMessageBox()
         {
             InitializeComponent();
@@ -63,13 +68,15 @@ namespace VELMEVIK
             // still true or false.
             if ((resultType == ResultType.Yes) || (resultType == ResultType.YesNo))
             {
-                button_ok.Content = Properties.Resources.Yes;
+                button_ok.Content = Properties.Resources.MsgYes;
             }
 
             if (resultType == ResultType.YesNo)
             {
-                button_cancel.Content = Properties.Resources.No;
+                button_cancel.Content = Properties.Resources.MsgNo;
             }
+
+            chkAgain.Visibility = askDispAgein ? System.Windows.Visibility.Visible : System.Windows.Visibility.Collapsed;
 
             if (resultType == ResultType.About)
             {

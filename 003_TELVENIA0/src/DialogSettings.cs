@@ -64,7 +64,7 @@ namespace VELMEVIK
             // Keyboard Language
             SelviRen.LibParam.AppLanguage keyboardLayout = LibUtil.getKeyboardLayout();
             // Only Japanese is named as such; every other detected layout is shown as English.
-            currentInputLanguage.Content = (keyboardLayout == LibParam.AppLanguage.Japanese) ?
+            currentInputLanguage.Content = (keyboardLayout == LibParam.AppLanguage.JAPANESE) ?
                 VELMEVIK.Properties.Resources.ConnectSettingInterfaceLunguageJapanese : VELMEVIK.Properties.Resources.ConnectSettingInterfaceLunguageEnglish;
         }
 
@@ -73,10 +73,10 @@ namespace VELMEVIK
         {
             // The indexes follow the item order in the XAML (theme: 0 White, 1 Black). Reordering
             // the items there breaks this mapping and the one in the OK handler.
-            comboBoxTheme.SelectedIndex = (_Theme == LibParam.AppTheme.Black) ? 1 : 0;
+            comboBoxTheme.SelectedIndex = (_Theme == LibParam.AppTheme.Dark) ? 1 : 0;
             // Language order is 0 Japanese, 1 English, the reverse of the theme's
             // 0-means-first-enum pattern.
-            comboBoxLanguage.SelectedIndex = (_AppLanguage == LibParam.AppLanguage.Japanese) ? 0 : 1;
+            comboBoxLanguage.SelectedIndex = (_AppLanguage == LibParam.AppLanguage.JAPANESE) ? 0 : 1;
             checkAutoStart.IsChecked = _AutoStart;
         }
 
@@ -166,13 +166,13 @@ namespace VELMEVIK
             // テーマ設定
             if (comboBoxTheme.SelectedIndex != -1)
             {
-                _Theme = (comboBoxTheme.SelectedIndex == 0) ? LibParam.AppTheme.White : LibParam.AppTheme.Black;
+                _Theme = (comboBoxTheme.SelectedIndex == 0) ? LibParam.AppTheme.Light : LibParam.AppTheme.Dark;
             }
 
             // 言語設定
             if (comboBoxLanguage.SelectedIndex != -1)
             {
-                _AppLanguage = (comboBoxLanguage.SelectedIndex == 0) ? LibParam.AppLanguage.Japanese : LibParam.AppLanguage.English;
+                _AppLanguage = (comboBoxLanguage.SelectedIndex == 0) ? LibParam.AppLanguage.JAPANESE : LibParam.AppLanguage.ENGLISH;
             }
 
             // 自動起動
@@ -208,14 +208,14 @@ namespace VELMEVIK
             this.grid_dialog_mask.Visibility = Visibility.Visible;
             // The 1.0, 1.0 arguments presumably set a square crop, but their meaning is defined in
             // DialogImageSelect.
-            DialogImageSelect userImage = new DialogImageSelect(1.0, 1.0);
+            DialogImageSelect userImage = new DialogImageSelect(1.0, 1.0, false);
             if (userImage.SelectImage(
                 this,
                 AppParam.AppUserImagePath,
                 AppParam.AppUserImageRect,
                 isExistImage,
                 AppParam.AppUserImageBlur)
-                == LibParam.AppError.E_NOERROR)
+                == LibParam.AppError.NoError)
             {
                 LibUtil.DialogLocate(this, userImage);
                 bool? result = userImage.ShowDialog();
@@ -235,11 +235,11 @@ namespace VELMEVIK
                         AppParam.AppUserImageRect = userImage.GetImageCrop();
 
                         // 画像ファイルの保存
-                        if(userImage.SaveClipImage(saveFilename) == LibParam.AppError.E_NOERROR)
+                        if(userImage.SaveClipImage(saveFilename) == LibParam.AppError.NoError)
                         {
                             // ファイル存在チェック
                             BitmapImage loadImage = null;
-                            if (LibUtil.LoadImageFile(saveFilename, ref loadImage) == LibParam.AppError.E_NOERROR)
+                            if (LibUtil.LoadImageFile(saveFilename, out loadImage) == LibParam.AppError.NoError)
                             {
                                 this.userIconPath.Text = AppParam.AppUserImagePath;
                             }
@@ -257,7 +257,7 @@ namespace VELMEVIK
                             AppParam.AppUserImageRect = new Rect();
                         }
                     }
-                    ((MainWindow)System.Windows.Application.Current.MainWindow).ApplyUserIcon();
+                    ((MainWindow)System.Windows.Application.Current.MainWindow).Update_UserInfo();
                 }
             }
             else

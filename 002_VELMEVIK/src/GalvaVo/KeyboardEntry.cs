@@ -514,7 +514,7 @@ namespace SelviRen
 				// tables do not cover keep neutral values.
 				for (int j = 0; j < KeytopList.Count(); j++)
 				{
-					KeytopList[j].ApcLevel = LibParam.ApcLevel.None;
+					KeytopList[j].ApcLevel[0] = LibParam.ApcLevel.None;
 					KeytopList[j].Lock = LibParam.KeytopLock.Unlock;
 					for (int k = 0; k < KeytopList[j].UserColor.Count(); k++)
 					{
@@ -562,7 +562,7 @@ namespace SelviRen
 								// the reset value.
 								if (KeytopList[j].Code < 128)
 								{
-									KeytopList[j].ApcLevel = tmpColor[KeytopList[j].Code];
+									KeytopList[j].ApcLevel[0] = tmpColor[KeytopList[j].Code];
 								}
 							}
 						}

@@ -24,7 +24,16 @@ namespace SelviRen
             Select = false;
             Press = false;
             Color = Colors.Transparent;
-            ApcLevel = LibParam.ApcLevel.None;
+            // One APC level, mash-assist flag, hold-swap flag and key-code pair (normal, Fn) per
+            // plane; R3 keyboards have up to four planes.
+            ApcLevel = LibUtil.Alloc<LibParam.ApcLevel>(4, LibParam.ApcLevel.None);
+            MashAssist = new bool[4];
+            HoldSwap = new bool[4];
+            Keycode = new int[4][];
+            for (int i = 0; i < Keycode.Length; i++)
+            {
+                Keycode[i] = new int[2];
+            }
             Lock = LibParam.KeytopLock.Unlock;
             // Three user colour slots, each starting as transparent black (alpha 0), which a saved
             // profile stores as an empty string.
@@ -56,7 +65,13 @@ namespace SelviRen
         public Rect[] Keytop;
         public Rect[] Frame;
         public Rect LedFrame;
-        public LibParam.ApcLevel ApcLevel;
+        public LibParam.ApcLevel[] ApcLevel;
+        public bool[] MashAssist;
+        public bool[] HoldSwap;
+        public int[][] Keycode;
+        public R3_KeyButtonEffect KeyEffect;
+        public R3_KeyButtonEffect KeyEffectAction;
+        public Color KeyEffectColor;
         public LibParam.KeytopLock Lock;
         public Color[] UserColor;
         public bool Select;

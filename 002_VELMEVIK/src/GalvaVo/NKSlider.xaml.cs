@@ -5,11 +5,14 @@ using System.Windows.Controls.Primitives;
 
 namespace VELMEVIK
 {
+    public delegate void ThumbDragCompletedHandler(NKSlider sender, DragCompletedEventArgs e);
+    public delegate void ThumbDragStartedHandler(NKSlider sender, DragStartedEventArgs e);
+
     /// <summary>
     /// A slider using the app font that ignores key presses, reports drags through optional
     /// handlers and marks when a drag is under way.
     /// </summary>
-    class NKSlider : Slider
+    public class NKSlider : Slider
     {
         public ThumbDragCompletedHandler thumbDragCompleted = null;
         public ThumbDragStartedHandler thumbDragstarted = null;

@@ -1195,8 +1195,8 @@ namespace SelviRen
                 for (int i = 0; i < 128; i++)
                 {
                     Byte sr = rdata[(i / 58)][RDO_DAT + i % 58];
-                    TempKeytopLock[i] = (sr == 0x00) ? LibParam.KeytopLock.UnLock :
-                        (sr == 0x01) ? LibParam.KeytopLock.Lock : LibParam.KeytopLock.UnLock;
+                    TempKeytopLock[i] = (sr == 0x00) ? LibParam.KeytopLock.Unlock :
+                        (sr == 0x01) ? LibParam.KeytopLock.Lock : LibParam.KeytopLock.Unlock;
                 }
             }
 
@@ -1245,8 +1245,8 @@ namespace SelviRen
                         Byte send_level = 0;
 
                         int clnum = step * 59 + cnt;
-                        // A value other than UnLock or Lock is sent as 0 (unlocked).
-                        send_level = KeytopLockList[clnum] == LibParam.KeytopLock.UnLock ? (Byte)0 :  
+                        // A value other than Unlock or Lock is sent as 0 (unlocked).
+                        send_level = KeytopLockList[clnum] == LibParam.KeytopLock.Unlock ? (Byte)0 :  
                             KeytopLockList[clnum] == LibParam.KeytopLock.Lock ? (Byte)1 : (Byte)0;
 
                         sdata[SDO_DAT_1 + cnt] = send_level;

@@ -4,6 +4,8 @@ using System.IO;
 using System.Xml.Serialization;
 
 using System.Windows;
+using SelviRen;
+using VELMEVIK;
 
 namespace GalvaVo
 {
@@ -17,9 +19,9 @@ namespace GalvaVo
         /// Any exception, including index errors from mismatched mouse lists, is turned into
         /// FileWrite instead of propagating.
         /// </summary>
-        public static AppParam.AppError Write(string filePath, string keyboardType, MouseEntry mouse, string fileComment)
+        public static LibParam.AppError Write(string filePath, string keyboardType, MouseEntry mouse, string fileComment)
         {
-            AppParam.AppError err = AppParam.AppError.NoError;
+            LibParam.AppError err = LibParam.AppError.NoError;
 
             try
             {
@@ -41,7 +43,7 @@ namespace GalvaVo
 
                     f.buttonList[i].Name = mouse.ButtonList[i].Name;
                     f.buttonList[i].Code = mouse.ButtonList[i].Code;
-                    f.buttonList[i].Data = (AppParam.ButtonAssignCode)mouse.ButtonSettingList[i];
+                    f.buttonList[i].Data = (LibParam.ButtonAssignCode)mouse.ButtonSettingList[i];
                 }
 
                 f.IndicatorEnable = mouse.IndicatorEnable;
@@ -55,7 +57,7 @@ namespace GalvaVo
                 for (int i = 0; i < mouse.dpiSettingEnable.Count(); i++)
                 {
                     f.dpiSettings[i] = new UserMProfileFile.DpiSetting();
-                    f.dpiSettings[i].Setting = (AppParam.DpiSettingNo)i;
+                    f.dpiSettings[i].Setting = (LibParam.DpiSettingNo)i;
                     f.dpiSettings[i].Enable = mouse.dpiSettingEnable[i];
                     f.dpiSettings[i].Value = mouse.dpiSettingValue[i];
                 }
@@ -80,11 +82,11 @@ namespace GalvaVo
 
                 // Entry name embeds the device type, e.g. "profile.M1.xml", so Read and Contains
                 // must be given the same type string.
-                err = AppUtil.SaveProfile<UserMProfileFile>(filePath,ref f, internalFileName);
+                err = LibUtil.SaveProfile<UserMProfileFile>(filePath,ref f, internalFileName);
             }
             catch
             {
-                err = AppParam.AppError.FileWrite;
+                err = LibParam.AppError.FileWrite;
             }
 
             return err;
@@ -95,16 +97,16 @@ namespace GalvaVo
         /// profile is only usable when NoError is returned; the comment is unescaped only on
         /// success.
         /// </summary>
-        public static AppParam.AppError Read(string filePath, string mouseType, out UserMProfileFile profile)
+        public static LibParam.AppError Read(string filePath, string mouseType, out UserMProfileFile profile)
         {
-            AppParam.AppError err = AppParam.AppError.NoError;
+            LibParam.AppError err = LibParam.AppError.NoError;
 
 
             //Local file を読み込む
             String internalFileName;
             internalFileName = "profile." + mouseType + ".xml";
-            err = AppUtil.LoadProfile<UserMProfileFile>(filePath, out profile, internalFileName);
-            if (err == AppParam.AppError.NoError)
+            err = LibUtil.LoadProfile<UserMProfileFile>(filePath, out profile, internalFileName);
+            if (err == LibParam.AppError.NoError)
             {
                 Verify(ref profile);
 				profile.Comment = System.Uri.UnescapeDataString(profile.Comment);
@@ -129,9 +131,9 @@ namespace GalvaVo
             return contains;
         }
 
-        public static AppParam.AppError Verify(ref UserMProfileFile profile)
+        public static LibParam.AppError Verify(ref UserMProfileFile profile)
         {
-            AppParam.AppError err = AppParam.AppError.NoError;
+            LibParam.AppError err = LibParam.AppError.NoError;
 
 
 
@@ -196,10 +198,10 @@ namespace GalvaVo
         /// Only groups flagged true in enableFunction are applied; a missing key counts as
         /// disabled. The first device error stops all later groups.
         /// </summary>
-        public static AppParam.AppError Apply(ref MouseEntry mouse, UserMProfileFile profile,
-                                              System.Collections.Generic.Dictionary<AppParam.MProfileEntry, bool> enableFunction)
+        public static LibParam.AppError Apply(ref MouseEntry mouse, UserMProfileFile profile,
+                                              System.Collections.Generic.Dictionary<LibParam.MProfileEntry, bool> enableFunction)
         {
-            var err = AppParam.AppError.NoError;
+            var err = LibParam.AppError.NoError;
             MainWindow win = ((MainWindow)App.Current.MainWindow);
             int pos;
 
@@ -212,10 +214,10 @@ namespace GalvaVo
             }
 
 
-            if (err == AppParam.AppError.NoError)
+            if (err == LibParam.AppError.NoError)
             {
-                if (enableFunction.ContainsKey(AppParam.MProfileEntry.Button)
-                    && enableFunction[AppParam.MProfileEntry.Button])
+                if (enableFunction.ContainsKey(LibParam.MProfileEntry.Button)
+                    && enableFunction[LibParam.MProfileEntry.Button])
                 {
                     for (int i = 0; i < profile.buttonList.Count(); i++)
                     {
@@ -231,14 +233,14 @@ namespace GalvaVo
                     for (int i = 0; i < profile.buttonList.Count(); i++)
                     {
                         // Onボタンについてはここでは定義を送らない
-                        if (profile.buttonList[i].Code == AppParam.ButtonNo.Button1)
+                        if (profile.buttonList[i].Code == LibParam.ButtonNo.Button1)
                         {
-                            if (err == AppParam.AppError.NoError)
+                            if (err == LibParam.AppError.NoError)
                             {
                                 // Button1 is sent as a 0 or 1 switch: 0 only when assigned to left
                                 // click, 1 for anything else.
-                                err = mouse.CMD_SetBtn12Setting(profile.buttonList[i].Data == AppParam.ButtonAssignCode.Func_LClick ? 0 : 1);
-                                if (err == AppParam.AppError.NoError)
+                                err = mouse.CMD_SetBtn12Setting(profile.buttonList[i].Data == LibParam.ButtonAssignCode.Func_LClick ? 0 : 1);
+                                if (err == LibParam.AppError.NoError)
                                 {
                                     AppParam.Device.HidWait();
                                 }
@@ -260,19 +262,19 @@ namespace GalvaVo
                             {
                                 if (!mouse.IsSupportedCustomKeySetting)
                                 {
-                                    if (profile.buttonList[i].Code == AppParam.ButtonNo.Button3)
+                                    if (profile.buttonList[i].Code == LibParam.ButtonNo.Button3)
                                     {
                                         sendData = 3;
                                     }
-                                    else if (profile.buttonList[i].Code == AppParam.ButtonNo.Button4)
+                                    else if (profile.buttonList[i].Code == LibParam.ButtonNo.Button4)
                                     {
                                         sendData = 4;
                                     }
-                                    else if (profile.buttonList[i].Code == AppParam.ButtonNo.Button5)
+                                    else if (profile.buttonList[i].Code == LibParam.ButtonNo.Button5)
                                     {
                                         sendData = 5;
                                     }
-                                    else if (profile.buttonList[i].Code == AppParam.ButtonNo.Button6)
+                                    else if (profile.buttonList[i].Code == LibParam.ButtonNo.Button6)
                                     {
                                         sendData = 6;
                                     }
@@ -281,11 +283,11 @@ namespace GalvaVo
 
                             // After the first failing command, later buttons are skipped because
                             // err is no longer NoError.
-                            if (err == AppParam.AppError.NoError)
+                            if (err == LibParam.AppError.NoError)
                             {
                                 err = mouse.CMD_SetBtnFuncSetting((int)profile.buttonList[i].Code, sendData);
 
-                                if (err == AppParam.AppError.NoError)
+                                if (err == LibParam.AppError.NoError)
                                 {
                                     AppParam.Device.HidWait();
                                 }
@@ -312,10 +314,10 @@ namespace GalvaVo
                 }
             }
 
-            if (err == AppParam.AppError.NoError)
+            if (err == LibParam.AppError.NoError)
             {
-                if (enableFunction.ContainsKey(AppParam.MProfileEntry.LED)
-                    && enableFunction[AppParam.MProfileEntry.LED])
+                if (enableFunction.ContainsKey(LibParam.MProfileEntry.LED)
+                    && enableFunction[LibParam.MProfileEntry.LED])
                 {
 
                     mouse.IndicatorEnable = profile.IndicatorEnable;
@@ -324,7 +326,7 @@ namespace GalvaVo
                     mouse.Luminance = profile.Luminance;
 
                     err = mouse.CMD_SetLedSetting((int)profile.Color, (int)profile.Luminance, profile.IndicatorEnable, profile.LogoEnable);
-                    if (err == AppParam.AppError.NoError)
+                    if (err == LibParam.AppError.NoError)
                     {
                         AppParam.Device.HidWait();
                     }
@@ -335,11 +337,11 @@ namespace GalvaVo
                 }
             }
 
-            if (err == AppParam.AppError.NoError)
+            if (err == LibParam.AppError.NoError)
             {
                 // Sensor DPI
-                if (enableFunction.ContainsKey(AppParam.MProfileEntry.SensorDPI)
-                    && enableFunction[AppParam.MProfileEntry.SensorDPI])
+                if (enableFunction.ContainsKey(LibParam.MProfileEntry.SensorDPI)
+                    && enableFunction[LibParam.MProfileEntry.SensorDPI])
                 {
 
                     mouse.DpiSelected = profile.DpiSelected;
@@ -348,7 +350,7 @@ namespace GalvaVo
                     // a failure leaves earlier slots updated in memory.
                     for (int i = 0; i < profile.dpiSettings.Count(); i++)
                     {
-                        if (err == AppParam.AppError.NoError)
+                        if (err == LibParam.AppError.NoError)
                         {
                             mouse.dpiSettingEnable[i] = profile.dpiSettings[i].Enable;
                             mouse.dpiSettingValue[i] = profile.dpiSettings[i].Value;
@@ -356,7 +358,7 @@ namespace GalvaVo
                             err = mouse.CMD_SetSensorDpiSetting((int)profile.dpiSettings[i].Setting,
                                                                 profile.dpiSettings[i].Enable,
                                                                 profile.dpiSettings[i].Value);
-                            if (err == AppParam.AppError.NoError)
+                            if (err == LibParam.AppError.NoError)
                             {
                                 AppParam.Device.HidWait();
                             }
@@ -370,9 +372,9 @@ namespace GalvaVo
                     // Maps the selected slot to an array index 0 to 3; a value outside Setting1 to
                     // Setting4 gives -1 and reports a device error.
                     int currentDpiSetting = ((int)mouse.DpiSelected == 0) ? 0
-                        : (mouse.DpiSelected == AppParam.DpiSettingNo.Setting2) ? 1
-                        : (mouse.DpiSelected == AppParam.DpiSettingNo.Setting3) ? 2
-                        : (mouse.DpiSelected == AppParam.DpiSettingNo.Setting4) ? 3
+                        : (mouse.DpiSelected == LibParam.DpiSettingNo.Setting2) ? 1
+                        : (mouse.DpiSelected == LibParam.DpiSettingNo.Setting3) ? 2
+                        : (mouse.DpiSelected == LibParam.DpiSettingNo.Setting4) ? 3
                         : -1;
                     if (0 <= currentDpiSetting && 3 >= currentDpiSetting)
                     {
@@ -386,17 +388,17 @@ namespace GalvaVo
                         win.SetConnectedDeviceError();
                     }
                 }
-                if (err == AppParam.AppError.NoError)
+                if (err == LibParam.AppError.NoError)
                 {
                     // Sensor LoD
-                    if (enableFunction.ContainsKey(AppParam.MProfileEntry.SensorLoD)
-                        && enableFunction[AppParam.MProfileEntry.SensorLoD])
+                    if (enableFunction.ContainsKey(LibParam.MProfileEntry.SensorLoD)
+                        && enableFunction[LibParam.MProfileEntry.SensorLoD])
                     {
 
                         mouse.LiftOffDistance = profile.LiftOffDistance;
 
                         err = mouse.CMD_SetSensorLodSetting((int)profile.LiftOffDistance);
-                        if (err == AppParam.AppError.NoError)
+                        if (err == LibParam.AppError.NoError)
                         {
                             AppParam.Device.HidWait();
                         }

@@ -248,9 +248,9 @@ namespace GalvaVo
                         bool[] aUserColorFunctionEnable = new bool[(int)AppParam.UserColorCount];
                         for (int i = 0; i < (int)AppParam.UserColorCount; i++)
                         {
-                            AppParam.ProfileEntry entry = (i == 0) ? AppParam.ProfileEntry.LedUser1 :
-                                                          (i == 1) ? AppParam.ProfileEntry.LedUser2 :
-                                                          (i == 2) ? AppParam.ProfileEntry.LedUser3 :
+                            AppParam.ProfileEntry entry = (i == 0) ? AppParam.ProfileEntry.UserSetting1 :
+                                                          (i == 1) ? AppParam.ProfileEntry.UserSetting2 :
+                                                          (i == 2) ? AppParam.ProfileEntry.UserSetting3 :
                                                           0;
                             if (enableFunction.ContainsKey(entry))
                             {

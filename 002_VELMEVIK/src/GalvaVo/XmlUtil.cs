@@ -144,5 +144,26 @@ namespace SelviRen
 				}
             return err;
 			}
+
+		/// <summary>
+		/// Reads the stream as a T into ProfileObject, which keeps its value when the read fails.
+		/// Like Load, this closes the stream passed in.
+		/// </summary>
+		public static LibParam.AppError ReadXmlAs<T>(ref T ProfileObject, Stream memoryStream)
+			{
+			LibParam.AppError	err = LibParam.AppError.NoError;
+			try {
+				XmlSerializer xs = new XmlSerializer(typeof(T));
+				StreamReader sr = new StreamReader(memoryStream, new System.Text.UTF8Encoding(false));
+				ProfileObject = (T)xs.Deserialize(sr);
+				sr.Close();
+				}
+			catch (Exception exp)
+				{
+				err	= LibParam.AppError.Error;
+				Log.WriteLine(exp, "ReadXmlAs");
+				}
+			return err;
+			}
 		}
 	}

@@ -400,6 +400,15 @@ namespace SelviRen
 								image.EndInit();
 								fileList[tag] = image;
 								}
+							else if (f is IProfileBase)
+								{
+								IProfileBase profile = (IProfileBase)f;
+								err = profile.Read(ref profile, d[k].Open());
+								if (err == LibParam.AppError.NoError)
+									{
+									fileList[tag] = profile;
+									}
+								}
 							else
 								{
 								err = LibParam.AppError.BadParam;

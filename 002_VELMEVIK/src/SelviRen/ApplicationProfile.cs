@@ -30,7 +30,7 @@ namespace SelviRen
 
         public string SelectDevice { get; set; } = "";
 
-        public LibParam.DeviceType SelectDeviceType { get; set; } = LibParam.DeviceType.UNDEFINED;
+        public LibParam.DeviceType SelectDeviceType { get; set; } = LibParam.DeviceType.Unknown;
 
         public Win32Api.WINDOWPLACEMENT WindowPlacement;
         
@@ -89,7 +89,7 @@ namespace SelviRen
             // ProfileObject is replaced only on success; on error the caller keeps its original
             // object.
             LibParam.AppError e = XmlUtil.ReadXmlAs<ApplicationProfile>( ref profile, memoryStream );
-            if( e == LibParam.AppError.NONE )
+            if( e == LibParam.AppError.NoError )
             {
                 ProfileObject = profile;
             }
@@ -161,7 +161,7 @@ namespace SelviRen
             AppParam.UserName = AppParam.USER_NAME_DEFAULT;
             CommonProfile commonProfile;
             LibParam.AppError e = LibUtil.LoadProfile( LibUtil.PathAddBackslash( System.Environment.GetFolderPath( System.Environment.SpecialFolder.ApplicationData ) ) + AppParam.APP_WORK_PATH + AppParam.APP_COMMON_INI, out commonProfile );
-            if( e == LibParam.AppError.NONE )
+            if( e == LibParam.AppError.NoError )
             {
                 // 選択された言語とテーマ
                 AppParam.AppLanguage = commonProfile.Language;
@@ -222,7 +222,7 @@ namespace SelviRen
             // ファイル存在チェック
             ApplicationProfile profileObject = null;
             string sSettingsFilePath = sFolderPath + AppParam.APP_SETTINGS_INI;
-            if( LibUtil.LoadProfile( sSettingsFilePath, out profileObject ) == LibParam.AppError.NONE )
+            if( LibUtil.LoadProfile( sSettingsFilePath, out profileObject ) == LibParam.AppError.NoError )
             {
                 ApplicationProfile profile = profileObject;
 
@@ -319,7 +319,7 @@ namespace SelviRen
             {
                 // With no readable settings file, only the function tab gets a default; the other
                 // values stay as they were.
-                AppParam.FunctionTabSelect = LibParam.FunctionTab.NKDEV;
+                AppParam.FunctionTabSelect = LibParam.FunctionTab.FUNCTION_RGB;
             }
 
             if(AppParam.FirmwareFilePath == "")
@@ -365,7 +365,7 @@ namespace SelviRen
             // 共通設定ファイル読込
             CommonProfile commonProfile;
             LibParam.AppError e = LibUtil.LoadProfile( LibUtil.PathAddBackslash( System.Environment.GetFolderPath( System.Environment.SpecialFolder.ApplicationData ) ) + AppParam.APP_WORK_PATH + AppParam.APP_COMMON_INI, out commonProfile );
-            if(e == LibParam.AppError.NONE )
+            if(e == LibParam.AppError.NoError )
             {
                 AppParam.UserName = Uri.UnescapeDataString( commonProfile.UserName );
             }

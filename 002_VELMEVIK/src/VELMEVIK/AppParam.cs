@@ -58,9 +58,9 @@ namespace VELMEVIK
                 CustomColor[i] = Colors.Transparent;
             }
 
-            // This runs after the field initializer that sets KeyboardLayoutLanguage to US. So the
-            // value read from LibUtil.getKeyboardLayout() replaces that default, and US only lasts
-            // until this line.
+            // This runs after the field initializer that sets KeyboardLayoutLanguage to ENGLISH. So
+            // the value read from LibUtil.getKeyboardLayout() replaces that default, and ENGLISH
+            // only lasts until this line.
             KeyboardLayoutLanguage = LibUtil.getKeyboardLayout();
 
         }
@@ -1689,6 +1689,16 @@ namespace VELMEVIK
         public static string APP_COMMON_INI = "Common.ini";
 
         /// <summary>
+        /// 標準設定ファイル名 (Profile フォルダ、DefaultProfile.Load)
+        /// </summary>
+        public static string APP_DEFALUT_INI = "Application.def";
+
+        /// <summary>
+        /// 標準設定ファイルの言語一覧
+        /// </summary>
+        public static string[] LocalizeList = new string[0];
+
+        /// <summary>
         /// アプリ壁紙ファイル名
         /// </summary>
         public static string APP_WALLPAPER_FILE = "AppWallpaper.TELVENIA.png";
@@ -1712,6 +1722,11 @@ namespace VELMEVIK
         /// キーボード上パネル壁紙ファイル名
         /// </summary>
         public static string USER_IMAGE_FILE = "UserImage.png";
+
+        /// <summary>
+        /// ユーザー画像(一時)ファイル名
+        /// </summary>
+        public static string USER_IMAGE_TEMP_FILE = "UserImage.temp.png";
 
         /// <summary>
         /// 名前初期値
@@ -1946,13 +1961,13 @@ namespace VELMEVIK
         /// <summary>
         /// 表示機能タブ番号
         /// </summary>
-        public static LibParam.FunctionTab FunctionTabSelect { get; set; } = LibParam.FunctionTab.AnalogKeySetting;
+        public static LibParam.FunctionTab FunctionTabSelect { get; set; } = LibParam.FunctionTab.FUNCTION_RGB;
 
         /// <summary>
         /// キーボード種類
         /// 3.2 代替シリーズ用に追加
         /// </summary>
-        public static LibParam.DeviceType SelectDeviceType { get; set; } = LibParam.DeviceType.None;
+        public static LibParam.DeviceType SelectDeviceType { get; set; } = LibParam.DeviceType.Unknown;
 
         /// <summary>
         /// イルミ描画ブラシ
@@ -2078,12 +2093,12 @@ namespace VELMEVIK
         /// <summary>
         /// アプリケーション言語選択
         /// </summary>
-        public static LibParam.AppLanguage AppLanguage = LibParam.AppLanguage.US;
+        public static LibParam.AppLanguage AppLanguage = LibParam.AppLanguage.ENGLISH;
 
         /// <summary>
         /// キーボードレイアウトの言語選択
         /// </summary>
-        public static LibParam.AppLanguage KeyboardLayoutLanguage = LibParam.AppLanguage.US;
+        public static LibParam.AppLanguage KeyboardLayoutLanguage = LibParam.AppLanguage.ENGLISH;
 
         /// <summary>
         /// テーマ
@@ -2114,6 +2129,21 @@ namespace VELMEVIK
         /// アプリ壁紙ぼかし量
         /// </summary>
         public static int AppWallpaperBlur = 0;
+
+        /// <summary>
+        /// ユーザー画像の元画像
+        /// </summary>
+        public static string AppUserImagePath = "";
+
+        /// <summary>
+        /// ユーザー画像の切り抜き位置
+        /// </summary>
+        public static Rect AppUserImageRect = new Rect(0.0, 0.0, 0.0, 0.0);
+
+        /// <summary>
+        /// ユーザー画像ぼかし量
+        /// </summary>
+        public static int AppUserImageBlur = 0;
 
         /// <summary>
         /// キーボード上パネルの種類
@@ -2255,7 +2285,7 @@ namespace VELMEVIK
         /// <summary>
         /// マクロの設定情報ディレイ単位
         /// </summary>
-        public static LibParam.MacroDelayUnit MacroDelayUnit = LibParam.MacroDelayUnit.Millisecond;
+        public static LibParam.MacroDelayUnit MacroDelayUnit = LibParam.MacroDelayUnit.ms;
 
         /// <summary>
         /// R3側のイベントディレイの数値

@@ -1394,9 +1394,9 @@ namespace VELMEVIK
         /// <param name="keyboardImages">Refer to the keyboard image file path.</param>
         /// <returns>Process result</returns>
         public static LibParam.AppError Get_KeyboardImagePath(bool fMapping, out KeyboardImages keyboardImages) {
-            LibParam.AppError error = LibParam.AppError.NONE;
+            LibParam.AppError error = LibParam.AppError.NoError;
             // The cast yields null when AppParam.Device is not a KeyboardEntryR3. IsEnable then
-            // throws, and the outer catch turns that into RF_R3FILE_READ_ERROR.
+            // throws, and the outer catch turns that into FileRead.
             KeyboardEntryR3 R3Device = AppParam.Device as SelviRen.KeyboardEntryR3;
             // keyboardImages is always assigned before anything can fail, so the out parameter is
             // never left unset. When the device is disabled, all three paths stay null and the
@@ -1410,30 +1410,30 @@ namespace VELMEVIK
                     String key;
 
                     //Keyboard layout
-                    string keyboard = (R3Device.keyboardTenkeyType == KeyboardEntryR3.R3_KeyboardTenkeyType.FULLKEY) ? "FULL" :
-                                      (R3Device.keyboardTenkeyType == KeyboardEntryR3.R3_KeyboardTenkeyType.COMPACT) ? "CMPT" :
-                                      (R3Device.keyboardTenkeyType == KeyboardEntryR3.R3_KeyboardTenkeyType.UNIVERSAL_1) ? "10KY" : "10KL";
+                    string keyboard = (R3Device.keyboardTenkeyType == KeyboardEntryR3.R3_KeyboardTenkeyType.Full) ? "FULL" :
+                                      (R3Device.keyboardTenkeyType == KeyboardEntryR3.R3_KeyboardTenkeyType.Compact) ? "CMPT" :
+                                      (R3Device.keyboardTenkeyType == KeyboardEntryR3.R3_KeyboardTenkeyType.TenKey) ? "10KY" : "10KL";
 
                     //Language
-                    string language = (R3Device.keyboardLanguagType == KeyboardEntryR3.R3_KeyboardLanguagType.JAPANESE) ? "JP" :
-                                      (R3Device.keyboardLanguagType == KeyboardEntryR3.R3_KeyboardLanguagType.US_EN) ? "US" : "NONE";
+                    string language = (R3Device.keyboardLanguagType == KeyboardEntryR3.R3_KeyboardLanguagType.Japanese) ? "JP" :
+                                      (R3Device.keyboardLanguagType == KeyboardEntryR3.R3_KeyboardLanguagType.English) ? "US" : "NONE";
 
                     //Key top type
                     string keyTopType = fMapping ? "NOCH" : "CAPS";
 
                     //OS
-                    string targetOs = (R3Device.keyboardTargetType == KeyboardEntryR3.R3_KeyboardTargetType.MAC) ? "MAC" :
-                                      (R3Device.keyboardLayoutType == KeyboardEntryR3.R3_KeyboardLayoutType.SP2) ? "SP2" :
-                                      (R3Device.keyboardTenkeyType == KeyboardEntryR3.R3_KeyboardTenkeyType.UNIVERSAL_1) ? "UNVR" : "WIN";
+                    string targetOs = (R3Device.keyboardTargetType == KeyboardEntryR3.R3_KeyboardTargetType.Mac) ? "MAC" :
+                                      (R3Device.keyboardLayoutType == KeyboardEntryR3.R3_KeyboardLayoutType.JPFullSpace2) ? "SP2" :
+                                      (R3Device.keyboardTenkeyType == KeyboardEntryR3.R3_KeyboardTenkeyType.TenKey) ? "UNVR" : "WIN";
 
                     //Series
                     string series;
                     // The GX1 series splits into two tokens by generation: model P gives "X1P" and
                     // every other generation gives "X1". Any series not listed here is treated as
                     // "R3".
-                    if (R3Device.KeyboardSeries == KeyboardEntryR3.R3_KeyboardSeries.GX1)
+                    if (R3Device.KeyboardSeries == KeyboardEntryR3.R3_KeyboardSeries.X1)
                     {
-                        series = (R3Device.keyboardGx1Generation == KeyboardEntryR3.R3_KeyboardGx1Generation.GX1_MODEL_P) ? "X1P" : "X1";
+                        series = (R3Device.keyboardGx1Generation == KeyboardEntryR3.R3_KeyboardGx1Generation.GX1P) ? "X1P" : "X1";
                     }
                     else if (R3Device.KeyboardSeries == KeyboardEntryR3.R3_KeyboardSeries.R3S)
                     {
@@ -1457,48 +1457,48 @@ namespace VELMEVIK
                     }
 
                     //Case color
-                    string caseColor = (R3Device.keyboardCaseColor == KeyboardEntryR3.ColorsRF.BLACK) ? "BLACK" :
-                                       (R3Device.keyboardCaseColor == KeyboardEntryR3.ColorsRF.WHITE) ? "WHITE" :
-                                       (R3Device.keyboardCaseColor == KeyboardEntryR3.ColorsRF.IVORY) ? "IVORY" :
-                                       (R3Device.keyboardCaseColor == KeyboardEntryR3.ColorsRF.BLUE) ? "BLUE" :
-                                       (R3Device.keyboardCaseColor == KeyboardEntryR3.ColorsRF.BROWN) ? "BROWN" :
-                                       (R3Device.keyboardCaseColor == KeyboardEntryR3.ColorsRF.COLORS_CLBU) ? "CLBU" :
-                                       (R3Device.keyboardCaseColor == KeyboardEntryR3.ColorsRF.COLORS_CLBM) ? "CLBM" :
-                                       (R3Device.keyboardCaseColor == KeyboardEntryR3.ColorsRF.COLORS_CLBSB) ? "CLBSB" :
-                                       (R3Device.keyboardCaseColor == KeyboardEntryR3.ColorsRF.COLORS_CLBLD) ? "CLBLD" :
-                                       (R3Device.keyboardCaseColor == KeyboardEntryR3.ColorsRF.COLORS_CLNT) ? "CLNT" :
-                                       (R3Device.keyboardCaseColor == KeyboardEntryR3.ColorsRF.GENUINEMETAL_CCSZ) ? "GMCCSZ" :
-                                       (R3Device.keyboardCaseColor == KeyboardEntryR3.ColorsRF.GENUINEMETAL_ZGHS) ? "GMZGHS" :
-                                       (R3Device.keyboardCaseColor == KeyboardEntryR3.ColorsRF.GENUINEMETAL_CCNU) ? "GMCCNU" :
-                                       (R3Device.keyboardCaseColor == KeyboardEntryR3.ColorsRF.GENUINEMETAL_ZGZG) ? "GMZGZG" : "BLACK";
+                    string caseColor = (R3Device.keyboardCaseColor == KeyboardEntryR3.ColorsRF.Black) ? "BLACK" :
+                                       (R3Device.keyboardCaseColor == KeyboardEntryR3.ColorsRF.White) ? "WHITE" :
+                                       (R3Device.keyboardCaseColor == KeyboardEntryR3.ColorsRF.Ivory) ? "IVORY" :
+                                       (R3Device.keyboardCaseColor == KeyboardEntryR3.ColorsRF.BlueGray) ? "BLUE" :
+                                       (R3Device.keyboardCaseColor == KeyboardEntryR3.ColorsRF.Brown) ? "BROWN" :
+                                       (R3Device.keyboardCaseColor == KeyboardEntryR3.ColorsRF.CollaboCU) ? "CLBU" :
+                                       (R3Device.keyboardCaseColor == KeyboardEntryR3.ColorsRF.CollaboCM) ? "CLBM" :
+                                       (R3Device.keyboardCaseColor == KeyboardEntryR3.ColorsRF.CollaboCSB) ? "CLBSB" :
+                                       (R3Device.keyboardCaseColor == KeyboardEntryR3.ColorsRF.CollaboCLD) ? "CLBLD" :
+                                       (R3Device.keyboardCaseColor == KeyboardEntryR3.ColorsRF.CollaboCNT) ? "CLNT" :
+                                       (R3Device.keyboardCaseColor == KeyboardEntryR3.ColorsRF.CollaboGMCCSZ) ? "GMCCSZ" :
+                                       (R3Device.keyboardCaseColor == KeyboardEntryR3.ColorsRF.CollaboGMZGHS) ? "GMZGHS" :
+                                       (R3Device.keyboardCaseColor == KeyboardEntryR3.ColorsRF.CollaboGMCCNU) ? "GMCCNU" :
+                                       (R3Device.keyboardCaseColor == KeyboardEntryR3.ColorsRF.CollaboGMZGZG) ? "GMZGZG" : "BLACK";
 
                     //Keytop color
-                    string keyTopColor = (R3Device.keyboardKeytopColor == KeyboardEntryR3.ColorsRF.BLACK) ? "BLACK" :
-                                         (R3Device.keyboardKeytopColor == KeyboardEntryR3.ColorsRF.WHITE) ? "WHITE" :
-                                         (R3Device.keyboardKeytopColor == KeyboardEntryR3.ColorsRF.IVORY) ? "IVORY" :
-                                         (R3Device.keyboardKeytopColor == KeyboardEntryR3.ColorsRF.BLUE) ? "BLUE" :
-                                         (R3Device.keyboardKeytopColor == KeyboardEntryR3.ColorsRF.BROWN) ? "BROWN" :
-                                         (R3Device.keyboardKeytopColor == KeyboardEntryR3.ColorsRF.COLORS_CLBU) ? "CLBU" :
-                                         (R3Device.keyboardKeytopColor == KeyboardEntryR3.ColorsRF.COLORS_CLBM) ? "CLBM" :
-                                         (R3Device.keyboardKeytopColor == KeyboardEntryR3.ColorsRF.COLORS_CLBSB) ? "CLBSB" :
-                                         (R3Device.keyboardKeytopColor == KeyboardEntryR3.ColorsRF.COLORS_CLBLD) ? "CLBLD" :
-                                         (R3Device.keyboardKeytopColor == KeyboardEntryR3.ColorsRF.COLORS_CLNT) ? "CLNT" :
-                                         (R3Device.keyboardKeytopColor == KeyboardEntryR3.ColorsRF.GENUINEMETAL_CCSZ) ? "GMCCSZ" :
-                                         (R3Device.keyboardKeytopColor == KeyboardEntryR3.ColorsRF.GENUINEMETAL_ZGHS) ? "GMZGHS" :
-                                         (R3Device.keyboardKeytopColor == KeyboardEntryR3.ColorsRF.GENUINEMETAL_CCNU) ? "GMCCNU" :
-                                         (R3Device.keyboardKeytopColor == KeyboardEntryR3.ColorsRF.GENUINEMETAL_ZGZG) ? "GMZGZG" : "BLACK";
+                    string keyTopColor = (R3Device.keyboardKeytopColor == KeyboardEntryR3.ColorsRF.Black) ? "BLACK" :
+                                         (R3Device.keyboardKeytopColor == KeyboardEntryR3.ColorsRF.White) ? "WHITE" :
+                                         (R3Device.keyboardKeytopColor == KeyboardEntryR3.ColorsRF.Ivory) ? "IVORY" :
+                                         (R3Device.keyboardKeytopColor == KeyboardEntryR3.ColorsRF.BlueGray) ? "BLUE" :
+                                         (R3Device.keyboardKeytopColor == KeyboardEntryR3.ColorsRF.Brown) ? "BROWN" :
+                                         (R3Device.keyboardKeytopColor == KeyboardEntryR3.ColorsRF.CollaboCU) ? "CLBU" :
+                                         (R3Device.keyboardKeytopColor == KeyboardEntryR3.ColorsRF.CollaboCM) ? "CLBM" :
+                                         (R3Device.keyboardKeytopColor == KeyboardEntryR3.ColorsRF.CollaboCSB) ? "CLBSB" :
+                                         (R3Device.keyboardKeytopColor == KeyboardEntryR3.ColorsRF.CollaboCLD) ? "CLBLD" :
+                                         (R3Device.keyboardKeytopColor == KeyboardEntryR3.ColorsRF.CollaboCNT) ? "CLNT" :
+                                         (R3Device.keyboardKeytopColor == KeyboardEntryR3.ColorsRF.CollaboGMCCSZ) ? "GMCCSZ" :
+                                         (R3Device.keyboardKeytopColor == KeyboardEntryR3.ColorsRF.CollaboGMZGHS) ? "GMZGHS" :
+                                         (R3Device.keyboardKeytopColor == KeyboardEntryR3.ColorsRF.CollaboGMCCNU) ? "GMCCNU" :
+                                         (R3Device.keyboardKeytopColor == KeyboardEntryR3.ColorsRF.CollaboGMZGZG) ? "GMZGZG" : "BLACK";
 
                     // The case, panel and keytop names are built before any lookup because every
                     // key below is put together from them. A language-specific body picture
                     // applies only to a GX1 with a white case, or to a keytop colour of CLNT or
                     // one of the four genuine-metal finishes. Every other case body is shared
                     // between JP and US.
-                    bool hasCaseLanguageDepend = (R3Device.KeyboardSeries == KeyboardEntryR3.R3_KeyboardSeries.GX1 && R3Device.keyboardCaseColor == KeyboardEntryR3.ColorsRF.WHITE) ||
-                                                 (R3Device.keyboardKeytopColor == KeyboardEntryR3.ColorsRF.COLORS_CLNT ||
-                                                  R3Device.keyboardKeytopColor == KeyboardEntryR3.ColorsRF.GENUINEMETAL_CCSZ ||
-                                                  R3Device.keyboardKeytopColor == KeyboardEntryR3.ColorsRF.GENUINEMETAL_ZGHS ||
-                                                  R3Device.keyboardKeytopColor == KeyboardEntryR3.ColorsRF.GENUINEMETAL_CCNU ||
-                                                  R3Device.keyboardKeytopColor == KeyboardEntryR3.ColorsRF.GENUINEMETAL_ZGZG);
+                    bool hasCaseLanguageDepend = (R3Device.KeyboardSeries == KeyboardEntryR3.R3_KeyboardSeries.X1 && R3Device.keyboardCaseColor == KeyboardEntryR3.ColorsRF.White) ||
+                                                 (R3Device.keyboardKeytopColor == KeyboardEntryR3.ColorsRF.CollaboCNT ||
+                                                  R3Device.keyboardKeytopColor == KeyboardEntryR3.ColorsRF.CollaboGMCCSZ ||
+                                                  R3Device.keyboardKeytopColor == KeyboardEntryR3.ColorsRF.CollaboGMZGHS ||
+                                                  R3Device.keyboardKeytopColor == KeyboardEntryR3.ColorsRF.CollaboGMCCNU ||
+                                                  R3Device.keyboardKeytopColor == KeyboardEntryR3.ColorsRF.CollaboGMZGZG);
                     try {
                         if (hasCaseLanguageDepend) {
                             // The body key is series, OS, layout, case colour and, when required,
@@ -1524,13 +1524,13 @@ namespace VELMEVIK
                             // black picture was found. This keeps the stored setting in line with
                             // the picture actually shown, and later calls will ask for black
                             // directly.
-                            R3Device.keyboardCaseColor = KeyboardEntryR3.ColorsRF.BLACK;
+                            R3Device.keyboardCaseColor = KeyboardEntryR3.ColorsRF.Black;
                         }
                         catch (Exception e1) {
                             // If the black picture is missing too, keyBody stays null and the
                             // error is returned. The panel and keytop lookups below still run, so
                             // the caller may receive a partly filled KeyboardImages.
-                            error = LibParam.AppError.RF_R3FILE_READ_ERROR;
+                            error = LibParam.AppError.FileRead;
                         }
                     }
 
@@ -1550,7 +1550,7 @@ namespace VELMEVIK
                         catch (Exception e1) {
                             // A missing panel sets the same error code as a missing body, so the
                             // caller cannot tell from the result which picture is absent.
-                            error = LibParam.AppError.RF_R3FILE_READ_ERROR;
+                            error = LibParam.AppError.FileRead;
                         }
                     }
 
@@ -1570,17 +1570,17 @@ namespace VELMEVIK
                             keyboardImages.keyButton = AppParam.keyboardImageDictionary[key];
                             // The keytop colour is reset to BLACK only when the black keytop
                             // picture exists, which matches how the case colour is handled above.
-                            R3Device.keyboardKeytopColor = KeyboardEntryR3.ColorsRF.BLACK;
+                            R3Device.keyboardKeytopColor = KeyboardEntryR3.ColorsRF.Black;
                         }
                         catch (Exception e1) {
-                            error = LibParam.AppError.RF_R3FILE_READ_ERROR;
+                            error = LibParam.AppError.FileRead;
                         }
                     }
                 }
             } catch (Exception e) {
                 // This catches anything thrown outside the inner lookups, for example a null
                 // device or a failing IsEnable call.
-                error = LibParam.AppError.RF_R3FILE_READ_ERROR;
+                error = LibParam.AppError.FileRead;
             }
             return error;
         }

@@ -142,26 +142,26 @@ namespace VELMEVIK
             }
 
             // 表示切り替え
-            grid_led_config.Visibility = (support_LedCcustom && (keyboard_series != KeyboardEntryR3.R3_KeyboardSeries.FIJI)) ? System.Windows.Visibility.Visible : System.Windows.Visibility.Collapsed;
-            grid_battery_info.Visibility = (connect_type == KeyboardEntryR3.R3_KeyboardConnectType.Wireless) ? System.Windows.Visibility.Visible : System.Windows.Visibility.Collapsed;
-            grid_wireless.Visibility = (connect_type == KeyboardEntryR3.R3_KeyboardConnectType.Wireless) ? System.Windows.Visibility.Visible : System.Windows.Visibility.Collapsed;
+            grid_led_config.Visibility = (support_LedCcustom && (keyboard_series != KeyboardEntryR3.R3_KeyboardSeries.X1)) ? System.Windows.Visibility.Visible : System.Windows.Visibility.Collapsed;
+            grid_battery_info.Visibility = (connect_type == KeyboardEntryR3.R3_KeyboardConnectType.Hybrid) ? System.Windows.Visibility.Visible : System.Windows.Visibility.Collapsed;
+            grid_wireless.Visibility = (connect_type == KeyboardEntryR3.R3_KeyboardConnectType.Hybrid) ? System.Windows.Visibility.Visible : System.Windows.Visibility.Collapsed;
 
-            grid_illumination_base.Visibility = (keyboard_series == KeyboardEntryR3.R3_KeyboardSeries.FIJI) ? System.Windows.Visibility.Visible : System.Windows.Visibility.Collapsed;
-            grid_illumination_light.Visibility = (keyboard_series == KeyboardEntryR3.R3_KeyboardSeries.FIJI) ? System.Windows.Visibility.Visible : System.Windows.Visibility.Collapsed;
+            grid_illumination_base.Visibility = (keyboard_series == KeyboardEntryR3.R3_KeyboardSeries.X1) ? System.Windows.Visibility.Visible : System.Windows.Visibility.Collapsed;
+            grid_illumination_light.Visibility = (keyboard_series == KeyboardEntryR3.R3_KeyboardSeries.X1) ? System.Windows.Visibility.Visible : System.Windows.Visibility.Collapsed;
 
 
             // PanelsPos holds indices of children in the StackPanel, in XAML order: 0 device info,
             // 1 heat map, 2 battery, 3 LED, 4 wireless, 5 APC, 6 key map, 7 illumination base, 8
             // illumination light. Each entry lines up with the FunctionTabs entry at the same
             // index.
-            if (keyboard.KeyboardSeries == KeyboardEntryR3.R3_KeyboardSeries.FIJI)
+            if (keyboard.KeyboardSeries == KeyboardEntryR3.R3_KeyboardSeries.X1)
             {
                 // フィジー
                 FunctionTabs = new LibParam.FunctionTab[4];
-                FunctionTabs[0] = LibParam.FunctionTab.HeatMapping;
-                FunctionTabs[1] = LibParam.FunctionTab.APCsetting;
-                FunctionTabs[2] = LibParam.FunctionTab.KeyMapping;
-                FunctionTabs[3] = LibParam.FunctionTab.IllumiSetting;
+                FunctionTabs[0] = LibParam.FunctionTab.FUNCTION_RGB;
+                FunctionTabs[1] = LibParam.FunctionTab.FUNCTION_APC;
+                FunctionTabs[2] = LibParam.FunctionTab.FUNCTION_KEYMAP;
+                FunctionTabs[3] = LibParam.FunctionTab.FUNCTION_ILLUMINATION;
 
                 // 割り当て
                 PanelsPos = new int[4];
@@ -170,13 +170,13 @@ namespace VELMEVIK
                 PanelsPos[2] = 5;
                 PanelsPos[3] = 8;
             }
-            else if (connect_type == KeyboardEntryR3.R3_KeyboardConnectType.Bluetooth)
+            else if (KeyboardEnumurator.isBleConnect(keyboard.hidPath))
             {
                 // Bluetooth
                 FunctionTabs = new LibParam.FunctionTab[3];
-                FunctionTabs[0] = LibParam.FunctionTab.HeatMapping;
-                FunctionTabs[1] = LibParam.FunctionTab.APCsetting;
-                FunctionTabs[2] = LibParam.FunctionTab.KeyMapping;
+                FunctionTabs[0] = LibParam.FunctionTab.FUNCTION_RGB;
+                FunctionTabs[1] = LibParam.FunctionTab.FUNCTION_APC;
+                FunctionTabs[2] = LibParam.FunctionTab.FUNCTION_KEYMAP;
 
                 // 割り当て
                 // ※Bluetoothでは非対応のコンポーネントの表示抑止の為
@@ -188,16 +188,16 @@ namespace VELMEVIK
                 PanelsPos[1] = support_LedCcustom ? 3 : 2;
                 PanelsPos[2] = support_LedCcustom ? 6 : 5;
             }
-            else if (connect_type == KeyboardEntryR3.R3_KeyboardConnectType.Wireless)
+            else if (connect_type == KeyboardEntryR3.R3_KeyboardConnectType.Hybrid)
             {
                 // Wireless
                 FunctionTabs = new LibParam.FunctionTab[4];
-                FunctionTabs[0] = LibParam.FunctionTab.HeatMapping;
+                FunctionTabs[0] = LibParam.FunctionTab.FUNCTION_RGB;
                 // The heat map tab appears twice, so two panel positions both select the heat map
                 // tab.
-                FunctionTabs[1] = LibParam.FunctionTab.HeatMapping;
-                FunctionTabs[2] = LibParam.FunctionTab.APCsetting;
-                FunctionTabs[3] = LibParam.FunctionTab.KeyMapping;
+                FunctionTabs[1] = LibParam.FunctionTab.FUNCTION_RGB;
+                FunctionTabs[2] = LibParam.FunctionTab.FUNCTION_APC;
+                FunctionTabs[3] = LibParam.FunctionTab.FUNCTION_KEYMAP;
 
                 // 割り当て
                 int skip = grid_led_config.Visibility == System.Windows.Visibility.Visible ? 1 : 0;
@@ -211,9 +211,9 @@ namespace VELMEVIK
             {
                 // 有線(初期値)
                 FunctionTabs = new LibParam.FunctionTab[3];
-                FunctionTabs[0] = LibParam.FunctionTab.HeatMapping;
-                FunctionTabs[1] = LibParam.FunctionTab.APCsetting;
-                FunctionTabs[2] = LibParam.FunctionTab.KeyMapping;
+                FunctionTabs[0] = LibParam.FunctionTab.FUNCTION_RGB;
+                FunctionTabs[1] = LibParam.FunctionTab.FUNCTION_APC;
+                FunctionTabs[2] = LibParam.FunctionTab.FUNCTION_KEYMAP;
 
                 // BatteryInfo が非表示
                 PanelsPos = new int[3];
@@ -230,7 +230,7 @@ namespace VELMEVIK
 
             switch (AppParam.FunctionTabSelect)
             {
-                case LibParam.FunctionTab.IllumiSetting:
+                case LibParam.FunctionTab.FUNCTION_ILLUMINATION:
                     handled = grid_illumination_light.ApplyKeyDraw(sender, e, dc);
                     break;
             }
@@ -244,11 +244,11 @@ namespace VELMEVIK
 
             switch (AppParam.FunctionTabSelect)
             {
-                case LibParam.FunctionTab.APCsetting:
+                case LibParam.FunctionTab.FUNCTION_APC:
                     grid_apc.ApplyKeySelect(sender, e);
                     handled = true;
                     break;
-                case LibParam.FunctionTab.IllumiSetting:
+                case LibParam.FunctionTab.FUNCTION_ILLUMINATION:
                     grid_illumination_light.ApplyKeySelect(sender, e);
                     handled = true;
                     break;
@@ -268,15 +268,15 @@ namespace VELMEVIK
 
             switch (AppParam.FunctionTabSelect)
             {
-                case LibParam.FunctionTab.KeyMapping:
+                case LibParam.FunctionTab.FUNCTION_KEYMAP:
                     grid_keymap.ToolTipEventHandler(sender, e);
                     break;
 
-                case LibParam.FunctionTab.IllumiSetting:
+                case LibParam.FunctionTab.FUNCTION_ILLUMINATION:
                     grid_illumination_light.ToolTipEventHandler(sender, e);
                     break;
 
-                case LibParam.FunctionTab.APCsetting:
+                case LibParam.FunctionTab.FUNCTION_APC:
                     grid_apc.ToolTipEventHandler(sender, e);
                     break;
                 default:
@@ -316,7 +316,7 @@ namespace VELMEVIK
                 return;
             }
 
-            if (AppParam.FunctionTabSelect == LibParam.FunctionTab.HeatMapping)
+            if (AppParam.FunctionTabSelect == LibParam.FunctionTab.FUNCTION_RGB)
             {
                 // キー押下回数更新
                 UInt64 now = (UInt64)Environment.TickCount;
@@ -361,7 +361,7 @@ namespace VELMEVIK
             }
 
             // バッテリー残量更新
-            if (keyboard.keyboardConnectType == KeyboardEntryR3.R3_KeyboardConnectType.Wireless)
+            if (keyboard.keyboardConnectType == KeyboardEntryR3.R3_KeyboardConnectType.Hybrid)
             {
                 UInt64 now = (UInt64)Environment.TickCount;
                 if (now > (UInt64)((Int64)_lastUpdate_Battery + AppParam.BatteryInfoRefreshRate))

@@ -261,7 +261,7 @@ namespace VELMEVIK
                 // if either is shown. For example, with both: 80 + 80 + 4 = 164, leaving 800 − 164
                 // = 636 for the level buttons. With neither, the value is 0 and the level area
                 // gets the full 800.
-                int dy = ((tempEntry.KeyboardSeries == KeyboardEntryR3.R3_KeyboardSeries.Gx2_FullSize || tempEntry.keyboardSupport_3rdGenAPCdynamic) ? 80 : 0) + (tempEntry.keyboardSupport_HoldSwap ? 80 : 0);
+                int dy = ((tempEntry.KeyboardSeries == KeyboardEntryR3.R3_KeyboardSeries.X1 || tempEntry.keyboardSupport_3rdGenAPCdynamic) ? 80 : 0) + (tempEntry.keyboardSupport_HoldSwap ? 80 : 0);
                 dy += (dy != 0) ? 4 : 0;
                 gridX.ColumnDefinitions[0].Width = new GridLength(800, GridUnitType.Pixel);
                 // In 3rdGen mode the stroke image column is collapsed to zero width, and
@@ -296,19 +296,19 @@ namespace VELMEVIK
             //modeSetCount
             if (tempEntry.keyboardSupport_3rdGenAPC)
             {
-                if (tempEntry.ApcFunction == LibParam.FunctionItem.ApcMode_3rdGen1)
+                if (tempEntry.ApcFunction == LibParam.FunctionItem.Separate1)
                 {
                     modeSetCount = 0;
                 }
-                else if (tempEntry.ApcFunction == LibParam.FunctionItem.ApcMode_3rdGen2)
+                else if (tempEntry.ApcFunction == LibParam.FunctionItem.Separate2)
                 {
                     modeSetCount = 1;
                 }
-                else if (tempEntry.ApcFunction == LibParam.FunctionItem.ApcMode_3rdGen3)
+                else if (tempEntry.ApcFunction == LibParam.FunctionItem.Separate3)
                 {
                     modeSetCount = 2;
                 }
-                else if (tempEntry.ApcFunction == LibParam.FunctionItem.ApcMode_3rdGen4)
+                else if (tempEntry.ApcFunction == LibParam.FunctionItem.Separate4)
                 {
                     modeSetCount = 3;
                 }
@@ -319,15 +319,15 @@ namespace VELMEVIK
             }
             else
             {
-                if (tempEntry.ApcFunction == LibParam.FunctionItem.Apc)
+                if (tempEntry.ApcFunction == LibParam.FunctionItem.Collective)
                 {
                     modeSetCount = 0;
                 }
-                else if (tempEntry.ApcFunction == LibParam.FunctionItem.ApcMode_3rdGen1)
+                else if (tempEntry.ApcFunction == LibParam.FunctionItem.Separate1)
                 {
                     modeSetCount = 1;
                 }
-                else if (tempEntry.ApcFunction == LibParam.FunctionItem.ApcMode_3rdGen2)
+                else if (tempEntry.ApcFunction == LibParam.FunctionItem.Separate2)
                 {
                     modeSetCount = 2;
                 }
@@ -339,7 +339,7 @@ namespace VELMEVIK
             apcModeSwitch.SetSelectItem(modeSetCount);
 
             //Dynamic Tap-Swap Set
-            apcLevelDynamic.Visibility = (tempEntry.KeyboardSeries == KeyboardEntryR3.R3_KeyboardSeries.Gx2_FullSize || tempEntry.keyboardSupport_3rdGenAPCdynamic) ? Visibility.Visible : Visibility.Collapsed;
+            apcLevelDynamic.Visibility = (tempEntry.KeyboardSeries == KeyboardEntryR3.R3_KeyboardSeries.X1 || tempEntry.keyboardSupport_3rdGenAPCdynamic) ? Visibility.Visible : Visibility.Collapsed;
             //Dynamic Tap-Hold Swap Set
             apcLevelHoldSwapGrid.Visibility = (tempEntry.keyboardSupport_HoldSwap) ? Visibility.Visible : Visibility.Collapsed;
 
@@ -410,7 +410,7 @@ namespace VELMEVIK
                 {
                     KeyboardEntryR3.R3_ApcUserCustomParam param;
                     entry.R3_GetApcUserCustomSetting(index, out param);
-                    this.apcUserList[index].Update_ApcCustomColor(param.ActuationPoint);
+                    this.apcUserList[index].Update_ApcCustomColor(param.ActuationPoint, false);
                     this.apcUserList[index].MyText = ("User" + ((index + 1).ToString()));
                     // Distances are stored in hundredths of a millimetre. For example,
                     // ActuationPoint 150 shows as "1.5mm", and offsets 20/30 show as "-0.2mm,
@@ -429,7 +429,7 @@ namespace VELMEVIK
                     this.apcUserList[index].MyText = string.Format("{0}mm", (param.ActuationPoint / 100.0).ToString("0.0"));
                     // Only G2 or later devices show the dynamic offsets in the tooltip. Older
                     // 3rdGen devices show just the depth caption.
-                    if (entry.keyboardGx1Generation >= KeyboardEntryR3.R3_KeyboardGx1Generation.G2)
+                    if (entry.keyboardGx1Generation >= KeyboardEntryR3.R3_KeyboardGx1Generation.GX1P)
                     {
                         this.apcLevelTooltipList[index] = string.Format("{0}mm (-{1}mm, +{2}mm)\n{3} = {4}",
                             (param.ActuationPoint / 100.0).ToString("0.0"),
@@ -501,7 +501,7 @@ namespace VELMEVIK
                     Window dialog = null;
                     // G2 devices get the newer editor with Tag -1. Others get a Tag holding the
                     // scene index 0..3, or -1 in the all-keys mode.
-                    if (tempEntry.keyboardGx1Generation == KeyboardEntryR3.R3_KeyboardGx1Generation.G2)
+                    if (tempEntry.keyboardGx1Generation == KeyboardEntryR3.R3_KeyboardGx1Generation.GX1P)
                     {
                         dialog = new DialogKillSwitchEdit2nd();
                         dialog.Tag = -1;
@@ -509,10 +509,10 @@ namespace VELMEVIK
                     else
                     {
                         dialog = new DialogKillSwitchEdit();
-                        dialog.Tag = (tempEntry.ApcFunction == LibParam.FunctionItem.ApcMode_3rdGen1 ? 0
-                            : tempEntry.ApcFunction == LibParam.FunctionItem.ApcMode_3rdGen2 ? 1
-                            : tempEntry.ApcFunction == LibParam.FunctionItem.ApcMode_3rdGen3 ? 2
-                            : tempEntry.ApcFunction == LibParam.FunctionItem.ApcMode_3rdGen4 ? 3
+                        dialog.Tag = (tempEntry.ApcFunction == LibParam.FunctionItem.Separate1 ? 0
+                            : tempEntry.ApcFunction == LibParam.FunctionItem.Separate2 ? 1
+                            : tempEntry.ApcFunction == LibParam.FunctionItem.Separate3 ? 2
+                            : tempEntry.ApcFunction == LibParam.FunctionItem.Separate4 ? 3
                             : -1);
                     }
                     if ( dialog != null)
@@ -590,22 +590,22 @@ namespace VELMEVIK
                 {
                     if (apcModeSwitch.GetSelectItem() == 0)
                     {
-                        entry.ApcFunction = LibParam.FunctionItem.ApcMode_3rdGen1;
+                        entry.ApcFunction = LibParam.FunctionItem.Separate1;
                         Set_ApcModeSelect(entry.ApcFunction);
                     }
                     else if (apcModeSwitch.GetSelectItem() == 1)
                     {
-                        entry.ApcFunction = LibParam.FunctionItem.ApcMode_3rdGen2;
+                        entry.ApcFunction = LibParam.FunctionItem.Separate2;
                         Set_ApcModeSelect(entry.ApcFunction);
                     }
                     else if (apcModeSwitch.GetSelectItem() == 2)
                     {
-                        entry.ApcFunction = LibParam.FunctionItem.ApcMode_3rdGen3;
+                        entry.ApcFunction = LibParam.FunctionItem.Separate3;
                         Set_ApcModeSelect(entry.ApcFunction);
                     }
                     else if (apcModeSwitch.GetSelectItem() == 3)
                     {
-                        entry.ApcFunction = LibParam.FunctionItem.ApcMode_3rdGen4;
+                        entry.ApcFunction = LibParam.FunctionItem.Separate4;
                         Set_ApcModeSelect(entry.ApcFunction);
                     }
 
@@ -618,19 +618,19 @@ namespace VELMEVIK
                     {
                         //APC all
                         Set_ApcLevelControl_Select(entry.ApcLevel);     //Apply ApcLevel first
-                        entry.ApcFunction = LibParam.FunctionItem.Apc;
+                        entry.ApcFunction = LibParam.FunctionItem.Collective;
                         Set_ApcModeSelect(entry.ApcFunction);
                     }
                     else if (apcModeSwitch.GetSelectItem() == 1)
                     {
                         //ApcMode-3rdGen1
-                        entry.ApcFunction = LibParam.FunctionItem.ApcMode_3rdGen1;
+                        entry.ApcFunction = LibParam.FunctionItem.Separate1;
                         Set_ApcModeSelect(entry.ApcFunction);
                     }
                     else if (apcModeSwitch.GetSelectItem() == 2)
                     {
                         //ApcMode-3rdGen2
-                        entry.ApcFunction = LibParam.FunctionItem.ApcMode_3rdGen2;
+                        entry.ApcFunction = LibParam.FunctionItem.Separate2;
                         Set_ApcModeSelect(entry.ApcFunction);
                     }
                 }
@@ -663,10 +663,10 @@ namespace VELMEVIK
                 }
                 else
                 {
-                    int apcIndex = (entry.ApcFunction == LibParam.FunctionItem.ApcMode_3rdGen1 ? 0
-                        : entry.ApcFunction == LibParam.FunctionItem.ApcMode_3rdGen2 ? 1
-                        : entry.ApcFunction == LibParam.FunctionItem.ApcMode_3rdGen3 ? 2
-                        : entry.ApcFunction == LibParam.FunctionItem.ApcMode_3rdGen4 ? 3
+                    int apcIndex = (entry.ApcFunction == LibParam.FunctionItem.Separate1 ? 0
+                        : entry.ApcFunction == LibParam.FunctionItem.Separate2 ? 1
+                        : entry.ApcFunction == LibParam.FunctionItem.Separate3 ? 2
+                        : entry.ApcFunction == LibParam.FunctionItem.Separate4 ? 3
                         : -1);
                     if (apcIndex != -1)
                     {
@@ -691,10 +691,10 @@ namespace VELMEVIK
             }
             else if (sender == this.dynamicModeSwitch)
             {
-                int apcIndex = (entry.ApcFunction == LibParam.FunctionItem.ApcMode_3rdGen1 ? 0
-                        : entry.ApcFunction == LibParam.FunctionItem.ApcMode_3rdGen2 ? 1
-                        : entry.ApcFunction == LibParam.FunctionItem.ApcMode_3rdGen3 ? 2
-                        : entry.ApcFunction == LibParam.FunctionItem.ApcMode_3rdGen4 ? 3
+                int apcIndex = (entry.ApcFunction == LibParam.FunctionItem.Separate1 ? 0
+                        : entry.ApcFunction == LibParam.FunctionItem.Separate2 ? 1
+                        : entry.ApcFunction == LibParam.FunctionItem.Separate3 ? 2
+                        : entry.ApcFunction == LibParam.FunctionItem.Separate4 ? 3
                         : -1);
                 // Dynamic toggle is per scene. In the all-keys mode nothing is stored, but
                 // settings are still marked as changed.
@@ -799,31 +799,31 @@ namespace VELMEVIK
         /// </summary>
         private void Set_ApcModeSelect(LibParam.FunctionItem selectMenu)
         {
-            if (selectMenu == LibParam.FunctionItem.Apc)
+            if (selectMenu == LibParam.FunctionItem.Collective)
             {
                 AppParam.AppCropMode = LibParam.CropMode.KeyTop;
                 AppParam.KeyDrawMode = LibParam.KeyDrawFrom.APC;
                 AppParam.PaintColor = GetApcColor(Get_ApcLevelControl_Select());
             }
-            else if (selectMenu == LibParam.FunctionItem.ApcMode_3rdGen1)
+            else if (selectMenu == LibParam.FunctionItem.Separate1)
             {
                 AppParam.AppCropMode = LibParam.CropMode.Controller;
                 AppParam.KeyDrawMode = LibParam.KeyDrawFrom.APC1;
                 AppParam.PaintColor = GetApcColor(Get_ApcLevelControl_Select());
             }
-            else if (selectMenu == LibParam.FunctionItem.ApcMode_3rdGen2)
+            else if (selectMenu == LibParam.FunctionItem.Separate2)
             {
                 AppParam.AppCropMode = LibParam.CropMode.Controller;
                 AppParam.KeyDrawMode = LibParam.KeyDrawFrom.APC2;
                 AppParam.PaintColor = GetApcColor(Get_ApcLevelControl_Select());
             }
-            else if (selectMenu == LibParam.FunctionItem.ApcMode_3rdGen3)
+            else if (selectMenu == LibParam.FunctionItem.Separate3)
             {
                 AppParam.AppCropMode = LibParam.CropMode.Controller;
                 AppParam.KeyDrawMode = LibParam.KeyDrawFrom.APC3;
                 AppParam.PaintColor = GetApcColor(Get_ApcLevelControl_Select());
             }
-            else if (selectMenu == LibParam.FunctionItem.ApcMode_3rdGen4)
+            else if (selectMenu == LibParam.FunctionItem.Separate4)
             {
                 AppParam.AppCropMode = LibParam.CropMode.Controller;
                 AppParam.KeyDrawMode = LibParam.KeyDrawFrom.APC4;
@@ -831,18 +831,18 @@ namespace VELMEVIK
             }
 
             //Dynamic apc / Dynamic, Double swap
-            this.apcLevelDynamic.IsEnabled = ((selectMenu != LibParam.FunctionItem.Apc) ? true : false);
-            this.apcLevelDynamic.Opacity = ((selectMenu != LibParam.FunctionItem.Apc) ? 1.0 : 0.3);
+            this.apcLevelDynamic.IsEnabled = ((selectMenu != LibParam.FunctionItem.Collective) ? true : false);
+            this.apcLevelDynamic.Opacity = ((selectMenu != LibParam.FunctionItem.Collective) ? 1.0 : 0.3);
             //Dynamic, Double swap
-            this.apcLevelHoldSwapGrid.IsEnabled = ((selectMenu != LibParam.FunctionItem.Apc) ? true : false);
-            this.apcLevelHoldSwapGrid.Opacity = ((selectMenu != LibParam.FunctionItem.Apc) ? 1.0 : 0.3);
+            this.apcLevelHoldSwapGrid.IsEnabled = ((selectMenu != LibParam.FunctionItem.Collective) ? true : false);
+            this.apcLevelHoldSwapGrid.Opacity = ((selectMenu != LibParam.FunctionItem.Collective) ? 1.0 : 0.3);
             KeyboardEntryR3 tempKey = AppParam.Device as KeyboardEntryR3;
             if ((tempKey != null) && tempKey.keyboardSupport_HoldSwap)
             {
-                int apcIndex = (tempKey.ApcFunction == LibParam.FunctionItem.ApcMode_3rdGen1 ? 0
-                    : tempKey.ApcFunction == LibParam.FunctionItem.ApcMode_3rdGen2 ? 1
-                    : tempKey.ApcFunction == LibParam.FunctionItem.ApcMode_3rdGen3 ? 2
-                    : tempKey.ApcFunction == LibParam.FunctionItem.ApcMode_3rdGen4 ? 3
+                int apcIndex = (tempKey.ApcFunction == LibParam.FunctionItem.Separate1 ? 0
+                    : tempKey.ApcFunction == LibParam.FunctionItem.Separate2 ? 1
+                    : tempKey.ApcFunction == LibParam.FunctionItem.Separate3 ? 2
+                    : tempKey.ApcFunction == LibParam.FunctionItem.Separate4 ? 3
                     : 0);
                 if (apcIndex != -1)
                 {
@@ -888,7 +888,7 @@ namespace VELMEVIK
                 apcLevel4.Visibility = Visibility.Visible;
                 // On other devices the user levels appear only when supported and a separate (non
                 // Apc) mode is active. The edit button follows the same rule.
-                bool userCustomVisible = (keyEntry != null) && keyEntry.keyboardSupport_ApcUserCustom && (selectMenu != LibParam.FunctionItem.Apc);
+                bool userCustomVisible = (keyEntry != null) && keyEntry.keyboardSupport_ApcUserCustom && (selectMenu != LibParam.FunctionItem.Collective);
                 Visibility applyVisibility = (userCustomVisible ? Visibility.Visible : Visibility.Collapsed);
                 for (int i = 0; i < this.apcUserList.Length; i++)
                 {
@@ -935,10 +935,10 @@ namespace VELMEVIK
                     {
                         this.button_KillSwitchEdit.Visibility = Visibility.Visible;
 
-                        int apcIndex = (entry.ApcFunction == LibParam.FunctionItem.ApcMode_3rdGen1 ? 0
-                            : entry.ApcFunction == LibParam.FunctionItem.ApcMode_3rdGen2 ? 1
-                            : entry.ApcFunction == LibParam.FunctionItem.ApcMode_3rdGen3 ? 2
-                            : entry.ApcFunction == LibParam.FunctionItem.ApcMode_3rdGen4 ? 3
+                        int apcIndex = (entry.ApcFunction == LibParam.FunctionItem.Separate1 ? 0
+                            : entry.ApcFunction == LibParam.FunctionItem.Separate2 ? 1
+                            : entry.ApcFunction == LibParam.FunctionItem.Separate3 ? 2
+                            : entry.ApcFunction == LibParam.FunctionItem.Separate4 ? 3
                             : -1);
                         // In the all-keys mode there is no per-scene kill switch, so the panel is
                         // shown off and disabled.
@@ -962,15 +962,15 @@ namespace VELMEVIK
                         }
                     }
                 }
-                else if ((entry.KeyboardSeries == KeyboardEntryR3.R3_KeyboardSeries.Gx2_FullSize) && entry.keyboardSupport_KillSwitchEdit)
+                else if ((entry.KeyboardSeries == KeyboardEntryR3.R3_KeyboardSeries.X1) && entry.keyboardSupport_KillSwitchEdit)
                 {
                     killModePanel.Visibility = Visibility.Visible;
                     this.button_KillSwitchEdit.Visibility = Visibility.Visible;
 
-                    int apcIndex = (entry.ApcFunction == LibParam.FunctionItem.ApcMode_3rdGen1 ? 0
-                        : entry.ApcFunction == LibParam.FunctionItem.ApcMode_3rdGen2 ? 1
-                        : entry.ApcFunction == LibParam.FunctionItem.ApcMode_3rdGen3 ? 2
-                        : entry.ApcFunction == LibParam.FunctionItem.ApcMode_3rdGen4 ? 3
+                    int apcIndex = (entry.ApcFunction == LibParam.FunctionItem.Separate1 ? 0
+                        : entry.ApcFunction == LibParam.FunctionItem.Separate2 ? 1
+                        : entry.ApcFunction == LibParam.FunctionItem.Separate3 ? 2
+                        : entry.ApcFunction == LibParam.FunctionItem.Separate4 ? 3
                         : -1);
                     if (apcIndex == -1)
                     {
@@ -1009,10 +1009,10 @@ namespace VELMEVIK
             KeyboardEntryR3 entry = AppParam.Device as KeyboardEntryR3;
             if ((entry != null) && entry.keyboardSupport_DynamicToggleMode)
             {
-                int apcIndex = (entry.ApcFunction == LibParam.FunctionItem.ApcMode_3rdGen1 ? 0
-                        : entry.ApcFunction == LibParam.FunctionItem.ApcMode_3rdGen2 ? 1
-                        : entry.ApcFunction == LibParam.FunctionItem.ApcMode_3rdGen3 ? 2
-                        : entry.ApcFunction == LibParam.FunctionItem.ApcMode_3rdGen4 ? 3
+                int apcIndex = (entry.ApcFunction == LibParam.FunctionItem.Separate1 ? 0
+                        : entry.ApcFunction == LibParam.FunctionItem.Separate2 ? 1
+                        : entry.ApcFunction == LibParam.FunctionItem.Separate3 ? 2
+                        : entry.ApcFunction == LibParam.FunctionItem.Separate4 ? 3
                         : -1);
                 if (apcIndex != -1)
                 {
@@ -1127,7 +1127,7 @@ namespace VELMEVIK
             {
                 for (int i = 0; i < tempEntry.KeytopList.Length; i++)
                 {
-                    if (tempEntry.KeytopList[i].Type == LibParam.KeytopEntryType.Key)
+                    if (tempEntry.KeytopList[i].Type == LibParam.KeytopEntryType.Button)
                     {
                         tempEntry.KeytopList[i].Select = true;
                     }
@@ -1175,7 +1175,7 @@ namespace VELMEVIK
                 || (selectApcLevel == LibParam.ApcLevel.User15)
                 || (selectApcLevel == LibParam.ApcLevel.User16))
             {
-                if ((tempEntry.ApcFunction == LibParam.FunctionItem.Apc) && (selectApcLevel != LibParam.ApcLevel.Clear))
+                if ((tempEntry.ApcFunction == LibParam.FunctionItem.Collective) && (selectApcLevel != LibParam.ApcLevel.Clear))
                 {
                     tempEntry.ApcLevel = selectApcLevel;
                 }
@@ -1227,22 +1227,22 @@ namespace VELMEVIK
         }
 
         /// <summary>
-        /// Returns OtherError when no R3 device is connected. Otherwise it writes the current level
-        /// settings and reports OK without checking the write.
+        /// Returns Error when no R3 device is connected. Otherwise it writes the current level
+        /// settings and reports NoError without checking the write.
         /// </summary>
         private LibParam.AppError SendApcLevelCommand()
         {
-            LibParam.AppError result = LibParam.AppError.OK;
+            LibParam.AppError result = LibParam.AppError.NoError;
 
             //Check TELVENIA
             if (AppParam.Device == null)
             {
-                result = LibParam.AppError.OtherError;
+                result = LibParam.AppError.Error;
                 return result;
             }
             if (!(AppParam.Device is KeyboardEntryR3))
             {
-                result = LibParam.AppError.OtherError;
+                result = LibParam.AppError.Error;
                 return result;
             }
 
@@ -1259,7 +1259,7 @@ namespace VELMEVIK
         public bool ApplyKeySelect(object sender, EventArgs e)
         {
             bool result = true;
-            LibParam.AppError err = LibParam.AppError.OK;
+            LibParam.AppError err = LibParam.AppError.NoError;
             KeyboardEntryR3 entry = AppParam.Device as KeyboardEntryR3;
             bool changed = false;
             LibParam.ApcLevel apcLevel = Get_ApcLevelControl_Select();
@@ -1269,10 +1269,10 @@ namespace VELMEVIK
             bool fHoldSwap = (AppParam.PaintColor.color == AppParam.ColorButtonApcHoldSwapSet ? true : false);
             // Per-key levels are stored per scene (3rdGen1..4 give 0..3). In the all-keys mode no
             // key is touched and no write is sent.
-            int apcIndex = (entry.ApcFunction == LibParam.FunctionItem.ApcMode_3rdGen1 ? 0
-                : entry.ApcFunction == LibParam.FunctionItem.ApcMode_3rdGen2 ? 1
-                : entry.ApcFunction == LibParam.FunctionItem.ApcMode_3rdGen3 ? 2
-                : entry.ApcFunction == LibParam.FunctionItem.ApcMode_3rdGen4 ? 3
+            int apcIndex = (entry.ApcFunction == LibParam.FunctionItem.Separate1 ? 0
+                : entry.ApcFunction == LibParam.FunctionItem.Separate2 ? 1
+                : entry.ApcFunction == LibParam.FunctionItem.Separate3 ? 2
+                : entry.ApcFunction == LibParam.FunctionItem.Separate4 ? 3
                 : -1);
             if (apcIndex != -1)
             {
@@ -1280,7 +1280,7 @@ namespace VELMEVIK
                 {
                     // Only selected entries of key type are changed, and each field is written
                     // only if it differs. changed then tells whether a device write is needed.
-                    if ((entry.KeytopList[i].Type == LibParam.KeytopEntryType.Key) && entry.KeytopList[i].Select)
+                    if ((entry.KeytopList[i].Type == LibParam.KeytopEntryType.Button) && entry.KeytopList[i].Select)
                     {
                         if (apcLevel == LibParam.ApcLevel.MashAssist)
                         {
@@ -1311,11 +1311,11 @@ namespace VELMEVIK
             }
             else
             {
-                err = LibParam.AppError.ArgumentError;
+                err = LibParam.AppError.BadParam;
             }
 
             //Update firmware if parameter changed
-            if (err == LibParam.AppError.OK)
+            if (err == LibParam.AppError.NoError)
             {
                 if (changed)
                 {
@@ -1359,14 +1359,14 @@ namespace VELMEVIK
                     // shown, or when no key stroke index is set. The -1 and ≤ 0 tests together
                     // require a positive value.
                     if (entry.IsEnable() && !entry.isBusy
-                        && (AppParam.FunctionTabSelect == LibParam.FunctionTab.Function)
+                        && (AppParam.FunctionTabSelect == LibParam.FunctionTab.FUNCTION_APC)
                         && (AppParam.Kyboard_ScanStroke != -1) && (AppParam.Kyboard_ScanStroke > 0))
                     {
                         //接続中
                         KeyboardEntryR3.R3_KeyStatus tempKeyStatus = new KeyboardEntryR3.R3_KeyStatus();
                         // Kyboard_ScanStroke is treated as 1 based, so the device read uses index
                         // − 1. For example, 1 reads key 0.
-                        if (entry.R3_ReadKeyStatus((int)(AppParam.Kyboard_ScanStroke - 1), ref tempKeyStatus) == LibParam.AppError.OK)
+                        if (entry.R3_ReadKeyStatus((int)(AppParam.Kyboard_ScanStroke - 1), out tempKeyStatus) == LibParam.AppError.NoError)
                         {
                             this.apcKeystrokeView.UpdateStroke(tempKeyStatus);
                         }
@@ -1488,10 +1488,10 @@ namespace VELMEVIK
                 KeyboardEntryR3 entry = AppParam.Device as KeyboardEntryR3;
                 if (entry != null)
                 {
-                    int apcIndex = (entry.ApcFunction == LibParam.FunctionItem.ApcMode_3rdGen1 ? 0
-                        : entry.ApcFunction == LibParam.FunctionItem.ApcMode_3rdGen2 ? 1
-                        : entry.ApcFunction == LibParam.FunctionItem.ApcMode_3rdGen3 ? 2
-                        : entry.ApcFunction == LibParam.FunctionItem.ApcMode_3rdGen4 ? 3
+                    int apcIndex = (entry.ApcFunction == LibParam.FunctionItem.Separate1 ? 0
+                        : entry.ApcFunction == LibParam.FunctionItem.Separate2 ? 1
+                        : entry.ApcFunction == LibParam.FunctionItem.Separate3 ? 2
+                        : entry.ApcFunction == LibParam.FunctionItem.Separate4 ? 3
                         : -1);
                     if (apcIndex != -1)
                     {
@@ -1545,10 +1545,10 @@ namespace VELMEVIK
             KeyboardEntryR3 entry = AppParam.Device as KeyboardEntryR3;
             if ((entry != null) && entry.keyboardSupport_HoldSwap)
             {
-                int apcIndex = (entry.ApcFunction == LibParam.FunctionItem.ApcMode_3rdGen1 ? 0
-                    : entry.ApcFunction == LibParam.FunctionItem.ApcMode_3rdGen2 ? 1
-                    : entry.ApcFunction == LibParam.FunctionItem.ApcMode_3rdGen3 ? 2
-                    : entry.ApcFunction == LibParam.FunctionItem.ApcMode_3rdGen4 ? 3
+                int apcIndex = (entry.ApcFunction == LibParam.FunctionItem.Separate1 ? 0
+                    : entry.ApcFunction == LibParam.FunctionItem.Separate2 ? 1
+                    : entry.ApcFunction == LibParam.FunctionItem.Separate3 ? 2
+                    : entry.ApcFunction == LibParam.FunctionItem.Separate4 ? 3
                     : -1);
                 if (apcIndex != -1)
                 {
@@ -1647,7 +1647,7 @@ namespace VELMEVIK
         /// </summary>
         public void Send_Scene(int index) {
             KeyboardEntryR3 entry = AppParam.Device as KeyboardEntryR3;
-            if (entry != null && entry.keyboardGx1Generation == KeyboardEntryR3.R3_KeyboardGx1Generation.G2) {
+            if (entry != null && entry.keyboardGx1Generation == KeyboardEntryR3.R3_KeyboardGx1Generation.GX1P) {
                 int sceneId;
                 entry.GX1_GetSceneSelect(out sceneId);
 

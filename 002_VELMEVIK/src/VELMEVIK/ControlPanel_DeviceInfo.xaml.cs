@@ -60,11 +60,11 @@ namespace VELMEVIK
 			MainWindow mainWindow			= (MainWindow)Application.Current.MainWindow;
 
 			string deviceNumber;
-			keyboard.R3_GetInfo(KeyboardEntryR3.R3_FirmwareInfo.DispNum, out deviceNumber, false);
+			keyboard.R3_GetInfo(KeyboardEntryR3.R3_FirmwareInfo.HardNumber, out deviceNumber, false);
 			HardNumber.Content				= deviceNumber;
 
 			string deviceName;
-			keyboard.R3_GetInfo(KeyboardEntryR3.R3_FirmwareInfo.DevName, out deviceName, false);
+			keyboard.R3_GetInfo(KeyboardEntryR3.R3_FirmwareInfo.DeviceName, out deviceName, false);
 			DeviceName.Text					= deviceName;
 			// An empty name clears the tooltip rather than showing an empty one.
 			DeviceName.ToolTip				= (deviceName == "") ? null : deviceName;
@@ -73,7 +73,7 @@ namespace VELMEVIK
 				mainWindow.labelDeviceName.Text = deviceName;
 
 				string theme				= (AppParam.AppTheme == LibParam.AppTheme.Dark) ? "Dark" : "Light";
-				string fileName				= keyboard.isBleConnect ? "icon-if-bt.png" : "icon-if-usb.png";
+				string fileName				= KeyboardEnumurator.isBleConnect(keyboard.hidPath) ? "icon-if-bt.png" : "icon-if-usb.png";
 
 				// The interface icon shows Bluetooth or USB depending on how the keyboard is
 				// connected.
@@ -82,7 +82,7 @@ namespace VELMEVIK
 
 			FirmwareVer.Content = keyboard.FirmwareVersion;
 
-			if (keyboard.keyboardGx1Generation == KeyboardEntryR3.R3_KeyboardGx1Generation.keyboardGx1Generation2) {
+			if (keyboard.keyboardGx1Generation == KeyboardEntryR3.R3_KeyboardGx1Generation.GX1P) {
 				gridPollingRate.Visibility	= Visibility.Visible;
 				Update_DispPollingRate();
 			} else {
@@ -104,11 +104,11 @@ namespace VELMEVIK
 
 					if (mainWindow != null) {
 						title		= VELMEVIK.Properties.Resources.DevnameRenameDevice;
-						// With a main window present, the byte-width limit replaces the default
+						// With a main window present, the byte-width limit is added to the
 						// limits set above.
-						limit		= LibParam.CustomLimitEditMode.ByteWidth;
+						limit		|= LibParam.CustomLimitEditMode.ByteWidth;
 						text		= DeviceName.Text;
-						if (mainWindow.ExecDialogEditText(title, limit, ref text) == LibParam.AppError.Success) {
+						if (mainWindow.ExecDialogEditText(title, limit, ref text) == LibParam.AppError.NoError) {
 							// The display and title bar update before the device write, so they
 							// show the new name even if R3_SetInfo fails.
 							DeviceName.Text			= text;
@@ -117,8 +117,8 @@ namespace VELMEVIK
 
 							// A failed write marks the device as in error; success flags unsaved
 							// settings and sends user info.
-							LibParam.AppError result = keyboard.R3_SetInfo(KeyboardEntryR3.R3_FirmwareInfo.DevName, text);
-							if (result != LibParam.AppError.Success) {
+							LibParam.AppError result = keyboard.R3_SetInfo(KeyboardEntryR3.R3_FirmwareInfo.DeviceName, text);
+							if (result != LibParam.AppError.NoError) {
 								mainWindow.SetConnectedDeviceError();
 							}else {
 								mainWindow.SetDeviceSettingsChanged(true);
@@ -157,7 +157,7 @@ namespace VELMEVIK
 					LibParam.AppError result = mainWindow.OnSaveTheDevice(true);
 					// Only success or a cancelled transfer lets the update go on; any other save
 					// error aborts it.
-					if (!((result == LibParam.AppError.Success) || (result == LibParam.AppError.CanceledTransfer))) {
+					if (!((result == LibParam.AppError.NoError) || (result == LibParam.AppError.UiCancel))) {
 						mainWindow.SetDialogMask(false);
 						return;
 					}
@@ -183,11 +183,11 @@ namespace VELMEVIK
             bool valid = false;
 			KeyboardEntryR3 keyboard		= AppParam.Device as KeyboardEntryR3;
 
-			if ((keyboard != null) && keyboard.IsEnable() && (keyboard.KeyboardSeries == KeyboardEntryR3.R3_KeyboardSeries.keyboardGx1Series) && (keyboard.keyboardGx1Generation == KeyboardEntryR3.R3_KeyboardGx1Generation.keyboardGx1Generation2)) {
+			if ((keyboard != null) && keyboard.IsEnable() && (keyboard.KeyboardSeries == KeyboardEntryR3.R3_KeyboardSeries.X1) && (keyboard.keyboardGx1Generation == KeyboardEntryR3.R3_KeyboardGx1Generation.GX1P)) {
 				int pollingRate;
 
 				// A negative rate is treated as invalid, just like a failed read.
-				if ((keyboard.GX1_GetPollingRate(out pollingRate) == LibParam.AppError.Success) && 0 <= pollingRate) {
+				if ((keyboard.GX1_GetPollingRate(out pollingRate) == LibParam.AppError.NoError) && 0 <= pollingRate) {
                     valid	= true;
                     txtPollingRate.Text	= pollingRate.ToString() + " Hz";
                 }

@@ -71,15 +71,15 @@ namespace VELMEVIK
 		//-------------------------------------------------
 		public	LibParam.AppError	Update_KeyCount()
 		{
-			LibParam.AppError result				= LibParam.AppError.Success;
+			LibParam.AppError result				= LibParam.AppError.NoError;
 			KeyboardEntryR3 keyboard				= AppParam.Device as KeyboardEntryR3;
 			ObservableCollection<KeyRankEntry> keys	= new ObservableCollection<KeyRankEntry>();
 			uint countSum							= 0;
 
 			// Only named keytops are counted; AppParam.Device must be a KeyboardEntryR3.
 			for (int i=0 ; i<keyboard.KeytopList.Length ; i++) {
-				KeyboardEntryR3.R3_KeyboardTopographic keytop	= keyboard.KeytopList[i];
-				if (keytop.Type == LibParam.KeytopEntryType.Named) {
+				KeytopEntry keytop	= keyboard.KeytopList[i];
+				if (keytop.Type == LibParam.KeytopEntryType.Button) {
 					uint count;
 
 					// Heat map indices are zero-based while keytop codes start at 1; Math.Max
@@ -90,7 +90,7 @@ namespace VELMEVIK
 					countSum			+= count;
 					if (count > 0)
 					{
-						KeyboardEntryR3.R3_KeymapSide pageIndex = (AppParam.keymapDispSurface == AppParam.KeymapSurface.B_Surface) ? KeyboardEntryR3.R3_KeymapSide.FirstKeyboardB : (AppParam.keymapDispSurface == AppParam.KeymapSurface.C_Surface) ? KeyboardEntryR3.R3_KeymapSide.FirstKeyboardC : (AppParam.keymapDispSurface == AppParam.KeymapSurface.D_Surface) ? KeyboardEntryR3.R3_KeymapSide.FirstKeyboardD : KeyboardEntryR3.R3_KeymapSide.FirstKeyboardA;
+						KeyboardEntryR3.R3_KeymapSide pageIndex = (AppParam.keymapDispSurface == AppParam.KeymapSurface.B_Surface) ? KeyboardEntryR3.R3_KeymapSide.B_Normal : (AppParam.keymapDispSurface == AppParam.KeymapSurface.C_Surface) ? KeyboardEntryR3.R3_KeymapSide.C_Normal : (AppParam.keymapDispSurface == AppParam.KeymapSurface.D_Surface) ? KeyboardEntryR3.R3_KeymapSide.D_Normal : KeyboardEntryR3.R3_KeymapSide.A_Normal;
 
 						int keycode;
 						keyboard.R3_GetKeyCode(pageIndex, keytop.Code-1, out keycode);
@@ -103,7 +103,7 @@ namespace VELMEVIK
 						}
 						else
 						{
-							pageIndex = (AppParam.keymapDispSurface == AppParam.KeymapSurface.B_Surface) ? KeyboardEntryR3.R3_KeymapSide.SecondKeyboardB : (AppParam.keymapDispSurface == AppParam.KeymapSurface.C_Surface) ? KeyboardEntryR3.R3_KeymapSide.SecondKeyboardC : (AppParam.keymapDispSurface == AppParam.KeymapSurface.D_Surface) ? KeyboardEntryR3.R3_KeymapSide.SecondKeyboardD : KeyboardEntryR3.R3_KeymapSide.SecondKeyboardA;
+							pageIndex = (AppParam.keymapDispSurface == AppParam.KeymapSurface.B_Surface) ? KeyboardEntryR3.R3_KeymapSide.B_Function : (AppParam.keymapDispSurface == AppParam.KeymapSurface.C_Surface) ? KeyboardEntryR3.R3_KeymapSide.C_Function : (AppParam.keymapDispSurface == AppParam.KeymapSurface.D_Surface) ? KeyboardEntryR3.R3_KeymapSide.D_Function : KeyboardEntryR3.R3_KeymapSide.A_Function;
 							keyboard.R3_GetKeyCode(pageIndex, keytop.Code-1, out keycodeFn);
 						}
 

@@ -109,10 +109,10 @@ namespace VELMEVIK
 			// Keys are the six effect types. Update_EffectButtonFace looks up each edited effect's
 			// Type here, so an unlisted type would throw KeyNotFoundException.
 			FxImage.Clear();
-			FxImage.Add(KeyboardEntryR3.X1_IllumiEffectType.Right, new BitmapImage(new Uri("pack://application:,,,/OBRARIX Software;component/Resource/fx_icon/fx_icon_rightarrow.png", UriKind.Absolute)));
-			FxImage.Add(KeyboardEntryR3.X1_IllumiEffectType.Left, new BitmapImage(new Uri("pack://application:,,,/OBRARIX Software;component/Resource/fx_icon/fx_icon_leftarrow.png", UriKind.Absolute)));
-			FxImage.Add(KeyboardEntryR3.X1_IllumiEffectType.Up, new BitmapImage(new Uri("pack://application:,,,/OBRARIX Software;component/Resource/fx_icon/fx_icon_uparrow.png", UriKind.Absolute)));
-			FxImage.Add(KeyboardEntryR3.X1_IllumiEffectType.Down, new BitmapImage(new Uri("pack://application:,,,/OBRARIX Software;component/Resource/fx_icon/fx_icon_downarrow.png", UriKind.Absolute)));
+			FxImage.Add(KeyboardEntryR3.X1_IllumiEffectType.RightWave, new BitmapImage(new Uri("pack://application:,,,/OBRARIX Software;component/Resource/fx_icon/fx_icon_rightarrow.png", UriKind.Absolute)));
+			FxImage.Add(KeyboardEntryR3.X1_IllumiEffectType.LeftWave, new BitmapImage(new Uri("pack://application:,,,/OBRARIX Software;component/Resource/fx_icon/fx_icon_leftarrow.png", UriKind.Absolute)));
+			FxImage.Add(KeyboardEntryR3.X1_IllumiEffectType.UpWave, new BitmapImage(new Uri("pack://application:,,,/OBRARIX Software;component/Resource/fx_icon/fx_icon_uparrow.png", UriKind.Absolute)));
+			FxImage.Add(KeyboardEntryR3.X1_IllumiEffectType.DownWave, new BitmapImage(new Uri("pack://application:,,,/OBRARIX Software;component/Resource/fx_icon/fx_icon_downarrow.png", UriKind.Absolute)));
 			FxImage.Add(KeyboardEntryR3.X1_IllumiEffectType.Fade, new BitmapImage(new Uri("pack://application:,,,/OBRARIX Software;component/Resource/fx_icon/fx_icon_fade.png", UriKind.Absolute)));
 			FxImage.Add(KeyboardEntryR3.X1_IllumiEffectType.Line, new BitmapImage(new Uri("pack://application:,,,/OBRARIX Software;component/Resource/fx_icon/fx_icon_line.png", UriKind.Absolute)));
 
@@ -155,9 +155,9 @@ namespace VELMEVIK
 
 			// The Collabo_CNT entry is shown in both menus only when the device reports support
 			// for it.
-			MenuItem_CollaboCNT_N.Visibility = MenuItem_CollaboCNT_I.Visibility = keyboard.IsEnableItem(KeyboardEntryR3.X1_IllumiEffect.Collabo_CNT) ? Visibility.Visible : Visibility.Collapsed;
+			MenuItem_CollaboCNT_N.Visibility = MenuItem_CollaboCNT_I.Visibility = keyboard.IsEnableItem(KeyboardEntryR3.X1_IllumiEffect.Pattern160) ? Visibility.Visible : Visibility.Collapsed;
 
-			if (keyboard.keyboardGx1Generation == KeyboardEntryR3.R3_KeyboardGx1Generation.Gx1_3_0)
+			if (keyboard.keyboardGx1Generation == KeyboardEntryR3.R3_KeyboardGx1Generation.GX1P)
 			{
 				this.illumiDisplaySide.Visibility = Visibility.Visible;
 
@@ -193,7 +193,7 @@ namespace VELMEVIK
 
 		private AppError Send_KeyboardCommand()
 		{
-			AppError result = AppError.Success;
+			AppError result = AppError.NoError;
 
 			KeyboardEntryR3 keyboard = AppParam.Device as KeyboardEntryR3;
 			// Nothing is sent until the ControlPanel has finished initialising, so values set
@@ -238,14 +238,14 @@ namespace VELMEVIK
 		}
 
 		/// <summary>
-		/// Custom per-key lighting applies only while the normal mode is None on Gx1_3_0, or while
+		/// Custom per-key lighting applies only while the normal mode is None on GX1P, or while
 		/// combo index 1 is selected on other generations. Setting the combo raises
 		/// SelectionChanged, which sends the command.
 		/// </summary>
 		private void Change_ToEffectToCustom()
 		{
 			KeyboardEntryR3 keyboard = AppParam.Device as KeyboardEntryR3;
-			if (keyboard != null && keyboard.keyboardGx1Generation == KeyboardEntryR3.R3_KeyboardGx1Generation.Gx1_3_0)
+			if (keyboard != null && keyboard.keyboardGx1Generation == KeyboardEntryR3.R3_KeyboardGx1Generation.GX1P)
 			{
 				keyboard.NormalMode = KeyboardEntryR3.X1_IllumiEffect.None;
 				UpdateEffectMenuTitle(menuItemNormalEffect, KeyboardEntryR3.X1_IllumiEffect.None);
@@ -325,7 +325,7 @@ namespace VELMEVIK
 				if (AppParam.CustomColor[buttonIndex] == Colors.Transparent)
 				{
 					Color selectColor = AppParam.SelectColor;
-					if (Call_ColorPickerDialog(ref selectColor) == AppError.Success)
+					if (Call_ColorPickerDialog(ref selectColor) == AppError.NoError)
 					{
 						AppParam.CustomColor[buttonIndex] = selectColor;
 						AppParam.SelectColor = selectColor;
@@ -350,7 +350,7 @@ namespace VELMEVIK
 
 		private AppError Call_ColorPickerDialog(ref Color selectColor)
 		{
-			AppError result = AppError.Success;
+			AppError result = AppError.NoError;
 
 			var MainWindow = (Application.Current.MainWindow as MainWindow);
 			KeyboardEntryR3 keyboard = (KeyboardEntryR3)AppParam.Device;
@@ -365,9 +365,9 @@ namespace VELMEVIK
 
 				Boolean? isClickOK = dialog.ShowDialog();
 				// Only an explicit OK counts as success. With no main window or no enabled device,
-				// this returns Success and leaves the colour unchanged.
-				result = (isClickOK.Value) ? AppError.Success : AppError.Fail;
-				if (result == AppError.Success)
+				// this returns NoError and leaves the colour unchanged.
+				result = (isClickOK.Value) ? AppError.NoError : AppError.UiCancel;
+				if (result == AppError.NoError)
 				{
 					selectColor = dialog.selectColor;
 				}
@@ -418,7 +418,7 @@ namespace VELMEVIK
 				{
 					buttonIndex -= (BUT_COL_NUM * 2);
 					Color selectColor = AppParam.CustomColor[buttonIndex];
-					if (Call_ColorPickerDialog(ref selectColor) == AppError.Success)
+					if (Call_ColorPickerDialog(ref selectColor) == AppError.NoError)
 					{
 						AppParam.CustomColor[buttonIndex] = selectColor;
 						AppParam.SelectColor = selectColor;
@@ -625,7 +625,7 @@ namespace VELMEVIK
 							for (int i = 0; i < keyboard.KeytopList.Length; ++i)
 							{
 								// 各キーを調査
-								if (keyboard.KeytopList[i].Type == KeytopEntryType.KeyCodeLed)
+								if (keyboard.KeytopList[i].Type == KeytopEntryType.Button)
 								{
 									System.Windows.Rect store = keyboard.KeytopList[i].Frame[0];
 									// Key frames are in device-view coordinates; the offset moves
@@ -754,7 +754,7 @@ namespace VELMEVIK
 			Rect rect = new Rect();
 			// The grey backdrop for effect keys depends on whether the keycaps are the white
 			// model.
-			var brush = keyboard.keyboardKeytopColor.isWhiteModel() ? new SolidColorBrush(Color.FromArgb(207, 056, 056, 056)) : new SolidColorBrush(Color.FromArgb(127, 132, 132, 132));
+			var brush = KeyboardEnumurator.isWhiteModel(keyboard.keyboardKeytopColor) ? new SolidColorBrush(Color.FromArgb(207, 056, 056, 056)) : new SolidColorBrush(Color.FromArgb(127, 132, 132, 132));
 			Color cc;
 			R3_KeyButtonEffect selectEffect = R3_KeyButtonEffect.Custom;
 			Int32 buttonIndex = this.GetEffectButtonSelect();
@@ -774,7 +774,7 @@ namespace VELMEVIK
 			{
 				// The per-key overlay is drawn only while the normal mode is None, which is the
 				// custom mode.
-				if (keyboard.KeytopList[i].Type == KeytopEntryType.KeyCodeLed && keyboard.NormalMode == KeyboardEntryR3.X1_IllumiEffect.None)
+				if (keyboard.KeytopList[i].Type == KeytopEntryType.Button && keyboard.NormalMode == KeyboardEntryR3.X1_IllumiEffect.None)
 				{
 					cc = keyboard.KeytopList[i].KeyEffectColor;
 
@@ -865,7 +865,7 @@ namespace VELMEVIK
 					default: selectEffect = R3_KeyButtonEffect.Custom; break;
 					}
 
-					if (AppParam.FunctionTabSelect == FunctionTab.R3_KeyIllum)
+					if (AppParam.FunctionTabSelect == FunctionTab.FUNCTION_ILLUMINATION)
 					{
 						for (int i = 0; i < keyboard.KeytopList.Length; i++)
 						{
@@ -905,7 +905,7 @@ namespace VELMEVIK
 					// maps to Custom.
 					default: selectAction = R3_KeyButtonEffect.Off0; break;
 					}
-					if (AppParam.FunctionTabSelect == FunctionTab.R3_KeyIllum)
+					if (AppParam.FunctionTabSelect == FunctionTab.FUNCTION_ILLUMINATION)
 					{
 						for (int i = 0; i < keyboard.KeytopList.Length; i++)
 						{
@@ -939,7 +939,7 @@ namespace VELMEVIK
 
 		private AppError Select_ComboBoxWithTag(ComboBox comboBox, String tagValue)
 		{
-			AppError result = AppError.Success;
+			AppError result = AppError.NoError;
 			Int32 index = 0;
 			for (; index < comboBox.Items.Count; ++index)
 			{
@@ -961,7 +961,7 @@ namespace VELMEVIK
 
 		private AppError Enable_ComboBoxWithTag(ComboBox comboBox, String tagValue, Boolean enableItem)
 		{
-			AppError result = AppError.Success;
+			AppError result = AppError.NoError;
 			for (int index = 0; index < comboBox.Items.Count; ++index)
 			{
 				var tag = ((ComboBoxItem)comboBox.Items[index]).Tag as String;
@@ -1025,7 +1025,7 @@ namespace VELMEVIK
 		{
 			String tipText = null;
 			var device = AppParam.Device as KeyboardEntryR3;
-			if (device != null && (0 <= keyCode && keyCode < device.KeytopList.Length) && device.KeytopList[keyCode].Type == KeytopEntryType.KeyCodeLed)
+			if (device != null && (0 <= keyCode && keyCode < device.KeytopList.Length) && device.KeytopList[keyCode].Type == KeytopEntryType.Button)
 			{
 				R3_KeyButtonEffect keyEffect;
 				if (this.effectActionSelector.GetSelectItem() == 0)
@@ -1093,7 +1093,7 @@ namespace VELMEVIK
 		public void Send_Scene(Int32 index)
 		{
 			var device = AppParam.Device as KeyboardEntryR3;
-			if (device != null && device.keyboardGx1Generation == KeyboardEntryR3.R3_KeyboardGx1Generation.Gx1_3_0)
+			if (device != null && device.keyboardGx1Generation == KeyboardEntryR3.R3_KeyboardGx1Generation.GX1P)
 			{
 				Int32 SelectNo;
 				device.GX1_GetSceneSelect(out SelectNo);
@@ -1118,10 +1118,10 @@ namespace VELMEVIK
 		private void Update_LeftPaint()
 		{
 			KeyboardEntryR3 keyboard = (AppParam.Device as KeyboardEntryR3);
-			// If the device is not enabled, the controls show Up for both modes and 0 for the idle
+			// If the device is not enabled, the controls show None for both modes and 0 for the idle
 			// time.
-			KeyboardEntryR3.X1_IllumiEffect normalMode = KeyboardEntryR3.X1_IllumiEffect.Up;
-			KeyboardEntryR3.X1_IllumiEffect idelMode = KeyboardEntryR3.X1_IllumiEffect.Up;
+			KeyboardEntryR3.X1_IllumiEffect normalMode = KeyboardEntryR3.X1_IllumiEffect.None;
+			KeyboardEntryR3.X1_IllumiEffect idelMode = KeyboardEntryR3.X1_IllumiEffect.None;
 			Int32 IdleEnterTime = 0;
 			if (keyboard != null && keyboard.IsEnable())
 			{
@@ -1130,7 +1130,7 @@ namespace VELMEVIK
 				IdleEnterTime = keyboard.IdleEnterTime;
 			}
 
-			if (keyboard.keyboardGx1Generation == KeyboardEntryR3.R3_KeyboardGx1Generation.Gx1_3_0)
+			if (keyboard.keyboardGx1Generation == KeyboardEntryR3.R3_KeyboardGx1Generation.GX1P)
 			{
 				UpdateEffectMenuTitle(menuItemNormalEffect, normalMode);
 				UpdateEffectMenuTitle(menuItemIdleEffect, idelMode);

@@ -54,7 +54,7 @@ namespace VELMEVIK
 
         public void Init_PanelItem()
         {
-            // The LED state is read back from the keyboard only when it is wired or License4;
+            // The LED state is read back from the keyboard only when it is wired or R4;
             // otherwise red at 100 is shown.
             KeyboardEntryR3 keyboard = AppParam.Device as KeyboardEntryR3;
 
@@ -62,17 +62,17 @@ namespace VELMEVIK
             Color color = Colors.Red;
             int luminance = 100;
             if (keyboard.keyboardConnectType == KeyboardEntryR3.R3_KeyboardConnectType.Wired ||
-                keyboard.KeyboardSeries == KeyboardEntryR3.R3_KeyboardSeries.License4)
+                keyboard.KeyboardSeries == KeyboardEntryR3.R3_KeyboardSeries.R4)
             {
-                keyboard.R3_GetIndicatorLed(ref color, ref luminance);
+                keyboard.R3_GetIndicatorLed(out color, out luminance);
             }
-            // License4 has no colour choice, so the colour row is hidden and only brightness is
+            // R4 has no colour choice, so the colour row is hidden and only brightness is
             // shown.
-            this.gridLedSettingsColor.Visibility = (keyboard.KeyboardSeries != KeyboardEntryR3.R3_KeyboardSeries.License4) ? Visibility.Visible : Visibility.Collapsed;
-            if (keyboard.KeyboardSeries == KeyboardEntryR3.R3_KeyboardSeries.License4)
+            this.gridLedSettingsColor.Visibility = (keyboard.KeyboardSeries != KeyboardEntryR3.R3_KeyboardSeries.R4) ? Visibility.Visible : Visibility.Collapsed;
+            if (keyboard.KeyboardSeries == KeyboardEntryR3.R3_KeyboardSeries.R4)
             {
                 ledBrightnessSlider.Maximum = 2;
-                // Maps luminance onto three steps for License4: 0 gives 0, 1..50 gives 1, and
+                // Maps luminance onto three steps for R4: 0 gives 0, 1..50 gives 1, and
                 // anything above 50 gives 2 (for example, 100 gives 2).
                 ledBrightnessSlider.Value = (luminance == 0) ? 0 : (luminance <= 50) ? 1 : 2;
             }
@@ -198,12 +198,12 @@ namespace VELMEVIK
                         break;
                 }
 
-                // The slider position becomes a percent. For License4, 0/1/2 map to 0/50/100.
+                // The slider position becomes a percent. For R4, 0/1/2 map to 0/50/100.
                 // Otherwise 0/1/2/3 map to 0/25/50/75. The label is chosen from that percent.
                 int brightPercent = (int)this.ledBrightnessSlider.Value;
-                if (keyboard.KeyboardSeries == KeyboardEntryR3.R3_KeyboardSeries.License4)
+                if (keyboard.KeyboardSeries == KeyboardEntryR3.R3_KeyboardSeries.R4)
                 {
-                    // LICENSE4
+                    // R4
                     brightPercent = brightPercent switch
                     {
                         1 => 50,
@@ -246,11 +246,11 @@ namespace VELMEVIK
                 {
                     Color color2 = default(Color);
                     int luminance = 0;
-                    if (keyboard.R3_GetIndicatorLed(ref color2, ref luminance) == LibParam.AppError.Error_None)
+                    if (keyboard.R3_GetIndicatorLed(out color2, out luminance) == LibParam.AppError.NoError)
                     {
                         if (color != color2 || brightPercent != luminance)
                         {
-                            // When the colour row is hidden (License4), transparent black is sent
+                            // When the colour row is hidden (R4), transparent black is sent
                             // as the colour.
                             color = (gridLedSettingsColor.Visibility == Visibility.Visible) ? color : Color.FromArgb(0, 0, 0, 0);
                             keyboard.R3_SetIndicatorLed(color, brightPercent);

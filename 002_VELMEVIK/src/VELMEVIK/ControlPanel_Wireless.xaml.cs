@@ -67,10 +67,10 @@ namespace VELMEVIK
             KeyboardEntryR3.R3_EcoMode ecomode = default(KeyboardEntryR3.R3_EcoMode);
 
             KeyboardEntryR3 keyboard = AppParam.Device as KeyboardEntryR3;
-            // License3 and License4 use their own eco-mode labels for the first three items; the
+            // C1 and R4 use their own eco-mode labels for the first three items; the
             // last two items are left as they are.
-            bool is_Lic3 = (keyboard.KeyboardSeries == KeyboardEntryR3.R3_KeyboardSeries.License3);
-            bool is_Lic4 = (keyboard.KeyboardSeries == KeyboardEntryR3.R3_KeyboardSeries.License4);
+            bool is_Lic3 = (keyboard.KeyboardSeries == KeyboardEntryR3.R3_KeyboardSeries.C1);
+            bool is_Lic4 = (keyboard.KeyboardSeries == KeyboardEntryR3.R3_KeyboardSeries.R4);
 
             // エコモード
             var items = this.ecoModeComboBox.Items;
@@ -91,20 +91,20 @@ namespace VELMEVIK
             this.Update_PairingSlotInfo();
 
             // エコモード情報
-            keyboard.R3_GetEcoMode(ref ecomode);
-            // The combo index follows the order Off, Mode1, Mode2, Custom, Mode4. Any unknown mode
-            // shows as Off. This must stay the inverse of the mapping in the selection handler.
+            keyboard.R3_GetEcoMode(out ecomode);
+            // The combo index follows the order Lvel1, Lvel2, Lvel3, Lvel4 (custom), Disable. Any unknown mode
+            // shows as Lvel1. This must stay the inverse of the mapping in the selection handler.
             this.ecoModeComboBox.SelectedIndex = ecomode switch
             {
-                KeyboardEntryR3.R3_EcoMode.EcoMode4 => 4,
-                KeyboardEntryR3.R3_EcoMode.EcoCustom => 3,
-                KeyboardEntryR3.R3_EcoMode.EcoMode2 => 2,
-                KeyboardEntryR3.R3_EcoMode.EcoMode1 => 1,
-                KeyboardEntryR3.R3_EcoMode.EcoOff => 0,
+                KeyboardEntryR3.R3_EcoMode.Disable => 4,
+                KeyboardEntryR3.R3_EcoMode.Lvel4 => 3,
+                KeyboardEntryR3.R3_EcoMode.Lvel3 => 2,
+                KeyboardEntryR3.R3_EcoMode.Lvel2 => 1,
+                KeyboardEntryR3.R3_EcoMode.Lvel1 => 0,
                 _ => 0,
             };
             // The custom settings dialog is available only while Custom is selected.
-            this.ecoModeCustomButton.IsEnabled = (ecomode == KeyboardEntryR3.R3_EcoMode.EcoCustom);
+            this.ecoModeCustomButton.IsEnabled = (ecomode == KeyboardEntryR3.R3_EcoMode.Lvel4);
 
             // 近接設定
             if (keyboard.keyboardSupport_ProximitySensor)
@@ -132,15 +132,15 @@ namespace VELMEVIK
             // エコモード
             int index = this.ecoModeComboBox.SelectedIndex;
 
-            // A selection of -1 or any index outside 0..4 is treated as Off.
+            // A selection of -1 or any index outside 0..4 is treated as Lvel1.
             KeyboardEntryR3.R3_EcoMode ecomode = index switch
             {
-                4 => KeyboardEntryR3.R3_EcoMode.EcoMode4,
-                3 => KeyboardEntryR3.R3_EcoMode.EcoCustom,
-                2 => KeyboardEntryR3.R3_EcoMode.EcoMode2,
-                1 => KeyboardEntryR3.R3_EcoMode.EcoMode1,
-                0 => KeyboardEntryR3.R3_EcoMode.EcoOff,
-                _ => KeyboardEntryR3.R3_EcoMode.EcoOff,
+                4 => KeyboardEntryR3.R3_EcoMode.Disable,
+                3 => KeyboardEntryR3.R3_EcoMode.Lvel4,
+                2 => KeyboardEntryR3.R3_EcoMode.Lvel3,
+                1 => KeyboardEntryR3.R3_EcoMode.Lvel2,
+                0 => KeyboardEntryR3.R3_EcoMode.Lvel1,
+                _ => KeyboardEntryR3.R3_EcoMode.Lvel1,
             };
 
             // Programmatic selection during initialisation only updates the UI. Only changes after
@@ -160,7 +160,7 @@ namespace VELMEVIK
             // before this button exists.
             if (ecoModeCustomButton != null)
             {
-                ecoModeCustomButton.IsEnabled = (ecomode == KeyboardEntryR3.R3_EcoMode.EcoCustom);
+                ecoModeCustomButton.IsEnabled = (ecomode == KeyboardEntryR3.R3_EcoMode.Lvel4);
             }
         }
 
@@ -194,16 +194,16 @@ namespace VELMEVIK
             string slotName2 = "";
             string slotName3 = "";
             string slotName4 = "";
-            if (keyboard.keyboardConnectType == KeyboardEntryR3.R3_KeyboardConnectType.Wireless)
+            if (keyboard.keyboardConnectType == KeyboardEntryR3.R3_KeyboardConnectType.Hybrid)
             {
                 // Each pairingList entry is 0 for an unpaired slot. Slot indices 0..3 correspond
                 // to WL1..WL4.
                 keyboard.R3_GetSlotPairingStatus(out byte[] pairingList);
-                keyboard.R3_GetSlotLastConnected(ref last_slot);
-                keyboard.R3_GetInfo(KeyboardEntryR3.R3_FirmwareInfo.DeviceName_WL1, out slotName1, false);
-                keyboard.R3_GetInfo(KeyboardEntryR3.R3_FirmwareInfo.DeviceName_WL2, out slotName2, false);
-                keyboard.R3_GetInfo(KeyboardEntryR3.R3_FirmwareInfo.DeviceName_WL3, out slotName3, false);
-                keyboard.R3_GetInfo(KeyboardEntryR3.R3_FirmwareInfo.DeviceName_WL4, out slotName4, false);
+                keyboard.R3_GetSlotLastConnected(out last_slot);
+                keyboard.R3_GetInfo(KeyboardEntryR3.R3_FirmwareInfo.Slot1, out slotName1, false);
+                keyboard.R3_GetInfo(KeyboardEntryR3.R3_FirmwareInfo.Slot2, out slotName2, false);
+                keyboard.R3_GetInfo(KeyboardEntryR3.R3_FirmwareInfo.Slot3, out slotName3, false);
+                keyboard.R3_GetInfo(KeyboardEntryR3.R3_FirmwareInfo.Slot4, out slotName4, false);
                 slotName1 = (pairingList[0] == 0) ? InvalidSlotName : slotName1;
                 slotName2 = (pairingList[1] == 0) ? InvalidSlotName : slotName2;
                 slotName3 = (pairingList[2] == 0) ? InvalidSlotName : slotName3;
@@ -256,39 +256,39 @@ namespace VELMEVIK
             if (sender == wifiSlot1Button)
             {
                 title = VELMEVIK.Properties.Resources.WirelessPanelRenameDevice;
-                keyboard.R3_GetInfo(KeyboardEntryR3.R3_FirmwareInfo.DeviceName_WL1, out deviceName, false);
+                keyboard.R3_GetInfo(KeyboardEntryR3.R3_FirmwareInfo.Slot1, out deviceName, false);
             }
             else
             if (sender == wifiSlot2Button)
             {
                 title = VELMEVIK.Properties.Resources.WirelessPanelRenameDevice;
-                keyboard.R3_GetInfo(KeyboardEntryR3.R3_FirmwareInfo.DeviceName_WL2, out deviceName, false);
+                keyboard.R3_GetInfo(KeyboardEntryR3.R3_FirmwareInfo.Slot2, out deviceName, false);
             }
             else
             if (sender == wifiSlot3Button)
             {
                 title = VELMEVIK.Properties.Resources.WirelessPanelRenameDevice;
-                keyboard.R3_GetInfo(KeyboardEntryR3.R3_FirmwareInfo.DeviceName_WL3, out deviceName, false);
+                keyboard.R3_GetInfo(KeyboardEntryR3.R3_FirmwareInfo.Slot3, out deviceName, false);
             }
             else
             if (sender == wifiSlot4Button)
             {
                 title = VELMEVIK.Properties.Resources.WirelessPanelRenameDevice;
-                keyboard.R3_GetInfo(KeyboardEntryR3.R3_FirmwareInfo.DeviceName_WL4, out deviceName, false);
+                keyboard.R3_GetInfo(KeyboardEntryR3.R3_FirmwareInfo.Slot4, out deviceName, false);
             }
 
             if (mainWindow != null)
             {
-                // The device is written only when the dialog returns Error_None. deviceName holds
+                // The device is written only when the dialog returns NoError. deviceName holds
                 // the edited text on return.
                 LibParam.AppError appError = mainWindow.ExecDialogEditText(title, mode, ref deviceName);
-                if (appError == LibParam.AppError.Error_None)
+                if (appError == LibParam.AppError.NoError)
                 {
                     if (sender == wifiSlot1Button)
                     {
                         this.wifiSlot1.Text = deviceName;
                         this.wifiSlot1.ToolTip = (deviceName != "") ? deviceName : null;
-                        appError = keyboard.R3_SetInfo(KeyboardEntryR3.R3_FirmwareInfo.DeviceName_WL1, deviceName);
+                        appError = keyboard.R3_SetInfo(KeyboardEntryR3.R3_FirmwareInfo.Slot1, deviceName);
                         // The slot list is reread so that the displayed name reflects the value
                         // the keyboard now holds.
                         Update_PairingSlotInfo();
@@ -298,7 +298,7 @@ namespace VELMEVIK
                     {
                         this.wifiSlot2.Text = deviceName;
                         this.wifiSlot2.ToolTip = (deviceName != "") ? deviceName : null;
-                        appError = keyboard.R3_SetInfo(KeyboardEntryR3.R3_FirmwareInfo.DeviceName_WL2, deviceName);
+                        appError = keyboard.R3_SetInfo(KeyboardEntryR3.R3_FirmwareInfo.Slot2, deviceName);
                         Update_PairingSlotInfo();
                     }
                     else
@@ -306,7 +306,7 @@ namespace VELMEVIK
                     {
                         this.wifiSlot3.Text = deviceName;
                         this.wifiSlot3.ToolTip = (deviceName != "") ? deviceName : null;
-                        appError = keyboard.R3_SetInfo(KeyboardEntryR3.R3_FirmwareInfo.DeviceName_WL3, deviceName);
+                        appError = keyboard.R3_SetInfo(KeyboardEntryR3.R3_FirmwareInfo.Slot3, deviceName);
                         Update_PairingSlotInfo();
                     }
                     else
@@ -314,13 +314,13 @@ namespace VELMEVIK
                     {
                         this.wifiSlot4.Text = deviceName;
                         this.wifiSlot4.ToolTip = (deviceName != "") ? deviceName : null;
-                        appError = keyboard.R3_SetInfo(KeyboardEntryR3.R3_FirmwareInfo.DeviceName_WL4, deviceName);
+                        appError = keyboard.R3_SetInfo(KeyboardEntryR3.R3_FirmwareInfo.Slot4, deviceName);
                         Update_PairingSlotInfo();
                     }
 
                     // A failed write is reported as a device error and is not marked as an unsaved
                     // change.
-                    if (appError == LibParam.AppError.Error_None)
+                    if (appError == LibParam.AppError.NoError)
                     {
                         mainWindow.SetDeviceSettingsChanged(true);
                         (Application.Current as App).Send_UserInfo();

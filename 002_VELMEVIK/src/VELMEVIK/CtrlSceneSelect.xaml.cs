@@ -70,7 +70,7 @@ namespace VELMEVIK
         {
             SetMenuStatus(false);
             var device = AppParam.Device as SelviRen.KeyboardEntryR3;
-            this.Visibility = ((device == null) || (device.keyboardGx1Generation != SelviRen.KeyboardEntryR3.R3_KeyboardGx1Generation.GX1_Gen2)) ? Visibility.Collapsed : Visibility.Visible;
+            this.Visibility = ((device == null) || (device.keyboardGx1Generation != SelviRen.KeyboardEntryR3.R3_KeyboardGx1Generation.GX1P)) ? Visibility.Collapsed : Visibility.Visible;
         }
 
         private void SetMenuStatus(bool isOpen)
@@ -81,7 +81,7 @@ namespace VELMEVIK
                 if (System.Windows.Application.Current.MainWindow is MainWindow)
                 {
                     var device = AppParam.Device as SelviRen.KeyboardEntryR3;
-                    if ((device != null) && (device.keyboardGx1Generation == SelviRen.KeyboardEntryR3.R3_KeyboardGx1Generation.GX1_Gen2))
+                    if ((device != null) && (device.keyboardGx1Generation == SelviRen.KeyboardEntryR3.R3_KeyboardGx1Generation.GX1P))
                     {
                         device.GX1_GetSceneSelect(out keyboardSelet);
                         // -1 means no scene was reported, and the title keeps its previous text.
@@ -142,7 +142,7 @@ namespace VELMEVIK
                     if (window != null)
                     {
                         var device = AppParam.Device as SelviRen.KeyboardEntryR3;
-                        if ((device != null) && (device.keyboardGx1Generation == SelviRen.KeyboardEntryR3.R3_KeyboardGx1Generation.GX1_Gen2))
+                        if ((device != null) && (device.keyboardGx1Generation == SelviRen.KeyboardEntryR3.R3_KeyboardGx1Generation.GX1P))
                         {
                             // Write only when the choice differs, so picking the active scene
                             // again does not flag settings as changed.

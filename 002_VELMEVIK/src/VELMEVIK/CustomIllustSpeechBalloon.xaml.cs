@@ -489,17 +489,15 @@ namespace VELMEVIK
         }
 
         /// <summary>
-        /// Idempotent while a thread exists. The flag is set after Start, so the thread may see
-        /// false and exit at once. It will not restart, because SpeechPollingThread is no longer
-        /// null.
+        /// Idempotent while a thread exists.
         /// </summary>
         public void Start_SpeechPolling()
         {
             if (SpeechPollingThread == null)
             {
                 SpeechPollingThread = new Thread(() => { UpdateControlThread(); });
-                this.SpeechPollingThread.Start();
                 enableSpeechPolling = true;
+                this.SpeechPollingThread.Start();
             }
         }
 
@@ -613,9 +611,9 @@ namespace VELMEVIK
             {
                 if (keyboard.IsEnable())
                 {
-                    if ((keyboard.keyboardKeytopColor == KeyboardEntryR3.ColorsRF.Sisiro) ||
-                       (keyboard.keyboardKeytopColor == KeyboardEntryR3.ColorsRF.Laplus) ||
-                       (keyboard.keyboardKeytopColor == KeyboardEntryR3.ColorsRF.Tororo))
+                    if ((keyboard.keyboardKeytopColor == KeyboardEntryR3.ColorsRF.CollaboCSB) ||
+                       (keyboard.keyboardKeytopColor == KeyboardEntryR3.ColorsRF.CollaboCLD) ||
+                       (keyboard.keyboardKeytopColor == KeyboardEntryR3.ColorsRF.CollaboCNT))
                     {
                         Boolean isCopyMessage = false;
 
@@ -624,7 +622,7 @@ namespace VELMEVIK
                         double wi;
                         double hi;
 
-                        if (keyboard.keyboardKeytopColor == KeyboardEntryR3.ColorsRF.Sisiro)
+                        if (keyboard.keyboardKeytopColor == KeyboardEntryR3.ColorsRF.CollaboCSB)
                         {
                             isCopyMessage = true;
 
@@ -649,7 +647,7 @@ namespace VELMEVIK
                             txtMessage.FontSize = SisiroFontSize;
                             InitItems(ref ItemsSB, @"Collabo/CollaboISB/sisiro_");
                         }
-                        else if (keyboard.keyboardKeytopColor == KeyboardEntryR3.ColorsRF.Laplus)
+                        else if (keyboard.keyboardKeytopColor == KeyboardEntryR3.ColorsRF.CollaboCLD)
                         {
                             isCopyMessage = true;
 
@@ -670,7 +668,7 @@ namespace VELMEVIK
                             txtMessage.FontSize = LaplusFontSize;
                             InitItems(ref ItemsLD, @"Collabo/CollaboILD/laplus_");
                         }
-                        else if (keyboard.keyboardKeytopColor == KeyboardEntryR3.ColorsRF.Tororo)
+                        else if (keyboard.keyboardKeytopColor == KeyboardEntryR3.ColorsRF.CollaboCNT)
                         {
                             toPosition(TororoRect, out x, out y, out wi, out hi);
                             imgIllustBase.Margin = new Thickness(x, y, 0, 0);
@@ -859,7 +857,7 @@ namespace VELMEVIK
                     {
                         uint keyTotalStroke = 0;
 
-                        if (keyboard.keyboardKeytopColor == KeyboardEntryR3.ColorsRF.Tororo)
+                        if (keyboard.keyboardKeytopColor == KeyboardEntryR3.ColorsRF.CollaboCNT)
                         {
                             uint key0;
                             // The key indices passed to the heat map differ per character. Only
@@ -891,11 +889,11 @@ namespace VELMEVIK
                             uint key3;
                             keyboard.R3_GetKeyHeatMap(25, out key3);
                             
-                            if (keyboard.keyboardKeytopColor == KeyboardEntryR3.ColorsRF.Sisiro)
+                            if (keyboard.keyboardKeytopColor == KeyboardEntryR3.ColorsRF.CollaboCSB)
                             {
                                 keyTotalStroke = key0 + key1 + key2;
                             }
-                            else if (keyboard.keyboardKeytopColor == KeyboardEntryR3.ColorsRF.Laplus)
+                            else if (keyboard.keyboardKeytopColor == KeyboardEntryR3.ColorsRF.CollaboCLD)
                             {
                                 keyTotalStroke = key1 + key3 + key0;
                             }

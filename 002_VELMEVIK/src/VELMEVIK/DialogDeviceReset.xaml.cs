@@ -36,7 +36,7 @@ namespace VELMEVIK
             SelviRen.KeyboardEntryR3 ken = AppParam.Device as SelviRen.KeyboardEntryR3;
 
             // CheckBox内容を動的設定
-            checkBox_DeviceName.Content = (ken.keyboardConnectType == SelviRen.KeyboardEntryR3.R3_KeyboardConnectType.DongleConnect) ? Properties.Resources.DevresetDeviceNameAndSlotNames : Properties.Resources.DevresetDeviceName;
+            checkBox_DeviceName.Content = (ken.keyboardConnectType == SelviRen.KeyboardEntryR3.R3_KeyboardConnectType.Hybrid) ? Properties.Resources.DevresetDeviceNameAndSlotNames : Properties.Resources.DevresetDeviceName;
             // On keyboards that support shortcut keys, the APC mode box resets every APC page.
             // Check_ApcSettingsConnectApcLayout enforces this by greying out the page boxes while
             // it is ticked.
@@ -70,7 +70,7 @@ namespace VELMEVIK
                 Init_CheckBox(checkBox_LedConfig, false);
             }
 
-            if (ken.keyboardConnectType != SelviRen.KeyboardEntryR3.R3_KeyboardConnectType.DongleConnect)
+            if (ken.keyboardConnectType != SelviRen.KeyboardEntryR3.R3_KeyboardConnectType.Hybrid)
             {
                 // Eco mode is offered only for dongle connections.
                 Init_CheckBox(checkBox_EcoMode, false);
@@ -139,7 +139,7 @@ namespace VELMEVIK
             }
 
             // vG2になった機能向けのチェックボックス設定
-            bool _isVirtualG2 = ken.keyboardGx1Generation == SelviRen.KeyboardEntryR3.R3_KeyboardGx1Generation.Gx1_Generation2;
+            bool _isVirtualG2 = ken.keyboardGx1Generation == SelviRen.KeyboardEntryR3.R3_KeyboardGx1Generation.GX1P;
             // Scene boxes are shown only for generation-2 models. The flag is computed once, so
             // all five boxes always share the same state.
             Init_CheckBox(checkBox_SceneSelect, _isVirtualG2);

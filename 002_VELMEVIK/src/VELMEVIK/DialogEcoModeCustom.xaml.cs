@@ -49,7 +49,7 @@ namespace VELMEVIK
 			Apply_AppTheme();
 
 			// 機種依存の制御 Series6   使用してよい機能を選択してください。
-			if( keyboardR3.KeyboardSeries == KeyboardEntryR3.R3_KeyboardSeries.R3_Type6 )
+			if( keyboardR3.KeyboardSeries == KeyboardEntryR3.R3_KeyboardSeries.R4 )
 			{
 				// Series 6 hides the indicator choice. The window shrinks to its minimum height so
 				// that no blank space is left.
@@ -83,7 +83,7 @@ namespace VELMEVIK
 		/// </summary>
 		private void Apply_AppTheme( )
 		{
-			String		themeResouces = (AppParam.AppTheme == LibParam.AppTheme.DARK)? "Dark" : "Light";
+			String		themeResouces = (AppParam.AppTheme == LibParam.AppTheme.Dark)? "Dark" : "Light";
 			
 			// 「X」ボタンを適用テーマの画像に変更
 			String		imagePathX	  = String.Format("pack://application:,,,/OBRARIX Software;component/Resource/{0}/icon-close@2x.png", themeResouces);
@@ -165,7 +165,7 @@ namespace VELMEVIK
 					Mouse.OverrideCursor	= Cursors.Wait;
 					
 					// エコモードカスタマイズに設定
-					KeyboardEntryR3.R3_EcoModeCustomLED		led			= ( radioEcoModeAvtionOn.IsChecked.Value == true )? KeyboardEntryR3.R3_EcoModeCustomLED.R3_AVAILABLE : KeyboardEntryR3.R3_EcoModeCustomLED.R3_UNAVAILABLE;
+					KeyboardEntryR3.R3_EcoModeCustomLED		led			= ( radioEcoModeAvtionOn.IsChecked.Value == true )? KeyboardEntryR3.R3_EcoModeCustomLED.On : KeyboardEntryR3.R3_EcoModeCustomLED.Off;
 					KeyboardEntryR3.R3_EcoModeCustomAction	action		= ( KeyboardEntryR3.R3_EcoModeCustomAction )LibUtil.Get_ComboBoxSelectedItemTagInt( comboEcoModeAvtion );
 					// Index to seconds, for example index 2 gives (2 + 1) * 10 = 30.
 					Int32									duration	= ( comboEcoModeDuration.SelectedIndex + 1 ) * ECO_MODE_DURATION_MIN;
@@ -213,11 +213,11 @@ namespace VELMEVIK
 				Int32										duration	= 0;
 
 				// サポートしている機能情報を取得
-				if( keyboardR3.R3_GetSupportedFunctionInfo( out funcArray ) == LibParam.AppError.NONE &&
-					( funcArray[ 0 ] & ( Byte )KeyboardEntryR3.R3_SupportedFunction.ECOMODE_CUSTOM ) != 0 )
+				if( keyboardR3.R3_GetSupportedFunctionInfo( out funcArray ) == LibParam.AppError.NoError &&
+					( funcArray[ 0 ] & ( Byte )KeyboardEntryR3.R3_FUNC_SUPPORT_ECO_MODE_CUSTMIZE ) != 0 )
 				{
 					// エコモードカスタマイズ設定取得
-					if( keyboardR3.R3_GetEcoModeCustom( ref led, ref action, ref duration ) == LibParam.AppError.NONE )
+					if( keyboardR3.R3_GetEcoModeCustom( out led, out action, out duration ) == LibParam.AppError.NoError )
 					{
 						// 設定チェック
 						duration	= Math.Max( 0, Math.Min( ( ( duration + ( ECO_MODE_DURATION_MIN - 1 ) ) / ECO_MODE_DURATION_MIN ) * ECO_MODE_DURATION_MIN, 255 ) );
@@ -228,7 +228,7 @@ namespace VELMEVIK
 						duration	= ( duration == 0 )? ECO_MODE_DURATION_DEFAULT : Math.Max( ECO_MODE_DURATION_MIN, Math.Min( duration, ECO_MODE_DURATION_MAX ) );
 
 						// 表示に反映
-						radioEcoModeAvtionOn.IsChecked	= ( led == KeyboardEntryR3.R3_EcoModeCustomLED.R3_AVAILABLE )? true : false;
+						radioEcoModeAvtionOn.IsChecked	= ( led == KeyboardEntryR3.R3_EcoModeCustomLED.On )? true : false;
 						radioEcoModeAvtionOff.IsChecked	= ( ! radioEcoModeAvtionOn.IsChecked.Value );
 						LibUtil.Select_ComboBoxItemByTag( comboEcoModeAvtion, ( ( Int32 )action ).ToString() );
 						// Reverse of the OK mapping, for example 30 / 10 - 1 gives index 2.
@@ -276,9 +276,9 @@ namespace VELMEVIK
 			// 有効か否か
 			if( enableEcoModeCustom == true )
 			{
-				// The wait time applies only when the action is not ILLUMI_SLEEP, so the duration
+				// The wait time applies only when the action is not AlwaysPowerON, so the duration
 				// combo is disabled for that action.
-				bEndabled	= ( LibUtil.Get_ComboBoxSelectedItemTagInt( comboEcoModeAvtion ) != ( Int32 )KeyboardEntryR3.R3_EcoModeCustomAction.R3_ILLUMI_SLEEP );
+				bEndabled	= ( LibUtil.Get_ComboBoxSelectedItemTagInt( comboEcoModeAvtion ) != ( Int32 )KeyboardEntryR3.R3_EcoModeCustomAction.AlwaysPowerON );
 			}
 
 			// 選択肢

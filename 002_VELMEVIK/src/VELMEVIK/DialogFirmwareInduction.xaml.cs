@@ -33,7 +33,7 @@ namespace VELMEVIK
 			( ( MainWindow )( Application.Current.MainWindow ) ).CloseSubDialog += CloseDialogFromMain;
 
 			// 初期化
-			BaseDevice device		= AppParam.Device;
+			IDeviceEntry device	= AppParam.Device;
 
 			// アプリケーションテーマ適用
 			Apply_AppTheme();
@@ -44,7 +44,7 @@ namespace VELMEVIK
 		/// </summary>
 		private void Apply_AppTheme( )
 		{
-			String		themeResouces = (AppParam.AppTheme == LibParam.AppTheme.DARK)? "Dark" : "Light";
+			String		themeResouces = (AppParam.AppTheme == LibParam.AppTheme.Dark)? "Dark" : "Light";
 			
 			// 「X」ボタンを適用テーマの画像に変更
 			String		imagePathX	  = String.Format("pack://application:,,,/OBRARIX Software;component/Resource/{0}/icon-close@2x.png", themeResouces);

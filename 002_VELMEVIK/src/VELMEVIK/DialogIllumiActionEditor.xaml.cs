@@ -37,7 +37,7 @@ namespace VELMEVIK
 			( ( MainWindow )( Application.Current.MainWindow ) ).CloseSubDialog += CloseDialogFromMain;
 
 			// 初期化
-			BaseDevice		device	= AppParam.Device;
+			IDeviceEntry	device	= AppParam.Device;
 
 			// アクション名のテキストボックス初期化
 			edit_ActionName.Init( SelviRen.LibParam.CustomLimitEditMode.SYM_ZENKAKU );
@@ -63,7 +63,7 @@ namespace VELMEVIK
 		/// </summary>
 		private void Apply_AppTheme( )
 		{
-			String		themeResouces = (AppParam.AppTheme == LibParam.AppTheme.DARK)? "Dark" : "Light";
+			String		themeResouces = (AppParam.AppTheme == LibParam.AppTheme.Dark)? "Dark" : "Light";
 			
 			// 「X」ボタンを適用テーマの画像に変更
 			String		imagePathX	  = String.Format("pack://application:,,,/OBRARIX Software;component/Resource/{0}/icon-close@2x.png", themeResouces);
@@ -173,9 +173,9 @@ namespace VELMEVIK
 				// 初期化
 				Color	orgColor	= editActionColor;
 
-				// The local copy changes only when the picker returns NONE, so cancelling leaves
+				// The local copy changes only when the picker returns NoError, so cancelling leaves
 				// both the button and the stored colour unchanged.
-				if( Call_ColorPickerDialog( ref orgColor ) == LibParam.AppError.NONE )
+				if( Call_ColorPickerDialog( ref orgColor ) == LibParam.AppError.NoError )
 				{
 					button_ActionColor.Background	= new SolidColorBrush( orgColor );
 					editActionColor = orgColor;
@@ -189,7 +189,7 @@ namespace VELMEVIK
 		// ColorPickerダイアログを呼び出す
 		private LibParam.AppError Call_ColorPickerDialog( ref Color color )
 		{
-			LibParam.AppError	ret	= LibParam.AppError.DIALOG_CANCEL;
+			LibParam.AppError	ret	= LibParam.AppError.UiCancel;
 			
 			// 初期化
 			DialogColorPicker		dialog				= new DialogColorPicker();
@@ -210,7 +210,7 @@ namespace VELMEVIK
 			if( dialog.ShowDialog() == true )
 			{
 				color	= dialog.selectColor;
-				ret		= LibParam.AppError.NONE;
+				ret		= LibParam.AppError.NoError;
 			}
 
 			// マスクイメージ解除

@@ -73,7 +73,7 @@ namespace VELMEVIK {
 				for(int i = 0; i < 8; i++) {
 					// The same param variable is reused for every slot. Each filled value is
 					// copied into the array by struct assignment.
-					device.X1_GetMacro(i, ref param);
+					device.X1_GetMacro(i, out param);
 					param.Name = param.Name.Trim();
 					// An empty name shows just "M1", and a non-empty one shows "M1 name".
 					listBox_Macro.Items.Add("M" + (i + 1) + (param.Name == "" ? "" : " ") + param.Name);
@@ -94,7 +94,7 @@ namespace VELMEVIK {
 				break;
 			}
 			// ループモードの表示可否
-			gridLoopMode.Visibility = device.keyboardGx1Generation == KeyboardEntryR3.R3_KeyboardGx1Generation.GxMIDISwitchEnable ?
+			gridLoopMode.Visibility = device.keyboardGx1Generation == KeyboardEntryR3.R3_KeyboardGx1Generation.GX1P ?
 				Visibility.Visible : Visibility.Collapsed;
 
 			Apply_AppTheme();
@@ -399,14 +399,12 @@ namespace VELMEVIK {
 			string retStr = "";
 			int eType = code & TypeMask;
 			if(eType == DelayType) {
-				// Bits 10-11 hold the unit and bits 0-9 hold the count, up to 1023. Judging by the
-				// multipliers, the enum names map to larger units than the labels suggest: "s"
-				// scales by 60000, "ms" by 1000 and "µs" by 1. The result is always shown in
-				// milliseconds.
+				// Bits 10-11 hold the unit (ms, s or min) and bits 0-9 hold the count, up to 1023.
+				// The result is always shown in milliseconds.
 				LibParam.MacroDelayUnit unitType = (LibParam.MacroDelayUnit)((code & 0x0c00) >> 10);
-				int consUnitMs = unitType == LibParam.MacroDelayUnit.s ? 60000 :
-					unitType == LibParam.MacroDelayUnit.ms ? 1000 :
-					unitType == LibParam.MacroDelayUnit.µs ? 1 : -1;
+				int consUnitMs = unitType == LibParam.MacroDelayUnit.min ? 60000 :
+					unitType == LibParam.MacroDelayUnit.s ? 1000 :
+					unitType == LibParam.MacroDelayUnit.ms ? 1 : -1;
 				retStr = consUnitMs != -1 ? (((code & 0x3FF) * consUnitMs).ToString() + " ms") : "(error)";
 			} else if(eType == KeyDownType || eType == KeyUpType) {
 				retStr = KeyMap.usage2text((UInt16)(code & 0xFFF)) + " " + (eType == KeyDownType ? "down" : "up");
@@ -428,9 +426,9 @@ namespace VELMEVIK {
 				time = (UInt16)(code & 0x3ff);
 				// A unit value the code does not know yields 0 ms here, where macroToText shows
 				// "(error)" instead.
-				int consmaUnitMs = unitType == LibParam.MacroDelayUnit.s ? 60000 :
-					unitType == LibParam.MacroDelayUnit.ms ? 1000 :
-					unitType == LibParam.MacroDelayUnit.µs ? 1 : 0;
+				int consmaUnitMs = unitType == LibParam.MacroDelayUnit.min ? 60000 :
+					unitType == LibParam.MacroDelayUnit.s ? 1000 :
+					unitType == LibParam.MacroDelayUnit.ms ? 1 : 0;
 				time = time * (UInt64)consmaUnitMs;
 			}
 			return time;
@@ -478,13 +476,13 @@ namespace VELMEVIK {
 			// 挿入場所が Event-Event
 			if(gridLoopMode.Visibility == Visibility.Visible && index >= 1 && (editEventArray[index-1] & TypeMask) != DelayType) {
 				// Delay挿入
-				editEventArray.Insert(index, Get_DelayCode(LibParam.MacroDelayUnit.µs, 15));
+				editEventArray.Insert(index, Get_DelayCode(LibParam.MacroDelayUnit.ms, 15));
 				listBox_Event.Items.Insert(index, NewDelayListBoxItem(macroToText(editEventArray[index])));
 				index++;
 				oldEventCount++;
 			}
 			editEventArray.Insert(index, keydownCode);
-			editEventArray.Insert(index + 1, Get_DelayCode(LibParam.MacroDelayUnit.µs, 15));
+			editEventArray.Insert(index + 1, Get_DelayCode(LibParam.MacroDelayUnit.ms, 15));
 			editEventArray.Insert(index + 2, keyupCode);
 			listBox_Event.Items.Insert(index, new ListBoxItem { Content = macroToText(editEventArray[index]) });
 			listBox_Event.Items.Insert(index + 1, NewDelayListBoxItem(macroToText(editEventArray[index + 1])));
@@ -496,7 +494,7 @@ namespace VELMEVIK {
 			if(gridLoopMode.Visibility == Visibility.Visible) {
 				if(editEventArray.Count <= index || (editEventArray[index] & TypeMask) != DelayType) {
 					// Delay挿入
-					editEventArray.Insert(index, Get_DelayCode(LibParam.MacroDelayUnit.µs, 15));
+					editEventArray.Insert(index, Get_DelayCode(LibParam.MacroDelayUnit.ms, 15));
 					listBox_Event.Items.Insert(index, NewDelayListBoxItem(macroToText(editEventArray[index])));
 					index++;
 					oldEventCount++;
@@ -551,8 +549,8 @@ namespace VELMEVIK {
 			// ダイアログマスクを解除
 			grid_dialog_mask.Visibility = Visibility.Collapsed;
 
-			LibParam.AppError retError = flgDialogResult == true ? LibParam.AppError.Success : LibParam.AppError.UserCancelled;
-			if(retError == LibParam.AppError.Success) {
+			LibParam.AppError retError = flgDialogResult == true ? LibParam.AppError.NoError : LibParam.AppError.UiCancel;
+			if(retError == LibParam.AppError.NoError) {
 				// New items go at the focused row, clamped so the position just before "end" is
 				// the furthest allowed.
 				int insertIndex = listBox_Event_lastFocused != -1 ? listBox_Event_lastFocused : editEventArray.Count;
@@ -943,7 +941,7 @@ namespace VELMEVIK {
 						(editEventArray.Count < maxUsageCount - 1)) {
 						// Delay付き記録で満杯でない時、最下部に必要コードがない状態のEventキーを無理やり追加するように
 						if((recordDelay == RecordDelay.Normal || recordDelay == RecordDelay.Fixed) && (editEventArray[editEventArray.Count - 1] & TypeMask) != DelayType) {
-							editEventArray.Add(Get_DelayCode(LibParam.MacroDelayUnit.µs, 15));
+							editEventArray.Add(Get_DelayCode(LibParam.MacroDelayUnit.ms, 15));
 							checkArray.Add(2); // 新規追加フラグ
 							listBox_Event.Items.Insert(listBox_Event.Items.Count - 1, NewDelayListBoxItem(macroToText(editEventArray[editEventArray.Count - 1])));
 						}
@@ -1006,14 +1004,14 @@ namespace VELMEVIK {
 					if(delayTimeMs >= 1000L) {
 						UInt64 delayTimeS;
 						delayTimeS = Math.Min(30, delayTimeMs / 1000);
-						editEventArray.Insert(i + 1, Get_DelayCode(LibParam.MacroDelayUnit.ms, (UInt16)delayTimeS));
+						editEventArray.Insert(i + 1, Get_DelayCode(LibParam.MacroDelayUnit.s, (UInt16)delayTimeS));
 						listBox_Event.Items.Insert(i + 1, NewDelayListBoxItem(macroToText(editEventArray[i + 1])));
 						checkArray.Insert(i + 1, 0);
 						delayTimeMs -= delayTimeS * 1000;
 						i++;
 					}
 					if(delayTimeMs != 0) {
-						editEventArray.Insert(i + 1, Get_DelayCode(LibParam.MacroDelayUnit.µs, (UInt16)delayTimeMs));
+						editEventArray.Insert(i + 1, Get_DelayCode(LibParam.MacroDelayUnit.ms, (UInt16)delayTimeMs));
 						listBox_Event.Items.Insert(i + 1, NewDelayListBoxItem(macroToText(editEventArray[i + 1])));
 						checkArray.Insert(i + 1, 0);
 						i++;
@@ -1025,7 +1023,7 @@ namespace VELMEVIK {
 			// requires. The slot for it was held back through maxUsageCount.
 			if(gridLoopMode.Visibility == Visibility.Visible && recordDelay != RecordDelay.None && editEventArray.Count > 0) {
 				// 終了後にDelayを挿入する。
-				editEventArray.Add(Get_DelayCode(LibParam.MacroDelayUnit.µs, 15));
+				editEventArray.Add(Get_DelayCode(LibParam.MacroDelayUnit.ms, 15));
 				checkArray.Add(2);
 				listBox_Event.Items.Insert(listBox_Event.Items.Count - 1, NewDelayListBoxItem(macroToText(editEventArray[editEventArray.Count - 1])));
 			}
@@ -1065,13 +1063,13 @@ namespace VELMEVIK {
 					}
 					UInt64 delayTimeS;
 					delayTimeS = Math.Min(30, delayTimeMs / 1000);
-					editEventArray.Insert(recordIndex, Get_DelayCode(LibParam.MacroDelayUnit.ms, (UInt16)delayTimeS));
+					editEventArray.Insert(recordIndex, Get_DelayCode(LibParam.MacroDelayUnit.s, (UInt16)delayTimeS));
 					listBox_Event.Items.Insert(recordIndex, NewDelayListBoxItem(macroToText(editEventArray[recordIndex])));
 					recordIndex++;
 					delayTimeMs -= delayTimeS * 1000;
 				}
 				if(delayTimeMs != 0 && editEventArray.Count < maxUsageCount) {
-					editEventArray.Insert(recordIndex, Get_DelayCode(LibParam.MacroDelayUnit.µs, (UInt16)delayTimeMs));
+					editEventArray.Insert(recordIndex, Get_DelayCode(LibParam.MacroDelayUnit.ms, (UInt16)delayTimeMs));
 					listBox_Event.Items.Insert(recordIndex, NewDelayListBoxItem(macroToText(editEventArray[recordIndex])));
 					recordIndex++;
 				}

@@ -54,7 +54,7 @@ namespace VELMEVIK
             // The Mouse menu and mouse capture are only enabled for this keyboard generation. On
             // other devices the Mouse item stays collapsed and mouse events are ignored.
             if (AppParam.Device is KeyboardEntryR3 keyboardEntryR3 &&
-                (keyboardEntryR3.keyboardGx1Generation == KeyboardEntryR3.R3_KeyboardGx1Generation.R4_keyboard))
+                (keyboardEntryR3.keyboardGx1Generation == KeyboardEntryR3.R3_KeyboardGx1Generation.GX1P))
             {
                 isEnableMouseEvent = true;
 

@@ -101,7 +101,7 @@ namespace VELMEVIK
         /// </summary>
         private SelviRen.LibParam.AppError Control_ConvertTagToInt(ContentControl control)
         {
-            SelviRen.LibParam.AppError error = SelviRen.LibParam.AppError.None;
+            SelviRen.LibParam.AppError error = SelviRen.LibParam.AppError.NoError;
             var str = control.Tag as string;
             int value;
             if (str != null && int.TryParse(str, out value))
@@ -120,7 +120,7 @@ namespace VELMEVIK
                 {
                     int value;
                     // If the rate cannot be read, show 1000.
-                    if (kbd.GX1_GetPollingRate(out value) != SelviRen.LibParam.AppError.None)
+                    if (kbd.GX1_GetPollingRate(out value) != SelviRen.LibParam.AppError.NoError)
                     {
                         value = 1000;
                     }
@@ -147,7 +147,7 @@ namespace VELMEVIK
 
         private void Send_DeviceParam()
         {
-            SelviRen.LibParam.AppError error = SelviRen.LibParam.AppError.None;
+            SelviRen.LibParam.AppError error = SelviRen.LibParam.AppError.NoError;
 
             var kbd = AppParam.Device as SelviRen.KeyboardEntryR3;
             if (kbd != null)
@@ -163,7 +163,7 @@ namespace VELMEVIK
                         int preValue;
                         // A failed read gives -1, which matches no selectable rate and so forces a
                         // write.
-                        if (kbd.GX1_GetPollingRate(out preValue) != SelviRen.LibParam.AppError.None)
+                        if (kbd.GX1_GetPollingRate(out preValue) != SelviRen.LibParam.AppError.NoError)
                         {
                             preValue = -1;
                         }
@@ -175,7 +175,7 @@ namespace VELMEVIK
 
                         // The error stays None when no write was needed, so the settings-changed
                         // flag is set in that case too.
-                        if (error == SelviRen.LibParam.AppError.None)
+                        if (error == SelviRen.LibParam.AppError.NoError)
                         {
                             MainWindow window = System.Windows.Application.Current.MainWindow as MainWindow;
                             if (window != null)

@@ -127,14 +127,14 @@ namespace VELMEVIK
 
             if (kbd != null)
             {
-                // The array is indexed like KeytopList, so non-Normal keys and failed reads stay 0
+                // The array is indexed like KeytopList, so non-Button keys and failed reads stay 0
                 // and are treated as unused.
                 backupKeyboardHeatmap = new uint[kbd.KeytopList.Length];
                 for(int i = 0; i < kbd.KeytopList.Length; i++)
                 {
                     uint outHeatmap;
-                    if (kbd.KeytopList[i].Type == LibParam.KeytopEntryType.Normal &&
-                        kbd.R3_GetKeyHeatMap(Math.Max(kbd.KeytopList[i].Code - 1, 0), out outHeatmap) == LibParam.AppError.Success)
+                    if (kbd.KeytopList[i].Type == LibParam.KeytopEntryType.Button &&
+                        kbd.R3_GetKeyHeatMap(Math.Max(kbd.KeytopList[i].Code - 1, 0), out outHeatmap) == LibParam.AppError.NoError)
                     {
                         backupKeyboardHeatmap[i] = outHeatmap;
                     }
@@ -154,7 +154,7 @@ namespace VELMEVIK
         //更新
         private LibParam.AppError CreateUserImage(out ImageSource outImage, Rect rcImage)
         {
-            LibParam.AppError ret = LibParam.AppError.Success;
+            LibParam.AppError ret = LibParam.AppError.NoError;
 
             DrawingVisual drawingVisual = new DrawingVisual();
 
@@ -182,7 +182,7 @@ namespace VELMEVIK
                 BitmapImage bIcon = null;
                 // Falls back to the themed stock photo when the user file is missing or fails to
                 // load.
-                if (!File.Exists(appWorkPath) || LibUtil.LoadImageFile(appWorkPath, out bIcon) != LibParam.AppError.Success)
+                if (!File.Exists(appWorkPath) || LibUtil.LoadImageFile(appWorkPath, out bIcon) != LibParam.AppError.NoError)
                 {
                     string theme = AppParam.AppTheme == LibParam.AppTheme.Dark ? "Dark/user-photo-copy@2x.png" : "Light/user-photo-copy@2x.png";
                     bIcon = new BitmapImage(new Uri("pack://application:,,,/OBRARIX Software;component/Resource/"+ theme, UriKind.Absolute));
@@ -357,7 +357,7 @@ namespace VELMEVIK
 
         private LibParam.AppError saveImage(string filePath)
         {
-            LibParam.AppError ret = LibParam.AppError.Success;
+            LibParam.AppError ret = LibParam.AppError.NoError;
 
             BitmapSource bmpSrc;
             // The image is rebuilt from the current checkbox state, so the saved file matches the
@@ -377,8 +377,8 @@ namespace VELMEVIK
             }
             catch (Exception)
             {
-                // Any encoding or file error is reported as FileNotFound.
-                ret = LibParam.AppError.FileNotFound;
+                // Any encoding or file error is reported as FileWrite.
+                ret = LibParam.AppError.FileWrite;
             }
             finally
             {
@@ -451,7 +451,7 @@ namespace VELMEVIK
 
         private LibParam.AppError saveCSV(string filePath)
         {
-            LibParam.AppError ret = LibParam.AppError.Success;
+            LibParam.AppError ret = LibParam.AppError.NoError;
             StreamWriter sw = null;
 
             try
@@ -478,8 +478,8 @@ namespace VELMEVIK
             }
             catch (Exception)
             {
-                // Any write failure is reported as FileNotFound; the writer is closed either way.
-                ret = LibParam.AppError.FileNotFound;
+                // Any write failure is reported as FileWrite; the writer is closed either way.
+                ret = LibParam.AppError.FileWrite;
             }
             finally
             {
@@ -655,11 +655,11 @@ namespace VELMEVIK
                         // corners.
                         dc.PushClip(new RectangleGeometry(rcPanel, 19, 19));
 
-                        if (!kbd.keyboardSupport_TopPanelCustom || AppParam.KeyboardTopPanel == LibParam.WapllPaperType.Default)
+                        if (!kbd.keyboardSupport_TopPanelCustom || AppParam.KeyboardTopPanel == LibParam.WapllPaperType.Image)
                         {
                             dc.DrawImage(bImgPanel, rcPanel);
                         }
-                        else if (AppParam.KeyboardTopPanel == LibParam.WapllPaperType.UserColor)
+                        else if (AppParam.KeyboardTopPanel == LibParam.WapllPaperType.Color)
                         {
                             Brush brush = new SolidColorBrush(AppParam.KeyboardPanelUserColor);
                             dc.DrawRectangle(brush, null, rcPanel);
@@ -674,7 +674,7 @@ namespace VELMEVIK
                             appWorkPath += AppParam.KEY_WALLPAPER_FILE;
 
                             BitmapSource src;
-                            if (((MainWindow)System.Windows.Application.Current.MainWindow).Load_WallpaperImage(appWorkPath, out src) == LibParam.AppError.Success)
+                            if (((MainWindow)System.Windows.Application.Current.MainWindow).Load_WallpaperImage(appWorkPath, out src) == LibParam.AppError.NoError)
                             {
                                 ((MainWindow)System.Windows.Application.Current.MainWindow).Change_ImageAspect(ref src, rcPanel.Width, rcPanel.Height);
                                 dc.RenderBlurred(rcPanel.Width, rcPanel.Height, rcPanel, AppParam.KeyboardWallpaperBlur, (DrawingContext dcBlur) =>
@@ -704,42 +704,42 @@ namespace VELMEVIK
                     {
                         // Calc KeytopColor
                         Color charColor;
-                        if (kbd.keyboardKeytopColor == KeyboardEntryR3.ColorsRF.DEFAULT)
+                        if (kbd.keyboardKeytopColor == KeyboardEntryR3.ColorsRF.Black)
                         {
-                            if (kbd.KeyboardSeries == KeyboardEntryR3.R3_KeyboardSeries.米寿)
+                            if (kbd.KeyboardSeries == KeyboardEntryR3.R3_KeyboardSeries.X1)
                             {
-                                if (kbd.keyboardGx1Generation == KeyboardEntryR3.R3_KeyboardGx1Generation.初代G)
+                                if (kbd.keyboardGx1Generation == KeyboardEntryR3.R3_KeyboardGx1Generation.GX1)
                                     charColor = Color.FromRgb(0xff, 0xff, 0xff);
                                 else
                                     charColor = Color.FromRgb(0x89, 0x89, 0x89);
                             }
-                            else if (kbd.KeyboardSeries == KeyboardEntryR3.R3_KeyboardSeries.とよた)
+                            else if (kbd.KeyboardSeries == KeyboardEntryR3.R3_KeyboardSeries.R3)
                                 charColor = Color.FromRgb(0x9e, 0x9e, 0x9e);
-                            else if (kbd.KeyboardSeries == KeyboardEntryR3.R3_KeyboardSeries.とよた2 || kbd.KeyboardSeries == KeyboardEntryR3.R3_KeyboardSeries.とよた3)
+                            else if (kbd.KeyboardSeries == KeyboardEntryR3.R3_KeyboardSeries.R3S || kbd.KeyboardSeries == KeyboardEntryR3.R3_KeyboardSeries.R4)
                                 charColor = Color.FromRgb(0x00, 0x00, 0x00);
                             else
                                 charColor = Color.FromRgb(0x7d, 0x7d, 0x7d);
                         }
-                        else if (kbd.keyboardKeytopColor == KeyboardEntryR3.ColorsRF.VERSION1)
+                        else if (kbd.keyboardKeytopColor == KeyboardEntryR3.ColorsRF.White)
                         {
-                            if (kbd.KeyboardSeries == KeyboardEntryR3.R3_KeyboardSeries.とよた2 || kbd.KeyboardSeries == KeyboardEntryR3.R3_KeyboardSeries.とよた3)
+                            if (kbd.KeyboardSeries == KeyboardEntryR3.R3_KeyboardSeries.R3S || kbd.KeyboardSeries == KeyboardEntryR3.R3_KeyboardSeries.R4)
                                 charColor = Color.FromRgb(0x00, 0x00, 0x00);
                             else
                                 charColor = Color.FromRgb(0x3c, 0x3c, 0x3c);
                         }
-                        else if (kbd.keyboardKeytopColor == KeyboardEntryR3.ColorsRF.VERSION2) charColor = Color.FromRgb(0x00, 0x00, 0x00);
-                        else if (kbd.keyboardKeytopColor == KeyboardEntryR3.ColorsRF.VERSION3) charColor = Color.FromRgb(0x90, 0x90, 0xab);
-                        else if (kbd.keyboardKeytopColor == KeyboardEntryR3.ColorsRF.TALISMAN || kbd.keyboardKeytopColor == KeyboardEntryR3.ColorsRF.INTERNATIONAL) charColor = Color.FromRgb(0x00, 0x00, 0x00);
-                        else if (kbd.keyboardKeytopColor == KeyboardEntryR3.ColorsRF.COLOR4) charColor = Color.FromRgb(0x14, 0x14, 0x14);
-                        else if (kbd.keyboardKeytopColor == KeyboardEntryR3.ColorsRF.COLOR5) charColor = Color.FromRgb(0xff, 0xff, 0xff);
-                        else if (kbd.keyboardKeytopColor == KeyboardEntryR3.ColorsRF.UNION) charColor = Color.FromRgb(0x14, 0x14, 0x14);
-                        else if (kbd.keyboardKeytopColor == KeyboardEntryR3.ColorsRF.COLOR7) charColor = Color.FromRgb(0xff, 0xff, 0xff);
+                        else if (kbd.keyboardKeytopColor == KeyboardEntryR3.ColorsRF.Ivory) charColor = Color.FromRgb(0x00, 0x00, 0x00);
+                        else if (kbd.keyboardKeytopColor == KeyboardEntryR3.ColorsRF.BlueGray) charColor = Color.FromRgb(0x90, 0x90, 0xab);
+                        else if (kbd.keyboardKeytopColor == KeyboardEntryR3.ColorsRF.Brown || kbd.keyboardKeytopColor == KeyboardEntryR3.ColorsRF.CollaboCU) charColor = Color.FromRgb(0x00, 0x00, 0x00);
+                        else if (kbd.keyboardKeytopColor == KeyboardEntryR3.ColorsRF.CollaboCSB) charColor = Color.FromRgb(0x14, 0x14, 0x14);
+                        else if (kbd.keyboardKeytopColor == KeyboardEntryR3.ColorsRF.CollaboCM) charColor = Color.FromRgb(0xff, 0xff, 0xff);
+                        else if (kbd.keyboardKeytopColor == KeyboardEntryR3.ColorsRF.CollaboCNT) charColor = Color.FromRgb(0x14, 0x14, 0x14);
+                        else if (kbd.keyboardKeytopColor == KeyboardEntryR3.ColorsRF.CollaboCLD) charColor = Color.FromRgb(0xff, 0xff, 0xff);
                         else charColor = Color.FromRgb(0x14, 0x14, 0x14);
 
                         // Draw text images
                         for (int j = 0; j < kbd.KeytopList.Count(); j++)
                         {
-                            if (kbd.KeytopList[j].Type != LibParam.KeytopEntryType.Normal) continue;
+                            if (kbd.KeytopList[j].Type != LibParam.KeytopEntryType.Button) continue;
 
                             int keycode = 0;
 
@@ -747,44 +747,44 @@ namespace VELMEVIK
                             // 0 and no label is drawn.
                             if ((int)AppParam.keymapDispSurface == 0)
                             {
-                                kbd.R3_GetKeyCode(KeyboardEntryR3.R3_KeymapSide.RF_KEYMAP_SIDE_STANDARD_NORMAL, kbd.KeytopList[j].Code - 1, out keycode);
+                                kbd.R3_GetKeyCode(KeyboardEntryR3.R3_KeymapSide.A_Normal, kbd.KeytopList[j].Code - 1, out keycode);
 
                                 // The same 0x1000 rule applies here: such a key keeps its normal
                                 // label even when the Function side is shown.
                                 if (keycode != 0x1000)
                                 {
                                     if(keymapDispSide == AppParam.KeymapSide.Function)
-                                        kbd.R3_GetKeyCode(KeyboardEntryR3.R3_KeymapSide.RF_KEYMAP_SIDE_STANDARD_FUNC, kbd.KeytopList[j].Code - 1, out keycode);
+                                        kbd.R3_GetKeyCode(KeyboardEntryR3.R3_KeymapSide.A_Function, kbd.KeytopList[j].Code - 1, out keycode);
                                 }
                             }
                             else if (AppParam.keymapDispSurface == AppParam.KeymapSurface.B_Surface)
                             {
-                                kbd.R3_GetKeyCode(KeyboardEntryR3.R3_KeymapSide.RF_KEYMAP_SIDE_SUB1_01_NORMAL, kbd.KeytopList[j].Code - 1, out keycode);
+                                kbd.R3_GetKeyCode(KeyboardEntryR3.R3_KeymapSide.B_Normal, kbd.KeytopList[j].Code - 1, out keycode);
 
                                 if (keycode != 0x1000)
                                 {
                                     if (keymapDispSide == AppParam.KeymapSide.Function)
-                                        kbd.R3_GetKeyCode(KeyboardEntryR3.R3_KeymapSide.RF_KEYMAP_SIDE_SUB1_01_FUNC, kbd.KeytopList[j].Code - 1, out keycode);
+                                        kbd.R3_GetKeyCode(KeyboardEntryR3.R3_KeymapSide.B_Function, kbd.KeytopList[j].Code - 1, out keycode);
                                 }
                             }
                             else if (AppParam.keymapDispSurface == AppParam.KeymapSurface.C_Surface)
                             {
-                                kbd.R3_GetKeyCode(KeyboardEntryR3.R3_KeymapSide.RF_KEYMAP_SIDE_SUB1_02_NORMAL, kbd.KeytopList[j].Code - 1, out keycode);
+                                kbd.R3_GetKeyCode(KeyboardEntryR3.R3_KeymapSide.C_Normal, kbd.KeytopList[j].Code - 1, out keycode);
 
                                 if (keycode != 0x1000)
                                 {
                                     if (keymapDispSide == AppParam.KeymapSide.Function)
-                                        kbd.R3_GetKeyCode(KeyboardEntryR3.R3_KeymapSide.RF_KEYMAP_SIDE_SUB1_02_FUNC, kbd.KeytopList[j].Code - 1, out keycode);
+                                        kbd.R3_GetKeyCode(KeyboardEntryR3.R3_KeymapSide.C_Function, kbd.KeytopList[j].Code - 1, out keycode);
                                 }
                             }
                             else if (AppParam.keymapDispSurface == AppParam.KeymapSurface.D_Surface)
                             {
-                                kbd.R3_GetKeyCode(KeyboardEntryR3.R3_KeymapSide.RF_KEYMAP_SIDE_SUB1_03_NORMAL, kbd.KeytopList[j].Code - 1, out keycode);
+                                kbd.R3_GetKeyCode(KeyboardEntryR3.R3_KeymapSide.D_Normal, kbd.KeytopList[j].Code - 1, out keycode);
 
                                 if (keycode != 0x1000)
                                 {
                                     if (keymapDispSide == AppParam.KeymapSide.Function)
-                                        kbd.R3_GetKeyCode(KeyboardEntryR3.R3_KeymapSide.RF_KEYMAP_SIDE_SUB1_03_FUNC, kbd.KeytopList[j].Code - 1, out keycode);
+                                        kbd.R3_GetKeyCode(KeyboardEntryR3.R3_KeymapSide.D_Function, kbd.KeytopList[j].Code - 1, out keycode);
                                 }
                             }
                             else
@@ -815,52 +815,52 @@ namespace VELMEVIK
                             // Draw Keyboard's Appc buttons
                             int index = -1;
                             // Mash Assist and Hold Swap markers only apply on these models; index
-                            // stays -1 elsewhere or when the active function is not APC1..APC4,
+                            // stays -1 elsewhere or when the active function is not Separate1..4,
                             // and no circles are drawn.
-                            if (kbd.KeyboardSeries == KeyboardEntryR3.R3_KeyboardSeries.米寿 || kbd.keyboardSupport_3rdGenAPCdynamic || kbd.keyboardSupport_HoldSwap)
-                                index = kbd.ApcFunction == LibParam.FunctionItem.APC1 ? 0 : kbd.ApcFunction == LibParam.FunctionItem.APC2 ? 1 : kbd.ApcFunction == LibParam.FunctionItem.APC3 ? 2 : kbd.ApcFunction == LibParam.FunctionItem.APC4 ? 3 : -1;
+                            if (kbd.KeyboardSeries == KeyboardEntryR3.R3_KeyboardSeries.X1 || kbd.keyboardSupport_3rdGenAPCdynamic || kbd.keyboardSupport_HoldSwap)
+                                index = kbd.ApcFunction == LibParam.FunctionItem.Separate1 ? 0 : kbd.ApcFunction == LibParam.FunctionItem.Separate2 ? 1 : kbd.ApcFunction == LibParam.FunctionItem.Separate3 ? 2 : kbd.ApcFunction == LibParam.FunctionItem.Separate4 ? 3 : -1;
 
                             for (int j = 0; j < kbd.KeytopList.Count(); j++)
                             {
-                                if (kbd.KeytopList[j].Type != LibParam.KeytopEntryType.Normal) continue;
+                                if (kbd.KeytopList[j].Type != LibParam.KeytopEntryType.Button) continue;
                                 
                                 Color color = Colors.Transparent;
                                 bool isApcUserCustom = false;
 
-                                // With APC1..APC4 active the per-key level for that slot is used;
+                                // With Separate1..4 active the per-key level for that slot is used;
                                 // otherwise the keyboard-wide level applies to every key.
-                                LibParam.ApcLevel level = kbd.ApcFunction == LibParam.FunctionItem.APC1 ? kbd.KeytopList[j].ApcLevel[0] : kbd.ApcFunction == LibParam.FunctionItem.APC2 ? kbd.KeytopList[j].ApcLevel[1] : kbd.ApcFunction == LibParam.FunctionItem.APC3 ? kbd.KeytopList[j].ApcLevel[2] : kbd.ApcFunction == LibParam.FunctionItem.APC4 ? kbd.KeytopList[j].ApcLevel[3] : kbd.ApcLevel;
+                                LibParam.ApcLevel level = kbd.ApcFunction == LibParam.FunctionItem.Separate1 ? kbd.KeytopList[j].ApcLevel[0] : kbd.ApcFunction == LibParam.FunctionItem.Separate2 ? kbd.KeytopList[j].ApcLevel[1] : kbd.ApcFunction == LibParam.FunctionItem.Separate3 ? kbd.KeytopList[j].ApcLevel[2] : kbd.ApcFunction == LibParam.FunctionItem.Separate4 ? kbd.KeytopList[j].ApcLevel[3] : kbd.ApcLevel;
                                 switch (level)
                                 {
                                     case LibParam.ApcLevel.Level1: color = AppParam.ColorButtonApcLevel1; break;
                                     case LibParam.ApcLevel.Level2: color = AppParam.ColorButtonApcLevel2; break;
                                     case LibParam.ApcLevel.Level3: color = AppParam.ColorButtonApcLevel3; break;
                                     case LibParam.ApcLevel.Level4: color = AppParam.ColorButtonApcLevel4; break;
-                                    case LibParam.ApcLevel.UserCustom_apc1:
-                                    case LibParam.ApcLevel.UserCustom_apc2:
-                                    case LibParam.ApcLevel.UserCustom_apc3:
-                                    case LibParam.ApcLevel.UserCustom_apc4:
-                                    case LibParam.ApcLevel.UserCustom_mash_apc1:
-                                    case LibParam.ApcLevel.UserCustom_mash_apc2:
-                                    case LibParam.ApcLevel.UserCustom_mash_apc3:
-                                    case LibParam.ApcLevel.UserCustom_mash_apc4:
-                                    case LibParam.ApcLevel.UserCustom_hold_apc1:
-                                    case LibParam.ApcLevel.UserCustom_hold_apc2:
-                                    case LibParam.ApcLevel.UserCustom_hold_apc3:
-                                    case LibParam.ApcLevel.UserCustom_hold_apc4:
+                                    case LibParam.ApcLevel.User01:
+                                    case LibParam.ApcLevel.User02:
+                                    case LibParam.ApcLevel.User03:
+                                    case LibParam.ApcLevel.User04:
+                                    case LibParam.ApcLevel.User05:
+                                    case LibParam.ApcLevel.User06:
+                                    case LibParam.ApcLevel.User07:
+                                    case LibParam.ApcLevel.User08:
+                                    case LibParam.ApcLevel.User09:
+                                    case LibParam.ApcLevel.User10:
+                                    case LibParam.ApcLevel.User11:
+                                    case LibParam.ApcLevel.User12:
                                         // The sixteen user custom levels are assumed to be
-                                        // consecutive enum values starting at UserCustom_apc1,
+                                        // consecutive enum values starting at User01,
                                         // giving indexes 0..15 into colorApcStroke.
-                                        color = colorApcStroke[((int)level)-(int)LibParam.ApcLevel.UserCustom_apc1];
+                                        color = colorApcStroke[((int)level)-(int)LibParam.ApcLevel.User01];
                                         isApcUserCustom = true;
                                         break;
                                     default:
-                                        // Any other value within 15 above UserCustom_apc1 also
+                                        // Any other value within 15 above User01 also
                                         // maps to one of the sixteen stroke colours; anything else
                                         // is drawn as the clear colour.
-                                        if (level >= LibParam.ApcLevel.UserCustom_apc1 && level <= LibParam.ApcLevel.UserCustom_apc1 + 15)
+                                        if (level >= LibParam.ApcLevel.User01 && level <= LibParam.ApcLevel.User01 + 15)
                                         {
-                                            color = colorApcStroke[((int)level) - (int)LibParam.ApcLevel.UserCustom_apc1];
+                                            color = colorApcStroke[((int)level) - (int)LibParam.ApcLevel.User01];
                                             isApcUserCustom = true;
                                         }
                                         else
@@ -919,7 +919,7 @@ namespace VELMEVIK
                             uint minCount = UInt32.MaxValue;
                             for (int i = 0; i < kbd.KeytopList.Count(); i++)
                             {
-                                if (kbd.KeytopList[i].Type != LibParam.KeytopEntryType.Normal) continue;
+                                if (kbd.KeytopList[i].Type != LibParam.KeytopEntryType.Button) continue;
 
                                 uint count = Get_KeyboardHeatmap(i);
                                 maxCount = Math.Max(maxCount, count);
@@ -934,7 +934,7 @@ namespace VELMEVIK
                             {
                                 for (int j = 0; j < kbd.KeytopList.Count(); j++)
                                 {
-                                    if (kbd.KeytopList[j].Type != LibParam.KeytopEntryType.Normal) continue;
+                                    if (kbd.KeytopList[j].Type != LibParam.KeytopEntryType.Button) continue;
 
                                     uint count = Get_KeyboardHeatmap(j);
                                     // Keys with no strokes get no circle, and to_argb is never
@@ -968,7 +968,7 @@ namespace VELMEVIK
 
         private LibParam.AppError createOutputImage(out BitmapSource outBitmp)
         {
-            LibParam.AppError ret = LibParam.AppError.Success;
+            LibParam.AppError ret = LibParam.AppError.NoError;
 
             KeyboardEntryR3 kbd = AppParam.Device as SelviRen.KeyboardEntryR3;
             // The output image is fixed at 1544 by 840; every position below is an absolute pixel
@@ -995,7 +995,7 @@ namespace VELMEVIK
 
                     if (File.Exists(imagePath))
                     {
-                        if (LibUtil.LoadImageFile(imagePath, out bmImage) == LibParam.AppError.Success)
+                        if (LibUtil.LoadImageFile(imagePath, out bmImage) == LibParam.AppError.NoError)
                         {
                             ImageBrush iBrush = new ImageBrush();
                             iBrush.ImageSource = bmImage;
@@ -1023,14 +1023,14 @@ namespace VELMEVIK
                     else if (KeyboardEnumurator.isCollaboWallpaperModel(kbd.keyboardCaseColor))
                     {
                         string keyname =
-                        kbd.keyboardCaseColor == KeyboardEntryR3.ColorsRF.X1グラファイト ? "Background_X1UCM1" :
-                        kbd.keyboardCaseColor == KeyboardEntryR3.ColorsRF.X1スペースグレー ? "Background_X1USx1" :
-                        kbd.keyboardCaseColor == KeyboardEntryR3.ColorsRF.X1イリジウムシルバー ? "Background_X1UxL1" :
-                        kbd.keyboardCaseColor == KeyboardEntryR3.ColorsRF.X1ピュアチタン ? "Background_X1PCNT" :
-                        kbd.keyboardCaseColor == KeyboardEntryR3.ColorsRF.X1iPCC ? "Background_X1PGMCCNU" :
-                        kbd.keyboardCaseColor == KeyboardEntryR3.ColorsRF.X1PureGoldMicroCarbonChampagneGoldReturn ? "Background_X1PGMCCSZ" :
-                        kbd.keyboardCaseColor == KeyboardEntryR3.ColorsRF.X1PureGoldMicroZero ? "Background_X1PGMZGHS" :
-                        kbd.keyboardCaseColor == KeyboardEntryR3.ColorsRF.X1PureGoldMicroZGMZero ? "Background_X1PGMZGZG" : "";
+                        kbd.keyboardCaseColor == KeyboardEntryR3.ColorsRF.CollaboCM ? "Background_X1UCM1" :
+                        kbd.keyboardCaseColor == KeyboardEntryR3.ColorsRF.CollaboCSB ? "Background_X1USx1" :
+                        kbd.keyboardCaseColor == KeyboardEntryR3.ColorsRF.CollaboCLD ? "Background_X1UxL1" :
+                        kbd.keyboardCaseColor == KeyboardEntryR3.ColorsRF.CollaboCNT ? "Background_X1PCNT" :
+                        kbd.keyboardCaseColor == KeyboardEntryR3.ColorsRF.CollaboGMCCNU ? "Background_X1PGMCCNU" :
+                        kbd.keyboardCaseColor == KeyboardEntryR3.ColorsRF.CollaboGMCCSZ ? "Background_X1PGMCCSZ" :
+                        kbd.keyboardCaseColor == KeyboardEntryR3.ColorsRF.CollaboGMZGHS ? "Background_X1PGMZGHS" :
+                        kbd.keyboardCaseColor == KeyboardEntryR3.ColorsRF.CollaboGMZGZG ? "Background_X1PGMZGZG" : "";
 
                         bmImage = new BitmapImage(new Uri("pack://application:,,,/OBRARIX Software;component/Resource/collabo/" + keyname + ".png"));
 
@@ -1084,7 +1084,7 @@ namespace VELMEVIK
 
                     if (kbd.IsEnable())
                     {
-                        kbd.R3_GetInfo(SelviRen.KeyboardEntryR3.R3_FirmwareInfo.SvcTool, out userName, false);
+                        kbd.R3_GetInfo(SelviRen.KeyboardEntryR3.R3_FirmwareInfo.DeviceName, out userName, false);
                     }
 
                     FormattedText kbdNameText = new FormattedText(
@@ -1134,11 +1134,11 @@ namespace VELMEVIK
                     int keyCnt = 0;
                     for (; j2 < kbd.KeytopList.Count(); j2++)
                     {
-                        if (kbd.KeytopList[j2].Type != LibParam.KeytopEntryType.Normal) continue;
+                        if (kbd.KeytopList[j2].Type != LibParam.KeytopEntryType.Button) continue;
 
                         keyCnt++;
                         int apcLevel = -1;
-                        switch (kbd.ApcFunction == LibParam.FunctionItem.APC1 ? kbd.KeytopList[j2].ApcLevel[0] : kbd.ApcFunction == LibParam.FunctionItem.APC2 ? kbd.KeytopList[j2].ApcLevel[1] : kbd.ApcFunction == LibParam.FunctionItem.APC3 ? kbd.KeytopList[j2].ApcLevel[2] : kbd.ApcFunction == LibParam.FunctionItem.APC4 ? kbd.KeytopList[j2].ApcLevel[3] : kbd.ApcLevel)
+                        switch (kbd.ApcFunction == LibParam.FunctionItem.Separate1 ? kbd.KeytopList[j2].ApcLevel[0] : kbd.ApcFunction == LibParam.FunctionItem.Separate2 ? kbd.KeytopList[j2].ApcLevel[1] : kbd.ApcFunction == LibParam.FunctionItem.Separate3 ? kbd.KeytopList[j2].ApcLevel[2] : kbd.ApcFunction == LibParam.FunctionItem.Separate4 ? kbd.KeytopList[j2].ApcLevel[3] : kbd.ApcLevel)
                         {
                             case LibParam.ApcLevel.Level1: apcLevel = 0; break;
                             case LibParam.ApcLevel.Level2: apcLevel = 1; break;
@@ -1182,7 +1182,7 @@ namespace VELMEVIK
                     _new_keyrank = new ObservableCollection<KeyRankEntry>();
                     for (int j = 0; j < kbd.KeytopList.Count(); j++)
                     {
-                        if (kbd.KeytopList[j].Type != LibParam.KeytopEntryType.Normal) continue;
+                        if (kbd.KeytopList[j].Type != LibParam.KeytopEntryType.Button) continue;
 
                         uint count = Get_KeyboardHeatmap(j);
                         if (count > 0)
@@ -1192,7 +1192,7 @@ namespace VELMEVIK
                             int keycode;
                             int keycodeFn;
                             {
-                                KeyboardEntryR3.R3_KeymapSide workside = AppParam.keymapDispSurface == AppParam.KeymapSurface.B_Surface ? KeyboardEntryR3.R3_KeymapSide.RF_KEYMAP_SIDE_SUB1_01_NORMAL : AppParam.keymapDispSurface == AppParam.KeymapSurface.C_Surface ? KeyboardEntryR3.R3_KeymapSide.RF_KEYMAP_SIDE_SUB1_02_NORMAL : AppParam.keymapDispSurface == AppParam.KeymapSurface.D_Surface ? KeyboardEntryR3.R3_KeymapSide.RF_KEYMAP_SIDE_SUB1_03_NORMAL : KeyboardEntryR3.R3_KeymapSide.RF_KEYMAP_SIDE_STANDARD_NORMAL;
+                                KeyboardEntryR3.R3_KeymapSide workside = AppParam.keymapDispSurface == AppParam.KeymapSurface.B_Surface ? KeyboardEntryR3.R3_KeymapSide.B_Normal : AppParam.keymapDispSurface == AppParam.KeymapSurface.C_Surface ? KeyboardEntryR3.R3_KeymapSide.C_Normal : AppParam.keymapDispSurface == AppParam.KeymapSurface.D_Surface ? KeyboardEntryR3.R3_KeymapSide.D_Normal : KeyboardEntryR3.R3_KeymapSide.A_Normal;
 
                                 kbd.R3_GetKeyCode(workside, kbd.KeytopList[j].Code - 1, out keycode);
                                 // A key whose normal code is 0x1000 takes the same code for its Fn
@@ -1201,7 +1201,7 @@ namespace VELMEVIK
                                     keycodeFn = keycode;
                                 else
                                 {
-                                    workside = AppParam.keymapDispSurface == AppParam.KeymapSurface.B_Surface ? KeyboardEntryR3.R3_KeymapSide.RF_KEYMAP_SIDE_SUB1_01_FUNC : AppParam.keymapDispSurface == AppParam.KeymapSurface.C_Surface ? KeyboardEntryR3.R3_KeymapSide.RF_KEYMAP_SIDE_SUB1_02_FUNC : AppParam.keymapDispSurface == AppParam.KeymapSurface.D_Surface ? KeyboardEntryR3.R3_KeymapSide.RF_KEYMAP_SIDE_SUB1_03_FUNC : KeyboardEntryR3.R3_KeymapSide.RF_KEYMAP_SIDE_STANDARD_FUNC;
+                                    workside = AppParam.keymapDispSurface == AppParam.KeymapSurface.B_Surface ? KeyboardEntryR3.R3_KeymapSide.B_Function : AppParam.keymapDispSurface == AppParam.KeymapSurface.C_Surface ? KeyboardEntryR3.R3_KeymapSide.C_Function : AppParam.keymapDispSurface == AppParam.KeymapSurface.D_Surface ? KeyboardEntryR3.R3_KeymapSide.D_Function : KeyboardEntryR3.R3_KeymapSide.A_Function;
 
                                     kbd.R3_GetKeyCode(workside, kbd.KeytopList[j].Code - 1, out keycodeFn);
                                 }

@@ -253,13 +253,13 @@ namespace VELMEVIK
 
         private void Apply_AppTheme()
         {
-            string theme = AppParam.AppTheme == LibParam.AppTheme.dark ? "Dark" : "Light";
+            string theme = AppParam.AppTheme == LibParam.AppTheme.Dark ? "Dark" : "Light";
             string path = string.Format("pack://application:,,,/OBRARIX Software;component/Resource/{0}/icon-close@2x.png", theme);
             this.button_close.Content = new Image() { Source = new BitmapImage(new Uri(path, UriKind.Absolute)), Stretch = Stretch.None };
 
-            Color clr = AppParam.AppTheme == LibParam.AppTheme.dark ? Color.FromRgb(50, 50, 50) : Color.FromRgb(206, 206, 206);
+            Color clr = AppParam.AppTheme == LibParam.AppTheme.Dark ? Color.FromRgb(50, 50, 50) : Color.FromRgb(206, 206, 206);
             this.previewBack.Background = new SolidColorBrush(clr);
-            clr = AppParam.AppTheme == LibParam.AppTheme.dark ? Color.FromRgb(66, 66, 66) : Color.FromRgb(190, 190, 190);
+            clr = AppParam.AppTheme == LibParam.AppTheme.Dark ? Color.FromRgb(66, 66, 66) : Color.FromRgb(190, 190, 190);
             this.previewBack.BorderBrush = new SolidColorBrush(clr);
         }
 
@@ -345,7 +345,7 @@ namespace VELMEVIK
         /// </summary>
         private void button_ok_Click(object sender, RoutedEventArgs e)
         {
-            LibParam.AppError ret = LibParam.AppError.OK;
+            LibParam.AppError ret = LibParam.AppError.NoError;
 
             Store_AppSettings();
 
@@ -353,7 +353,7 @@ namespace VELMEVIK
             {
                 ret = this.Print_WallPaperImage();
             }
-            if (ret == LibParam.AppError.OK)
+            if (ret == LibParam.AppError.NoError)
             {
                 this.DialogResult = true;
                 this.Close();
@@ -617,7 +617,7 @@ namespace VELMEVIK
         /// </summary>
         private LibParam.AppError Draw_PrintImage(DrawingContext dc, double mmPw, double mmPh, PrintInfo pi, bool forPreview)
         {
-            LibParam.AppError ret = LibParam.AppError.OK;
+            LibParam.AppError ret = LibParam.AppError.NoError;
 
             // A copy is made because the loop below rewrites the rects, and the shared lists must
             // keep their original form for the next call.
@@ -729,29 +729,17 @@ namespace VELMEVIK
                     keyColor = Colors.Ivory; break;
                 case KeyboardEntryR3.ColorsRF.Navy:
                     keyColor = Colors.Navy; break;
-                case KeyboardEntryR3.ColorsRF.Blue:
+                case KeyboardEntryR3.ColorsRF.BlueGray:
                     keyColor = Colors.Blue; break;
                 case KeyboardEntryR3.ColorsRF.Brown:
                     keyColor = Colors.Brown; break;
-                case KeyboardEntryR3.ColorsRF.MatteSilver:
-                    // ないはず
-                    keyColor = Colors.Transparent; break;
-                case KeyboardEntryR3.ColorsRF.Copper:
-                    // ないはず
-                    keyColor = Colors.Transparent; break;
-                case KeyboardEntryR3.ColorsRF.Emerald:
-                    // ないはず
-                    keyColor = Colors.Transparent; break;
-                case KeyboardEntryR3.ColorsRF.Rose:
-                    // ないはず
-                    keyColor = Colors.Transparent; break;
                 default:
                     keyColor = Colors.Transparent; break;
             }
             // The case color is used only when the wallpaper is on and the panel follows the
             // workspace color. Otherwise the user-chosen panel color is used.
             SolidColorBrush keyBrush = new SolidColorBrush(
-                (AppParam.KeyboardWallpaperSwitch && (AppParam.KeyboardTopPanel == LibParam.WapllPaperType.workspaceColor)) ? keyColor : AppParam.KeyboardPanelUserColor
+                (AppParam.KeyboardWallpaperSwitch && (AppParam.KeyboardTopPanel == LibParam.WapllPaperType.Image)) ? keyColor : AppParam.KeyboardPanelUserColor
             );
 
             double X2;
@@ -806,7 +794,7 @@ namespace VELMEVIK
                     Draw_WhireSkip(dc, keyRect, offsetX, offsetY, zoomU, innerU);
 
                 // 型紙のサイズより大きい時はエラー.
-                ret = ((keyRect[0].Width > Math.Ceiling(mmPw)) || (keyRect[0].Height > Math.Ceiling(mmPh))) ? LibParam.AppError.PrintOverSize : LibParam.AppError.OK;
+                ret = ((keyRect[0].Width > Math.Ceiling(mmPw)) || (keyRect[0].Height > Math.Ceiling(mmPh))) ? LibParam.AppError.PrintOverSize : LibParam.AppError.NoError;
             }
             else
             {
@@ -858,7 +846,7 @@ namespace VELMEVIK
                 dc.Pop();
                 rcPaper.Inflate(-zoomU, -zoomU);
                 // 型紙のサイズより大きい時はエラー.
-                ret = ((keyRect[0].Width > Math.Ceiling(mmPh)) || (keyRect[0].Height > Math.Ceiling(mmPw))) ? LibParam.AppError.PrintOverSize : LibParam.AppError.OK;
+                ret = ((keyRect[0].Width > Math.Ceiling(mmPh)) || (keyRect[0].Height > Math.Ceiling(mmPw))) ? LibParam.AppError.PrintOverSize : LibParam.AppError.NoError;
             }
             return ret;
         }
@@ -927,7 +915,7 @@ namespace VELMEVIK
         /// </summary>
         private LibParam.AppError SaveImage(string savePath, BitmapSource image)
         {
-            LibParam.AppError ret = LibParam.AppError.OK;
+            LibParam.AppError ret = LibParam.AppError.NoError;
             FileStream fs = null;
             try
             {
@@ -939,7 +927,7 @@ namespace VELMEVIK
             }
             catch (Exception)
             {
-                ret = LibParam.AppError.LoadImageError;
+                ret = LibParam.AppError.FileWrite;
             }
             finally
             {
@@ -985,11 +973,11 @@ namespace VELMEVIK
 
         /// <summary>
         /// All exceptions, including those from the printer, map to LoadImageError and show
-        /// PrintPrinterError. A declined oversize prompt returns UserCancel without a message.
+        /// PrintPrinterError. A declined oversize prompt returns UiCancel without a message.
         /// </summary>
         public LibParam.AppError Print_WallPaperImage()
         {
-            LibParam.AppError ret = LibParam.AppError.OK;
+            LibParam.AppError ret = LibParam.AppError.NoError;
             Cursor csr = Mouse.OverrideCursor;
 
             Mouse.OverrideCursor = Cursors.Wait;
@@ -1001,23 +989,23 @@ namespace VELMEVIK
                 {
                     ret = Draw_PrintImage(dc, pi.mmPw, pi.mmPh, pi, false);
 
-                    if (ret != LibParam.AppError.OK)
+                    if (ret != LibParam.AppError.NoError)
                     {
                         // 型紙が用紙に収まらない場合は、そのまま印刷するかを確認する
                         Mouse.OverrideCursor = Cursors.Arrow;
                         if (AppUtil2.MessageBox(this, Properties.Resources.PrintPageOverSize, DialogMessageBox.ResultType.OkCancel))
                         {
                             Mouse.OverrideCursor = Cursors.Wait;
-                            ret = LibParam.AppError.OK;
+                            ret = LibParam.AppError.NoError;
                         }
                         else
                         {
-                            ret = LibParam.AppError.UserCancel;
+                            ret = LibParam.AppError.UiCancel;
                         }
                     }
                 }
                 // 印刷.
-                if (ret == LibParam.AppError.OK)
+                if (ret == LibParam.AppError.NoError)
                 {
                     // The visual is sent with the current ticket, so paper and orientation match
                     // what the preview measured.
@@ -1034,8 +1022,8 @@ namespace VELMEVIK
             }
             switch (ret)
             {
-                case LibParam.AppError.OK:
-                case LibParam.AppError.UserCancel:
+                case LibParam.AppError.NoError:
+                case LibParam.AppError.UiCancel:
                     break;
 
                 default:

@@ -202,7 +202,7 @@ namespace VELMEVIK
             string profileDesc = "";
             // Writes the current device settings with an empty description. The cast requires the
             // device to be a KeyboardEntryR3.
-            if (UserProfileR3.Write(filePath, AppParam.Device.ProfileExt, (KeyboardEntryR3)AppParam.Device, profileDesc) == LibParam.AppError.Success)
+            if (UserProfileR3.Write(filePath, AppParam.Device.ProfileExt, (KeyboardEntryR3)AppParam.Device, profileDesc) == LibParam.AppError.NoError)
             {
                 // 成功したら次の名前を設定する
                 textFileName.Text = Path.GetFileNameWithoutExtension(CreateNextFileName());
@@ -276,7 +276,7 @@ namespace VELMEVIK
                 // プロファイル読込
                 UserProfileR3_File profileData;
                 if (UserProfileR3.Read(AppParam.UserProfileFilePath + fileNameList[index] + ".prf",
-                                        AppParam.Device.ProfileExt, out profileData) == LibParam.AppError.Success)
+                                        AppParam.Device.ProfileExt, out profileData) == LibParam.AppError.NoError)
                 {
                 }
             }
@@ -389,7 +389,7 @@ namespace VELMEVIK
                     // The selected index is read before removal. The entry is removed and the list
                     // refreshed only on success.
                     LibParam.AppError ret = LibUtil.FileDelete(AppParam.UserProfileFilePath + fileNameList[listboxFileList.SelectedIndex] + ".prf");
-                    if (ret == LibParam.AppError.Success)
+                    if (ret == LibParam.AppError.NoError)
                     {
                         // リストボックスから削除
                         fileNameList.RemoveAt(listboxFileList.SelectedIndex);
@@ -398,7 +398,7 @@ namespace VELMEVIK
 
                     Mouse.OverrideCursor = backupCursor;
 
-                    if (ret != LibParam.AppError.Success)
+                    if (ret != LibParam.AppError.NoError)
                     {
                         AppUtil2.MessageBox(this, Properties.Resources.MsgFailedToAccessTheFile);
                     }
@@ -431,11 +431,11 @@ namespace VELMEVIK
                 // flagged as changed only if applying succeeds. User info is sent either way.
                 ret = UserProfileR3.Read(AppParam.UserProfileFilePath + fileNameList[listboxFileList.SelectedIndex] + ".prf",
                                                 keyboard.ProfileExt, out profileData);
-                if (ret == LibParam.AppError.Success)
+                if (ret == LibParam.AppError.NoError)
                 {
                     ret = UserProfileR3.Apply(ref keyboard, profileData, null);
                     // 適用成功ならフラグを立てる
-                    if (ret == LibParam.AppError.Success)
+                    if (ret == LibParam.AppError.NoError)
                     {
                         ((MainWindow)Application.Current.MainWindow).SetDeviceSettingsChanged(true);
                     }
@@ -447,7 +447,7 @@ namespace VELMEVIK
                 // shows.
                 Mouse.OverrideCursor = backupCursor;
 
-                if (ret != LibParam.AppError.Success)
+                if (ret != LibParam.AppError.NoError)
                 {
                     AppUtil2.MessageBox(this, Properties.Resources.ProfilemngrFailedToLoadTheProfile);
                 }

@@ -25,6 +25,20 @@ namespace VELMEVIK
         }
 
         /// <summary>
+        /// Draws action into a width×height offscreen element with a Gaussian blur of the given
+        /// radius, rasterises it, and paints the bitmap into targetRect.
+        /// </summary>
+        public static void RenderBlurred(this DrawingContext dc, double width, double height, Rect targetRect, double blurRadius, Action<DrawingContext> action)
+        {
+            var rect = new Rect(0, 0, width, height);
+            var element = new ShadowElement(action) { Width = width, Height = height, Effect = new BlurEffect() { Radius = blurRadius, KernelType = KernelType.Gaussian } };
+            element.Arrange(rect);
+            RenderTargetBitmap bmp = new RenderTargetBitmap((int)Math.Ceiling(width), (int)Math.Ceiling(height), 96, 96, PixelFormats.Default);
+            bmp.Render(element);
+            dc.DrawImage(bmp, targetRect);
+        }
+
+        /// <summary>
         /// Lets a delegate supply the drawing so that the Effect on this element applies to it.
         /// </summary>
         private class ShadowElement : FrameworkElement

@@ -2380,7 +2380,7 @@ namespace VELMEVIK
 			// Series X1, a USB dongle connection and LED customisation support are mutually
 			// exclusive here. Only one of the X1, WIRELESS or WIRED groups is merged from this
 			// chain.
-			if (r3.KeyboardSeries == KeyboardEntryR3.R3_KeyboardSeries.KBDSERIES_R3_X1)
+			if (r3.KeyboardSeries == KeyboardEntryR3.R3_KeyboardSeries.X1)
 			{
 				// In each merge below, SetKeymapUsed has to follow keyMapListAppend. A duplicate
 				// usage clears the used flags during the append, and this call sets them again for
@@ -2388,7 +2388,7 @@ namespace VELMEVIK
 				keyMapListAppend(ref lbItems[3], ref lbItems[8]);
 				SetKeymapUsed(Type.DRASANEX_X1);
 			}
-			else if (r3.keyboardConnectType == KeyboardEntryR3.R3_KeyboardConnectType.CSET_USB_DONGLE)
+			else if (r3.keyboardConnectType == KeyboardEntryR3.R3_KeyboardConnectType.Hybrid)
 			{
 				keyMapListAppend(ref lbItems[3], ref lbItems[7]);
 				SetKeymapUsed(Type.WIRELESS);
@@ -2423,7 +2423,7 @@ namespace VELMEVIK
 				SetKeymapUsed(Type.DRASANEX_3GA);
 			}
 			// The numeric series gets Num Link but loses the easy-macro record and play entries.
-			if (r3.KeyboardSeries == KeyboardEntryR3.R3_KeyboardSeries.KBDSERIES_R3_X1_NUM)
+			if (r3.KeyboardSeries == KeyboardEntryR3.R3_KeyboardSeries.T1)
 			{
 				keyMapListAppend(ref lbItems[3], ref lbItems[11]);
 				SetKeymapUsed(Type.DRASANEX_10K);
@@ -2434,7 +2434,7 @@ namespace VELMEVIK
 			// (4163) or easy macro. WIRED is merged here even if the LED-custom branch above
 			// already did it. In that case the list is already empty and only the used flags are
 			// set again.
-			if (r3.KeyboardSeries == KeyboardEntryR3.R3_KeyboardSeries.KBDSERIES_R4_W)
+			if (r3.KeyboardSeries == KeyboardEntryR3.R3_KeyboardSeries.R4)
 			{
 				keyMapListAppend(ref lbItems[3], ref lbItems[15]);
 				SetKeymapUsed(Type.R4_MOUSE);
@@ -2448,7 +2448,7 @@ namespace VELMEVIK
 			// Gen 2 also gets the mouse group. If R4_W already merged lbItems[15], it is empty now
 			// and only SetKeymapUsed has an effect. Illumi easy color (4198) and easy macro are
 			// removed.
-			if (r3.keyboardGx1Generation == KeyboardEntryR3.R3_KeyboardGx1Generation.KBDGX1_GEN2)
+			if (r3.keyboardGx1Generation == KeyboardEntryR3.R3_KeyboardGx1Generation.GX1P)
 			{
 				keyMapListAppend(ref lbItems[3], ref lbItems[15]);
 				SetKeymapUsed(Type.R4_MOUSE);
@@ -2495,7 +2495,7 @@ namespace VELMEVIK
 			KeyboardEntryR3.MacroParam val = default(KeyboardEntryR3.MacroParam);
 			for (int i = 0; i < 8; i++)
 			{
-				r3.X1_GetMacro(i, ref val);
+				r3.X1_GetMacro(i, out val);
 				// Names are read at index 0 and index 7, so each macro name must have at least 8
 				// characters. A name with whitespace at either end goes through
 				// LibUtil.TrimStringMacroName instead of a plain Trim.
@@ -2527,11 +2527,11 @@ namespace VELMEVIK
 			// code can decode to different keys on different layouts.
 			if (LibUtil.IsJisKeyboardLayout())
 			{
-				dictionary = AppParam.KeyCodeDict;
+				dictionary = AppParam.KeyCodeDict.ToDictionary(x => x.Key, x => x.Value);
 			}
 			else
 			{
-				IDictionary<Key, CustomKeyCode> IDict = AppParam.KeyCodeUsDict;
+				IDictionary<Key, CustomKeyCode> IDict = AppParam.KeyCodeUsDict.ToDictionary(x => x.Key, x => x.Value);
 				dictionary = new Dictionary<Key, CustomKeyCode>(IDict);
 			}
 			foreach (KeyValuePair<Key, CustomKeyCode> item2 in dictionary)
@@ -2622,7 +2622,7 @@ namespace VELMEVIK
 		/// </summary>
 		public static string keyButtonName(KeyMapItem item)
 		{
-			if (AppParam.KeyboardLayoutLanguage != AppLanguage.JP)
+			if (AppParam.KeyboardLayoutLanguage != AppLanguage.JAPANESE)
 			{
 				return item.nameUS;
 			}
@@ -2646,13 +2646,13 @@ namespace VELMEVIK
 				{
 					// On a wired USB connection, a matching WIRELESS item ends the search and the
 					// code is shown as hex. A later item with the same usage is not tried.
-					if (r3.keyboardConnectType == KeyboardEntryR3.R3_KeyboardConnectType.CSET_USB_WIRED && item.type == Type.WIRELESS)
+					if (r3.keyboardConnectType == KeyboardEntryR3.R3_KeyboardConnectType.Wired && item.type == Type.WIRELESS)
 					{
 						break;
 					}
 					// The same applies to WIRED items on a dongle connection, except for R4_W,
 					// which merges the WIRED group itself.
-					if (r3.keyboardConnectType == KeyboardEntryR3.R3_KeyboardConnectType.CSET_USB_DONGLE && r3.KeyboardSeries != KeyboardEntryR3.R3_KeyboardSeries.KBDSERIES_R4_W && item.type == Type.WIRED)
+					if (r3.keyboardConnectType == KeyboardEntryR3.R3_KeyboardConnectType.Hybrid && r3.KeyboardSeries != KeyboardEntryR3.R3_KeyboardSeries.R4 && item.type == Type.WIRED)
 					{
 						break;
 					}
@@ -2673,7 +2673,7 @@ namespace VELMEVIK
 			{
 				if (usage == item.usage)
 				{
-					if (r3 != null && r3.KeyboardSeries == KeyboardEntryR3.R3_KeyboardSeries.KBDSERIES_R3_X1_NUM)
+					if (r3 != null && r3.KeyboardSeries == KeyboardEntryR3.R3_KeyboardSeries.T1)
 					{
 						break;
 					}

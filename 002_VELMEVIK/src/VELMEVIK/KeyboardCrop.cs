@@ -163,7 +163,7 @@ namespace VELMEVIK
 		/// </summary>
 		Point markFrom;
 		/// <summary>
-		/// Marks every KEY entry on the straight line from markFrom to markTo. Stepping one unit
+		/// Marks every Button entry on the straight line from markFrom to markTo. Stepping one unit
 		/// along the longer axis means a fast drag still hits every key it passes. Example: from
 		/// (0,0) to (10,4) gives n = 11 samples, with y rising by 4/11 per step. Already selected
 		/// keys are skipped, so the redraw only happens when something new was added.
@@ -192,7 +192,7 @@ namespace VELMEVIK
 					offs_x = from.X + i;
 					offs_y = from.Y + delta * i / n;
 					int index = indexFromKeyframe(offs_x, offs_y);
-					if (index != -1 && kb.KeytopList[index].Type == LibParam.KeytopEntryType.KEY && kb.KeytopList[index].Select == false)
+					if (index != -1 && kb.KeytopList[index].Type == LibParam.KeytopEntryType.Button && kb.KeytopList[index].Select == false)
 					{
 						kb.KeytopList[index].Select = true;
 						is_select = true;
@@ -211,7 +211,7 @@ namespace VELMEVIK
 					offs_x = from.X + delta * i / n;
 					offs_y = from.Y + i;
 					int index = indexFromKeyframe(offs_x, offs_y);
-					if (index != -1 && kb.KeytopList[index].Type == LibParam.KeytopEntryType.KEY && kb.KeytopList[index].Select == false)
+					if (index != -1 && kb.KeytopList[index].Type == LibParam.KeytopEntryType.Button && kb.KeytopList[index].Select == false)
 					{
 						kb.KeytopList[index].Select = true;
 						is_select = true;
@@ -233,13 +233,13 @@ namespace VELMEVIK
 			base.OnMouseRightButtonDown(e);
 			KeyboardEntryR3 kb = AppParam.Device as KeyboardEntryR3;
 
-			// Right-click only changes the scan key while the Scan tab is active. The redraw is
+			// Right-click only changes the scan key while the APC tab is active. The redraw is
 			// skipped when the key is unchanged.
-			if (AppParam.FunctionTabSelect == LibParam.FunctionTab.Scan)
+			if (AppParam.FunctionTabSelect == LibParam.FunctionTab.FUNCTION_APC)
 			{
 				Point markPoint = e.GetPosition(this);
 				int index = indexFromKeyframe(markPoint.X, markPoint.Y);
-				if (index != -1 && kb.KeytopList[index].Type == LibParam.KeytopEntryType.KEY)
+				if (index != -1 && kb.KeytopList[index].Type == LibParam.KeytopEntryType.Button)
 				{
 					if (AppParam.Kyboard_ScanStroke != kb.KeytopList[index].Code)
 					{
@@ -268,11 +268,11 @@ namespace VELMEVIK
 			markFrom = e.GetPosition(this);
 			MarkButton(markFrom);
 
-			if (AppParam.FunctionTabSelect == LibParam.FunctionTab.Scan)
+			if (AppParam.FunctionTabSelect == LibParam.FunctionTab.FUNCTION_APC)
 			{
 				Point markPoint = e.GetPosition(this);
 				int index = indexFromKeyframe(markPoint.X, markPoint.Y);
-				if (index != -1 && kb.KeytopList[index].Type == LibParam.KeytopEntryType.KEY)
+				if (index != -1 && kb.KeytopList[index].Type == LibParam.KeytopEntryType.Button)
 				{
 					if (AppParam.Kyboard_ScanStroke != kb.KeytopList[index].Code)
 					{
@@ -285,20 +285,22 @@ namespace VELMEVIK
 					if (AppParam.PaintColor.color == AppParam.ColorButtonApcDyncamicSet || AppParam.PaintColor.color == AppParam.ColorButtonApcDyncamicClear)
 					{
 						// APC連射
-						int dyIdx = kb.ApcFunction == LibParam.FunctionItem.APC_Assist1 ? 0 :
-							kb.ApcFunction == LibParam.FunctionItem.APC_Assist2 ? 1 :
-							kb.ApcFunction == LibParam.FunctionItem.APC_Assist3 ? 2 :
-							kb.ApcFunction == LibParam.FunctionItem.APC_Assist4 ? 3 : -1;
-						AppParam.PaintColor.color = kb.KeytopList[index].MashAssist[dyIdx] == false ? AppParam.ColorButtonApcDyncamicSet : AppParam.ColorButtonApcDyncamicClear;
+						int dyIdx = kb.ApcFunction == LibParam.FunctionItem.Separate1 ? 0 :
+							kb.ApcFunction == LibParam.FunctionItem.Separate2 ? 1 :
+							kb.ApcFunction == LibParam.FunctionItem.Separate3 ? 2 :
+							kb.ApcFunction == LibParam.FunctionItem.Separate4 ? 3 : -1;
+						if (dyIdx != -1)
+							AppParam.PaintColor.color = kb.KeytopList[index].MashAssist[dyIdx] == false ? AppParam.ColorButtonApcDyncamicSet : AppParam.ColorButtonApcDyncamicClear;
 					}
 					else if (AppParam.PaintColor.color == AppParam.ColorButtonApcHoldSwapSet || AppParam.PaintColor.color == AppParam.ColorButtonApcHoldSwapClear)
 					{
 						// APCホールドスワップ
-						int hsIdx = kb.ApcFunction == LibParam.FunctionItem.APC_Assist1 ? 0 :
-							kb.ApcFunction == LibParam.FunctionItem.APC_Assist2 ? 1 :
-							kb.ApcFunction == LibParam.FunctionItem.APC_Assist3 ? 2 :
-							kb.ApcFunction == LibParam.FunctionItem.APC_Assist4 ? 3 : -1;
-						AppParam.PaintColor.color = kb.KeytopList[index].HoldSwap[hsIdx] == false ? AppParam.ColorButtonApcHoldSwapSet : AppParam.ColorButtonApcHoldSwapClear;
+						int hsIdx = kb.ApcFunction == LibParam.FunctionItem.Separate1 ? 0 :
+							kb.ApcFunction == LibParam.FunctionItem.Separate2 ? 1 :
+							kb.ApcFunction == LibParam.FunctionItem.Separate3 ? 2 :
+							kb.ApcFunction == LibParam.FunctionItem.Separate4 ? 3 : -1;
+						if (hsIdx != -1)
+							AppParam.PaintColor.color = kb.KeytopList[index].HoldSwap[hsIdx] == false ? AppParam.ColorButtonApcHoldSwapSet : AppParam.ColorButtonApcHoldSwapClear;
 					}
 				}
 			}
@@ -346,14 +348,14 @@ namespace VELMEVIK
 			index = indexFromKeyframe(pos.X, pos.Y);
 			if (index != -1)
 			{
-				if (AppParam.FunctionTabSelect == LibParam.FunctionTab.Scan)
+				if (AppParam.FunctionTabSelect == LibParam.FunctionTab.FUNCTION_APC)
 				{
 					mainwin.Cursor = Cursors.Hand;
 					isSetCursorOfHand = true;
 				}
-				else if (AppParam.FunctionTabSelect == LibParam.FunctionTab.System)
+				else if (AppParam.FunctionTabSelect == LibParam.FunctionTab.FUNCTION_ILLUMINATION)
 				{
-					if ((AppParam.Device as KeyboardEntryR3).NormalMode == KeyboardEntryR3.X1_IllumiEffect.DISABLE)
+					if ((AppParam.Device as KeyboardEntryR3).NormalMode == KeyboardEntryR3.X1_IllumiEffect.None)
 					{
 						mainwin.Cursor = Cursors.Hand;
 						isSetCursorOfHand = true;
@@ -533,24 +535,24 @@ namespace VELMEVIK
 			ListBoxItem t = e.Data.GetData(typeof(ListBoxItem)) as ListBoxItem;
 			if (t != null && MouseDragIndex != -1)
 			{
-				// The target keymap side comes from the displayed surface and side. KEYPAD is used
+				// The target keymap side comes from the displayed surface and side. Default_Normal is used
 				// when no A to D surface is selected.
-				KeyboardEntryR3.R3_KeymapSide SIDE = KeyboardEntryR3.R3_KeymapSide.KEYPAD;
+				KeyboardEntryR3.R3_KeymapSide SIDE = KeyboardEntryR3.R3_KeymapSide.Default_Normal;
 				if (AppParam.keymapDispSurface == AppParam.KeymapSurface.A_Surface)
 				{
-					SIDE = AppParam.keymapDispSide == AppParam.KeymapSide.Left ? KeyboardEntryR3.R3_KeymapSide.A_FUNC0 : KeyboardEntryR3.R3_KeymapSide.A_FUNC1;
+					SIDE = AppParam.keymapDispSide == AppParam.KeymapSide.Normal ? KeyboardEntryR3.R3_KeymapSide.A_Normal : KeyboardEntryR3.R3_KeymapSide.A_Function;
 				}
 				else if (AppParam.keymapDispSurface == AppParam.KeymapSurface.B_Surface)
 				{
-					SIDE = AppParam.keymapDispSide == AppParam.KeymapSide.Left ? KeyboardEntryR3.R3_KeymapSide.B_FUNC0 : KeyboardEntryR3.R3_KeymapSide.B_FUNC1;
+					SIDE = AppParam.keymapDispSide == AppParam.KeymapSide.Normal ? KeyboardEntryR3.R3_KeymapSide.B_Normal : KeyboardEntryR3.R3_KeymapSide.B_Function;
 				}
 				else if (AppParam.keymapDispSurface == AppParam.KeymapSurface.C_Surface)
 				{
-					SIDE = AppParam.keymapDispSide == AppParam.KeymapSide.Left ? KeyboardEntryR3.R3_KeymapSide.C_FUNC0 : KeyboardEntryR3.R3_KeymapSide.C_FUNC1;
+					SIDE = AppParam.keymapDispSide == AppParam.KeymapSide.Normal ? KeyboardEntryR3.R3_KeymapSide.C_Normal : KeyboardEntryR3.R3_KeymapSide.C_Function;
 				}
 				else if (AppParam.keymapDispSurface == AppParam.KeymapSurface.D_Surface)
 				{
-					SIDE = AppParam.keymapDispSide == AppParam.KeymapSide.Left ? KeyboardEntryR3.R3_KeymapSide.D_FUNC0 : KeyboardEntryR3.R3_KeymapSide.D_FUNC1;
+					SIDE = AppParam.keymapDispSide == AppParam.KeymapSide.Normal ? KeyboardEntryR3.R3_KeymapSide.D_Normal : KeyboardEntryR3.R3_KeymapSide.D_Function;
 				}
 
 				int dropMapCode;
@@ -584,7 +586,7 @@ namespace VELMEVIK
 		}
 
 		/// <summary>
-		/// Returns the index of the first KEY entry whose frame contains the point, or -1. Earlier
+		/// Returns the index of the first Button entry whose frame contains the point, or -1. Earlier
 		/// entries win where frames overlap.
 		/// </summary>
 		public int indexFromKeyframe(double px, double py)
@@ -595,7 +597,7 @@ namespace VELMEVIK
 			{
 				for (int j = 0; j < kb.KeytopList[i].Keytop.Count(); j++)
 				{
-					if (kb.KeytopList[i].Type == LibParam.KeytopEntryType.KEY)
+					if (kb.KeytopList[i].Type == LibParam.KeytopEntryType.Button)
 					{
 						Rect rc = kb.KeytopList[i].Frame[j];
 						if (rc.Contains(px, py))
@@ -630,7 +632,7 @@ namespace VELMEVIK
 			return result;
 		}
 		/// <summary>
-		/// Returns the index unchanged, or -1 when the Function side is shown and the key's FUNC0
+		/// Returns the index unchanged, or -1 when the Function side is shown and the key's Normal-side
 		/// code on the current surface is 0x1000.
 		/// </summary>
 		private int isDropEnable(int index)
@@ -641,9 +643,9 @@ namespace VELMEVIK
 				if (AppParam.keymapDispSide == AppParam.KeymapSide.Function)
 				{
 					int code;
-					KeyboardEntryR3.R3_KeymapSide side = (AppParam.keymapDispSurface == AppParam.KeymapSurface.B_Surface) ? KeyboardEntryR3.R3_KeymapSide.B_FUNC0 :
-						(AppParam.keymapDispSurface == AppParam.KeymapSurface.C_Surface) ? KeyboardEntryR3.R3_KeymapSide.C_FUNC0 :
-						(AppParam.keymapDispSurface == AppParam.KeymapSurface.D_Surface) ? KeyboardEntryR3.R3_KeymapSide.D_FUNC0 : KeyboardEntryR3.R3_KeymapSide.A_FUNC0;
+					KeyboardEntryR3.R3_KeymapSide side = (AppParam.keymapDispSurface == AppParam.KeymapSurface.B_Surface) ? KeyboardEntryR3.R3_KeymapSide.B_Normal :
+						(AppParam.keymapDispSurface == AppParam.KeymapSurface.C_Surface) ? KeyboardEntryR3.R3_KeymapSide.C_Normal :
+						(AppParam.keymapDispSurface == AppParam.KeymapSurface.D_Surface) ? KeyboardEntryR3.R3_KeymapSide.D_Normal : KeyboardEntryR3.R3_KeymapSide.A_Normal;
 					kb.R3_GetKeyCode(side, kb.KeytopList[index].Code - 1, out code);
 					if (code == 0x1000)
 					{

@@ -184,7 +184,7 @@ namespace VELMEVIK
             uint maximumHeatMap = 0;
             // Starts at the largest uint so the first nonzero count replaces it.
             uint minimumHeatMap = 0xffffffff;
-            // One colour per user-custom preset, indexed 0..15 to match ApcUserCustom1..16.
+            // One colour per user-custom preset, indexed 0..15 to match User01..16.
             var argb = new Color[16];
 
             for (int i = 0; i < 16; ++i)
@@ -196,11 +196,11 @@ namespace VELMEVIK
 
             Color keytopTextColor;
 
-            if (rf.keyboardKeytopColor == SelviRen.KeyboardEntryR3.ColorsRF.Default)
+            if (rf.keyboardKeytopColor == SelviRen.KeyboardEntryR3.ColorsRF.Black)
             {
-                if (rf.KeyboardSeries == SelviRen.KeyboardEntryR3.R3_KeyboardSeries.G2ULW)
+                if (rf.KeyboardSeries == SelviRen.KeyboardEntryR3.R3_KeyboardSeries.X1)
                 {
-                    if (rf.keyboardGx1Generation == SelviRen.KeyboardEntryR3.R3_KeyboardGx1Generation.Gen3_AXIO)
+                    if (rf.keyboardGx1Generation == SelviRen.KeyboardEntryR3.R3_KeyboardGx1Generation.GX1)
                     {
                         keytopTextColor = System.Windows.Media.Color.FromRgb(0xDF, 0xDF, 0xDF); //DF
                     }
@@ -209,11 +209,11 @@ namespace VELMEVIK
                         keytopTextColor = System.Windows.Media.Color.FromRgb(0x89, 0x89, 0x89); //89
                     }
                 }
-                else if (rf.KeyboardSeries == SelviRen.KeyboardEntryR3.R3_KeyboardSeries.G2JY)
+                else if (rf.KeyboardSeries == SelviRen.KeyboardEntryR3.R3_KeyboardSeries.R3)
                 {
                     keytopTextColor = System.Windows.Media.Color.FromRgb(158, 158, 158);
                 }
-                else if (rf.KeyboardSeries == SelviRen.KeyboardEntryR3.R3_KeyboardSeries.FAP || rf.KeyboardSeries == SelviRen.KeyboardEntryR3.R3_KeyboardSeries.G2H)
+                else if (rf.KeyboardSeries == SelviRen.KeyboardEntryR3.R3_KeyboardSeries.R3S || rf.KeyboardSeries == SelviRen.KeyboardEntryR3.R3_KeyboardSeries.R4)
                 {
                     keytopTextColor = System.Windows.Media.Color.FromRgb(0, 0, 0);
                 }
@@ -222,9 +222,9 @@ namespace VELMEVIK
                     keytopTextColor = System.Windows.Media.Color.FromRgb(125, 125, 125);
                 }
             }
-            else if (rf.keyboardKeytopColor == SelviRen.KeyboardEntryR3.ColorsRF.Origin_96Black)
+            else if (rf.keyboardKeytopColor == SelviRen.KeyboardEntryR3.ColorsRF.White)
             {
-                if (rf.KeyboardSeries == SelviRen.KeyboardEntryR3.R3_KeyboardSeries.FAP || rf.KeyboardSeries == SelviRen.KeyboardEntryR3.R3_KeyboardSeries.G2H)
+                if (rf.KeyboardSeries == SelviRen.KeyboardEntryR3.R3_KeyboardSeries.R3S || rf.KeyboardSeries == SelviRen.KeyboardEntryR3.R3_KeyboardSeries.R4)
                 {
                     keytopTextColor = System.Windows.Media.Color.FromRgb(0, 0, 0);
                 }
@@ -233,32 +233,32 @@ namespace VELMEVIK
                     keytopTextColor = System.Windows.Media.Color.FromRgb(60, 60, 60);
                 }
             }
-            else if (rf.keyboardKeytopColor == SelviRen.KeyboardEntryR3.ColorsRF.Origin_96White)
+            else if (rf.keyboardKeytopColor == SelviRen.KeyboardEntryR3.ColorsRF.Ivory)
             {
                 keytopTextColor = System.Windows.Media.Color.FromRgb(0, 0, 0);
             }
-            else if (rf.keyboardKeytopColor == SelviRen.KeyboardEntryR3.ColorsRF.Origin_96Silver)
+            else if (rf.keyboardKeytopColor == SelviRen.KeyboardEntryR3.ColorsRF.BlueGray)
             {
                 keytopTextColor = System.Windows.Media.Color.FromRgb(144, 144, 171);
             }
-            else if (rf.keyboardKeytopColor == SelviRen.KeyboardEntryR3.ColorsRF.Origin_96Original ||
-                     rf.keyboardKeytopColor == SelviRen.KeyboardEntryR3.ColorsRF.Origin_96OriginalBlack)
+            else if (rf.keyboardKeytopColor == SelviRen.KeyboardEntryR3.ColorsRF.Brown ||
+                     rf.keyboardKeytopColor == SelviRen.KeyboardEntryR3.ColorsRF.CollaboCU)
             {
                 keytopTextColor = System.Windows.Media.Color.FromRgb(0, 0, 0);
             }
-            else if (rf.keyboardKeytopColor == SelviRen.KeyboardEntryR3.ColorsRF.BlueSideBlack)
+            else if (rf.keyboardKeytopColor == SelviRen.KeyboardEntryR3.ColorsRF.CollaboCSB)
             {
                 keytopTextColor = System.Windows.Media.Color.FromRgb(20, 20, 20);
             }
-            else if (rf.keyboardKeytopColor == SelviRen.KeyboardEntryR3.ColorsRF.BlueSideWhite)
+            else if (rf.keyboardKeytopColor == SelviRen.KeyboardEntryR3.ColorsRF.CollaboCM)
             {
                 keytopTextColor = System.Windows.Media.Color.FromRgb(255, 255, 255);
             }
-            else if (rf.keyboardKeytopColor == SelviRen.KeyboardEntryR3.ColorsRF.BlueSideBlue)
+            else if (rf.keyboardKeytopColor == SelviRen.KeyboardEntryR3.ColorsRF.CollaboCNT)
             {
                 keytopTextColor = System.Windows.Media.Color.FromRgb(20, 20, 20);
             }
-            else if (rf.keyboardKeytopColor == SelviRen.KeyboardEntryR3.ColorsRF.BlueSideSilver)
+            else if (rf.keyboardKeytopColor == SelviRen.KeyboardEntryR3.ColorsRF.CollaboCLD)
             {
                 keytopTextColor = System.Windows.Media.Color.FromRgb(255, 255, 255);
             }
@@ -274,43 +274,43 @@ namespace VELMEVIK
                 // Legends are drawn before the crop check below, so they appear even when
                 // ApplyCropDraw returns true. The half-transparent APC fills drawn later lie over
                 // them.
-                if (rf.KeytopList[i].Type == SelviRen.LibParam.KeytopEntryType.Normal && rf.isStatusEnable && AppParam.keymapDispMode != AppParam.KeymapMode.None)
+                if (rf.KeytopList[i].Type == SelviRen.LibParam.KeytopEntryType.Button && rf.isStatusEnable && AppParam.keymapDispMode != AppParam.KeymapMode.Image)
                 {
                     int key;
 
-                    // Surface None reads the A-surface tables.
-                    if (AppParam.keymapDispSurface == AppParam.KeymapSurface.None)
+                    // Surface A reads the A-surface tables.
+                    if (AppParam.keymapDispSurface == AppParam.KeymapSurface.A_Surface)
                     {
-                        rf.R3_GetKeyCode(SelviRen.KeyboardEntryR3.R3_KeymapSide.A_SurfaceLinearM + 1, rf.KeytopList[i].Code - 1, out key);
+                        rf.R3_GetKeyCode(SelviRen.KeyboardEntryR3.R3_KeymapSide.A_Normal, rf.KeytopList[i].Code - 1, out key);
                         // The Function-side code is read only when the main-side code isn't 4096.
                         // A key whose main code is 4096 shows that code in either view.
                         if (key != 4096 && AppParam.keymapDispSide == AppParam.KeymapSide.Function)
                         {
-                            rf.R3_GetKeyCode(SelviRen.KeyboardEntryR3.R3_KeymapSide.A_SurfaceLinearF + 1, rf.KeytopList[i].Code - 1, out key);
+                            rf.R3_GetKeyCode(SelviRen.KeyboardEntryR3.R3_KeymapSide.A_Function, rf.KeytopList[i].Code - 1, out key);
                         }
                     }
                     else if (AppParam.keymapDispSurface == AppParam.KeymapSurface.B_Surface)
                     {
-                        rf.R3_GetKeyCode(SelviRen.KeyboardEntryR3.R3_KeymapSide.B_SurfaceLinearM + 1, rf.KeytopList[i].Code - 1, out key);
+                        rf.R3_GetKeyCode(SelviRen.KeyboardEntryR3.R3_KeymapSide.B_Normal, rf.KeytopList[i].Code - 1, out key);
                         if (key != 4096 && AppParam.keymapDispSide == AppParam.KeymapSide.Function)
                         {
-                            rf.R3_GetKeyCode(SelviRen.KeyboardEntryR3.R3_KeymapSide.B_SurfaceLinearF + 1, rf.KeytopList[i].Code - 1, out key);
+                            rf.R3_GetKeyCode(SelviRen.KeyboardEntryR3.R3_KeymapSide.B_Function, rf.KeytopList[i].Code - 1, out key);
                         }
                     }
                     else if (AppParam.keymapDispSurface == AppParam.KeymapSurface.C_Surface)
                     {
-                        rf.R3_GetKeyCode(SelviRen.KeyboardEntryR3.R3_KeymapSide.C_SurfaceLinearM + 1, rf.KeytopList[i].Code - 1, out key);
+                        rf.R3_GetKeyCode(SelviRen.KeyboardEntryR3.R3_KeymapSide.C_Normal, rf.KeytopList[i].Code - 1, out key);
                         if (key != 4096 && AppParam.keymapDispSide == AppParam.KeymapSide.Function)
                         {
-                            rf.R3_GetKeyCode(SelviRen.KeyboardEntryR3.R3_KeymapSide.C_SurfaceLinearF + 1, rf.KeytopList[i].Code - 1, out key);
+                            rf.R3_GetKeyCode(SelviRen.KeyboardEntryR3.R3_KeymapSide.C_Function, rf.KeytopList[i].Code - 1, out key);
                         }
                     }
                     else if (AppParam.keymapDispSurface == AppParam.KeymapSurface.D_Surface)
                     {
-                        rf.R3_GetKeyCode(SelviRen.KeyboardEntryR3.R3_KeymapSide.D_SurfaceLinearM + 1, rf.KeytopList[i].Code - 1, out key);
+                        rf.R3_GetKeyCode(SelviRen.KeyboardEntryR3.R3_KeymapSide.D_Normal, rf.KeytopList[i].Code - 1, out key);
                         if (key != 4096 && AppParam.keymapDispSide == AppParam.KeymapSide.Function)
                         {
-                            rf.R3_GetKeyCode(SelviRen.KeyboardEntryR3.R3_KeymapSide.D_SurfaceLinearF + 1, rf.KeytopList[i].Code - 1, out key);
+                            rf.R3_GetKeyCode(SelviRen.KeyboardEntryR3.R3_KeymapSide.D_Function, rf.KeytopList[i].Code - 1, out key);
                         }
                     }
                     else
@@ -335,20 +335,20 @@ namespace VELMEVIK
             if (mw == null || !mw.device_view.ApplyCropDraw(this, dc))
             {
                 // Apc
-                if (AppParam.FunctionTabSelect == SelviRen.LibParam.FunctionTab.Apc)
+                if (AppParam.FunctionTabSelect == SelviRen.LibParam.FunctionTab.FUNCTION_APC)
                 {
                     // Get Keymap combo select readOnlyIndex
-                    int curKeyIndex = (AppParam.KeyDrawMode == SelviRen.LibParam.KeyDrawFrom.KeyMap_MLF) ? 0 :
-                                      (AppParam.KeyDrawMode == SelviRen.LibParam.KeyDrawFrom.KeyMap_FLF) ? 1 :
-                                      (AppParam.KeyDrawMode == SelviRen.LibParam.KeyDrawFrom.KeyMap_B) ? 2 :
-                                      (AppParam.KeyDrawMode == SelviRen.LibParam.KeyDrawFrom.KeyMap_C) ? 3 : -1;
+                    int curKeyIndex = (AppParam.KeyDrawMode == SelviRen.LibParam.KeyDrawFrom.APC1) ? 0 :
+                                      (AppParam.KeyDrawMode == SelviRen.LibParam.KeyDrawFrom.APC2) ? 1 :
+                                      (AppParam.KeyDrawMode == SelviRen.LibParam.KeyDrawFrom.APC3) ? 2 :
+                                      (AppParam.KeyDrawMode == SelviRen.LibParam.KeyDrawFrom.APC4) ? 3 : -1;
 
                     Brush mashAssistBrush = new SolidColorBrush((System.Windows.Media.Color)AppParam.ColorButtonApcDyncamic);
                     Brush holdSwapBrush = new SolidColorBrush((System.Windows.Media.Color)AppParam.ColorButtonApcHoldSwap);
 
                     for (int i = 0; i < rf.KeytopList.Count(); ++i)
                     {
-                        if (rf.KeytopList[i].Type == SelviRen.LibParam.KeytopEntryType.Normal)
+                        if (rf.KeytopList[i].Type == SelviRen.LibParam.KeytopEntryType.Button)
                         {
                             Color color;
                             bool pen = false;
@@ -358,47 +358,47 @@ namespace VELMEVIK
 
                             switch (apc)
                             {
-                                case SelviRen.LibParam.ApcLevel.MKeyPoint1:
+                                case SelviRen.LibParam.ApcLevel.Level1:
                                     color = (Color)AppParam.ColorButtonApcLevel1;
                                     color.A = 127;
                                     break;
 
-                                case SelviRen.LibParam.ApcLevel.MKeyPoint2:
+                                case SelviRen.LibParam.ApcLevel.Level2:
                                     color = (Color)AppParam.ColorButtonApcLevel2;
                                     color.A = 127;
                                     break;
 
-                                case SelviRen.LibParam.ApcLevel.MKeyPoint3:
+                                case SelviRen.LibParam.ApcLevel.Level3:
                                     color = (Color)AppParam.ColorButtonApcLevel3;
                                     color.A = 127;
                                     break;
 
-                                case SelviRen.LibParam.ApcLevel.MKeyPoint4:
+                                case SelviRen.LibParam.ApcLevel.Level4:
                                     color = (Color)AppParam.ColorButtonApcLevel4;
                                     color.A = 127;
                                     break;
 
-                                case SelviRen.LibParam.ApcLevel.ApcUserCustom1: //10:
-                                case SelviRen.LibParam.ApcLevel.ApcUserCustom2: //11:
-                                case SelviRen.LibParam.ApcLevel.ApcUserCustom3: //12:
-                                case SelviRen.LibParam.ApcLevel.ApcUserCustom4: //13:
-                                case SelviRen.LibParam.ApcLevel.ApcUserCustom5: //14:
-                                case SelviRen.LibParam.ApcLevel.ApcUserCustom6: //15:
-                                case SelviRen.LibParam.ApcLevel.ApcUserCustom7: //16:
-                                case SelviRen.LibParam.ApcLevel.ApcUserCustom8: //17:
-                                case SelviRen.LibParam.ApcLevel.ApcUserCustom9: //18:
-                                case SelviRen.LibParam.ApcLevel.ApcUserCustom10: //19:
-                                case SelviRen.LibParam.ApcLevel.ApcUserCustom11: //20:
-                                case SelviRen.LibParam.ApcLevel.ApcUserCustom12: //21:
-                                case SelviRen.LibParam.ApcLevel.ApcUserCustom13: //22:
-                                case SelviRen.LibParam.ApcLevel.ApcUserCustom14: //23:
-                                case SelviRen.LibParam.ApcLevel.ApcUserCustom15: //24:
-                                case SelviRen.LibParam.ApcLevel.ApcUserCustom16: //25:
+                                case SelviRen.LibParam.ApcLevel.User01: //10:
+                                case SelviRen.LibParam.ApcLevel.User02: //11:
+                                case SelviRen.LibParam.ApcLevel.User03: //12:
+                                case SelviRen.LibParam.ApcLevel.User04: //13:
+                                case SelviRen.LibParam.ApcLevel.User05: //14:
+                                case SelviRen.LibParam.ApcLevel.User06: //15:
+                                case SelviRen.LibParam.ApcLevel.User07: //16:
+                                case SelviRen.LibParam.ApcLevel.User08: //17:
+                                case SelviRen.LibParam.ApcLevel.User09: //18:
+                                case SelviRen.LibParam.ApcLevel.User10: //19:
+                                case SelviRen.LibParam.ApcLevel.User11: //20:
+                                case SelviRen.LibParam.ApcLevel.User12: //21:
+                                case SelviRen.LibParam.ApcLevel.User13: //22:
+                                case SelviRen.LibParam.ApcLevel.User14: //23:
+                                case SelviRen.LibParam.ApcLevel.User15: //24:
+                                case SelviRen.LibParam.ApcLevel.User16: //25:
                                     {
                                         pen = true;
                                         // Enum subtraction gives the preset index 0..15, matching
                                         // argb.
-                                        color = (Color)argb[apc - SelviRen.LibParam.ApcLevel.ApcUserCustom1];
+                                        color = (Color)argb[apc - SelviRen.LibParam.ApcLevel.User01];
                                         color.A = 127;
                                     }
                                     break;
@@ -451,14 +451,14 @@ namespace VELMEVIK
                                     // otherwise its stored preset. Numbers are one-based, so index
                                     // 0 reads "1".
                                     int index = rf.KeytopList[i].Select && AppParam.PaintColor.index != -1 ?
-                                                AppParam.PaintColor.index : apc - SelviRen.LibParam.ApcLevel.ApcUserCustom1;
+                                                AppParam.PaintColor.index : apc - SelviRen.LibParam.ApcLevel.User01;
 
                                     if (index != -1)
                                     {
                                         string text = string.Format("{0}", index + 1);
-                                        Color c = rf.keyboardKeytopColor == SelviRen.KeyboardEntryR3.ColorsRF.Default ||
-                                                  rf.keyboardKeytopColor == SelviRen.KeyboardEntryR3.ColorsRF.Origin_96Gray ||
-                                                  rf.keyboardKeytopColor == SelviRen.KeyboardEntryR3.ColorsRF.Origin_96Silver ?
+                                        Color c = rf.keyboardKeytopColor == SelviRen.KeyboardEntryR3.ColorsRF.Black ||
+                                                  rf.keyboardKeytopColor == SelviRen.KeyboardEntryR3.ColorsRF.Gray ||
+                                                  rf.keyboardKeytopColor == SelviRen.KeyboardEntryR3.ColorsRF.BlueGray ?
                                                   Colors.White : Colors.Black;
                                         // The number is drawn before the fill, so the
                                         // half-transparent fill lies over it.
@@ -545,11 +545,11 @@ namespace VELMEVIK
                 }
 
                 // HeatMap
-                if (AppParam.FunctionTabSelect == SelviRen.LibParam.FunctionTab.HeatMap)
+                if (AppParam.FunctionTabSelect == SelviRen.LibParam.FunctionTab.FUNCTION_RGB)
                 {
                     for (int i = 0; i < rf.KeytopList.Count(); ++i)
                     {
-                        if (rf.KeytopList[i].Type == SelviRen.LibParam.KeytopEntryType.Normal)
+                        if (rf.KeytopList[i].Type == SelviRen.LibParam.KeytopEntryType.Button)
                         {
                             // Code is clamped at 0 before the lookup, so codes 0 and 1 read the
                             // same entry.
@@ -568,7 +568,7 @@ namespace VELMEVIK
                     {
                         for (int i = 0; i < rf.KeytopList.Count(); ++i)
                         {
-                            if (rf.KeytopList[i].Type == SelviRen.LibParam.KeytopEntryType.Normal)
+                            if (rf.KeytopList[i].Type == SelviRen.LibParam.KeytopEntryType.Button)
                             {
                                 rf.R3_GetKeyHeatMap(Math.Max(rf.KeytopList[i].Code - 1, 0), out heatMap);
                                 if (heatMap > 0)

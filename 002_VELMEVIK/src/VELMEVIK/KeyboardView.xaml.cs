@@ -127,8 +127,8 @@ namespace VELMEVIK
             // The keyboard images depend on the display mode, so Init reloads them after the
             // toggle.
             AppParam.keymapDispMode =
-                (AppParam.keymapDispMode == AppParam.KeymapMode.OverView) ?
-                 AppParam.KeymapMode.Remap : AppParam.KeymapMode.OverView;
+                (AppParam.keymapDispMode == AppParam.KeymapMode.Image) ?
+                 AppParam.KeymapMode.Remap : AppParam.KeymapMode.Image;
             Init(AppParam.KeyboardTopPanel, AppParam.KeyboardPanelUserColor);
             InvalidateKeyboard();
             Update_KeymapSurfeceControl();
@@ -159,7 +159,7 @@ namespace VELMEVIK
         {
             // Overview mode leaves both surface buttons unchecked. Remap mode checks exactly one
             // of them.
-            if (AppParam.keymapDispMode == AppParam.KeymapMode.OverView)
+            if (AppParam.keymapDispMode == AppParam.KeymapMode.Image)
             {
                 NormalSurfce.IsChecked = false;
                 FunctionSurfce.IsChecked = false;
@@ -177,7 +177,7 @@ namespace VELMEVIK
                     FunctionSurfce.IsChecked = true;
                 }
             }
-            checkKeyMapping.IsChecked = AppParam.keymapDispMode != AppParam.KeymapMode.OverView;
+            checkKeyMapping.IsChecked = AppParam.keymapDispMode != AppParam.KeymapMode.Image;
 
             // The label text shows which surface is active: 1 to 4 on keyboards that support
             // 3rd-gen APC, A or B otherwise. Any surface not matched falls back to the first
@@ -238,12 +238,12 @@ namespace VELMEVIK
 
         /// <summary>
         /// Loads the case, panel and frame images for the current display mode and lays them out.
-        /// Returns FATALERROR_APPLICATION_INTNERAL when there is no main window or the device is
+        /// Returns Error when there is no main window or the device is
         /// not enabled. The display controls are refreshed either way.
         /// </summary>
         public LibParam.AppError Init(LibParam.WapllPaperType wapllPaperType, Color wallpaperColor)
         {
-            LibParam.AppError ret = LibParam.AppError.NOERROR;
+            LibParam.AppError ret = LibParam.AppError.NoError;
 
             KeyboardEntryR3 keyboard3 = AppParam.Device as KeyboardEntryR3;
             MainWindow window = (MainWindow)Application.Current.MainWindow;
@@ -255,8 +255,8 @@ namespace VELMEVIK
                 // Remap images are used only when the device status is enabled and the view is not
                 // overview.
                 ret = AppUtil2.Get_KeyboardImagePath((keyboard3.isStatusEnable == true) &&
-                                                     (AppParam.keymapDispMode != AppParam.KeymapMode.OverView), out keyboardImages);
-                if (ret == LibParam.AppError.NOERROR)
+                                                     (AppParam.keymapDispMode != AppParam.KeymapMode.Image), out keyboardImages);
+                if (ret == LibParam.AppError.NoError)
                 {
                     BitmapImage bmpCaseBack = new BitmapImage(new Uri($"{AppParam.APP_KBD_IMG_RES_PATH}{keyboardImages.keyBody}", UriKind.Absolute));
                     BitmapImage bmpLight = new BitmapImage(new Uri($"{AppParam.APP_KBD_IMG_RES_PATH}{keyboardImages.keyPanel}", UriKind.Absolute));
@@ -319,7 +319,7 @@ namespace VELMEVIK
             }
             else
             {
-                ret = LibParam.AppError.FATALERROR_APPLICATION_INTNERAL;
+                ret = LibParam.AppError.Error;
             }
             // Runs even on error, so the controls always match the current settings.
             Update_DispControl();

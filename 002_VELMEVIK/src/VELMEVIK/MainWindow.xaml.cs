@@ -216,7 +216,7 @@ namespace VELMEVIK {
 				// タイトルバーの上か？
 				if(this.isInner(grid_title_bar, mousePoint )){
 					// タイトルバー内ならボタンの範囲かを判定する、ボタンのパネル
-					Grid grid = grid_title_bar.Children[1] as Grid;
+					Panel grid = grid_title_bar.Children[3] as Panel;
 					if (grid != null) {
 						bool clickTitleBar = true;
 						for (int i = 0; i < grid.Children.Count; i++) {
@@ -515,9 +515,9 @@ namespace VELMEVIK {
 			if((AppParam.Device as KeyboardEntryR3) != null) {
 				KeyboardEntryR3 keyboardEntry = (AppParam.Device as KeyboardEntryR3);
 				AppParam.KeyboardKeySpacerSupport = true;
-				// JP and R series keyboards have a single keymap page, so the display falls back
+				// R3S and R3 series keyboards have a single keymap page, so the display falls back
 				// to the A surface.
-				AppParam.keymapMultiPage		 = (keyboardEntry.KeyboardSeries == KeyboardEntryR3.R3_KeyboardSeries.SERIES_JP) || (keyboardEntry.KeyboardSeries == KeyboardEntryR3.R3_KeyboardSeries.SERIES_R) ? false : true;
+				AppParam.keymapMultiPage		 = (keyboardEntry.KeyboardSeries == KeyboardEntryR3.R3_KeyboardSeries.R3S) || (keyboardEntry.KeyboardSeries == KeyboardEntryR3.R3_KeyboardSeries.R3) ? false : true;
 				AppParam.keymapDispSurface		 = AppParam.keymapMultiPage ? AppParam.keymapDispSurface : AppParam.KeymapSurface.A_Surface;
 			}
 		}
@@ -574,7 +574,7 @@ namespace VELMEVIK {
 		/// <param name="index"></param>
 		/// <returns></returns>
 		private void ConnectDevice(int index) {
-			LibParam.AppError err = LibParam.AppError.noError;
+			LibParam.AppError err = LibParam.AppError.NoError;
 			if(0 <= index && index < deviceList.Count()) {
 				KeyboardEnumEntry entry = deviceList[index];
 				if(conectDevicePath != entry.DevicePath) {
@@ -585,9 +585,9 @@ namespace VELMEVIK {
 								// If the user declines to save, the changes are discarded and the
 								// switch goes ahead. Any other save error aborts the switch and
 								// keeps the current device.
-								if(err == LibParam.AppError.CanceldByUser) {
+								if(err == LibParam.AppError.UiCancel) {
 									SetDeviceSettingsChanged(false);
-								}else if(err != LibParam.AppError.noError) {
+								}else if(err != LibParam.AppError.NoError) {
 									return;
 								}
 							}
@@ -598,16 +598,16 @@ namespace VELMEVIK {
 			}else {
 				// An out-of-range index, including -1 for an empty list, counts as a failure and
 				// leads to a disconnect.
-				err = LibParam.AppError.CanceldByUser;
+				err = LibParam.AppError.UiCancel;
 			}
 
-			if(err != LibParam.AppError.noError) {
+			if(err != LibParam.AppError.NoError) {
 				DisconnectDevice(true);
 			}
 		}
 
 		private LibParam.AppError ConnectDevice(KeyboardEnumurator.KeyboardEnumEntry entry) {
-			LibParam.AppError err = LibParam.AppError.noError;
+			LibParam.AppError err = LibParam.AppError.NoError;
 			IDeviceEntry device = null;
 			bool succcess = false;
 			// A null entry sets an error so every later stage is skipped. Reconnecting to the
@@ -619,7 +619,7 @@ namespace VELMEVIK {
 			}
 			try{
 				// デバイスインスタンスの作成
-				if (err == LibParam.AppError.noError) {
+				if (err == LibParam.AppError.NoError) {
 					if(entry.Profile is KeyboardProfile) {
 						if(KeyboardEnumurator.isR3Device(entry.ModelNumber)) {
 							device = new KeyboardEntryR3();
@@ -633,19 +633,19 @@ namespace VELMEVIK {
 						err = LibParam.AppError.NotUnsatisfied;
 					}
 				}
-				if(err == LibParam.AppError.noError) {
+				if(err == LibParam.AppError.NoError) {
 					err = device.LoadProfile(entry.Profile.ProfilePath);
 				}
 				// 接続
 
-				if (err == LibParam.AppError.noError) {
+				if (err == LibParam.AppError.NoError) {
 					// busyConnect must return to zero exactly once per increment. The background
 					// task decrements it on success, and the finally block decrements it on any
 					// other path.
 					busyConnect++;	// 通信中に他の接続を阻止する
 					controlPanel.Set_SkipSubThreadTask(true);
 					err = device.Open(entry.DevicePath);
-					if(err == LibParam.AppError.noError) {
+					if(err == LibParam.AppError.NoError) {
 						KeyboardEntryR3 keyboardEntry = (device as KeyboardEntryR3);
 						if(keyboardEntry != null) {
 							// A keyboard whose firmware only supports being found is marked
@@ -656,9 +656,9 @@ namespace VELMEVIK {
 							}
 						}
 					}
-					else if(err == LibParam.AppError.ExecutedDeviceJumped) {
+					else if(err == LibParam.AppError.AbortFirmwareUpdate) {
 						// conectDevicePath = ""はしたくないでしょ
-						err = LibParam.AppError.noError;
+						err = LibParam.AppError.NoError;
 						// A jumped execution is treated as connected so the path is kept. The
 						// failure message is deferred by a timer so it shows after this connect
 						// finishes.
@@ -669,11 +669,11 @@ namespace VELMEVIK {
 						};
 						timer.Start();
 					}
-					else if(err != LibParam.AppError.noError){
+					else if(err != LibParam.AppError.NoError){
 						SetConnectedDeviceError(entry.DevicePath);
 					}
 				}
-				if(err == LibParam.AppError.noError) {
+				if(err == LibParam.AppError.NoError) {
 					// デバイス特有パラメータ取得
 					Mouse.OverrideCursor = Cursors.Wait;
 					grid_clear_mask.Visibility = Visibility.Visible;
@@ -698,7 +698,7 @@ namespace VELMEVIK {
 					// If the view fails to initialise, success stays false and the finally block
 					// closes the new device.
 					err = device_view.Init(AppParam.KeyboardTopPanel, AppParam.KeyboardPanelUserColor);
-					if (err == LibParam.AppError.noError) {
+					if (err == LibParam.AppError.NoError) {
 						succcess = true;
 						this.SelectFunctionPanel(AppParam.FunctionTabSelect, AppParam.Device);
 						SetWindowMask(display_device_list);
@@ -711,7 +711,7 @@ namespace VELMEVIK {
 						Task.Run(() => {
 							string loadDevicePath = conectDevicePath;
 							err = device.LoadDeviceParam();
-							if (err != LibParam.AppError.noError) {
+							if (err != LibParam.AppError.NoError) {
 								err = device.Close();
 							}else {
 								device.isStatusEnable = true;
@@ -726,7 +726,7 @@ namespace VELMEVIK {
 							// UI updates must run on the dispatcher. Panels are rebuilt only when
 							// the load succeeded.
 							Application.Current.Dispatcher.BeginInvoke(new Action(() => {
-								if (err == LibParam.AppError.noError) {
+								if (err == LibParam.AppError.NoError) {
 									controlPanel.DecideControlPanel(out PanelsPos, out FunctionTabs);
 									this.DecideMenuItem();
 									Scroll_FunctionPanel(AppParam.FunctionTabSelect);
@@ -745,17 +745,17 @@ namespace VELMEVIK {
 								Mouse.OverrideCursor = null;
 								KeyboardEntryR3 keyboardEntryR3 = (device as KeyboardEntryR3);
 								if(keyboardEntryR3!=null) {
-									if(keyboardEntryR3.KeyboardSeries == KeyboardEntryR3.R3_KeyboardSeries.SERIES_US || keyboardEntryR3.KeyboardSeries == KeyboardEntryR3.R3_KeyboardSeries.SERIES_R) { 
-										if(keyboardEntryR3.keyboardConnectType == KeyboardEntryR3.R3_KeyboardConnectType.WIRED) {
+									if(keyboardEntryR3.KeyboardSeries == KeyboardEntryR3.R3_KeyboardSeries.R3S || keyboardEntryR3.KeyboardSeries == KeyboardEntryR3.R3_KeyboardSeries.R3) { 
+										if(keyboardEntryR3.keyboardConnectType == KeyboardEntryR3.R3_KeyboardConnectType.Wired) {
 											// Wiredの場合はプロテクトのみAPI０を投げて調査する。
 											// Error=正常,4=プロテクトNG
 											byte [] data;
 											err = keyboardEntryR3.R3_GetSupportedFunctionInfo(out data);
-											if(err == LibParam.AppError.noError) {
+											if(err == LibParam.AppError.NoError) {
 												// A clear bit 0 in the first byte of the
 												// supported-function reply triggers the firmware
 												// induction dialog. This check applies only to wired
-												// US or R series keyboards.
+												// R3S or R3 series keyboards.
 												if((data[0] & 1) == 0) {
 													Show_DialogFirmwareInduction();
 												}
@@ -772,7 +772,7 @@ namespace VELMEVIK {
 			}
 			finally {
 				if(!succcess) {
-					if(err != LibParam.AppError.noError) {
+					if(err != LibParam.AppError.NoError) {
 						if (device != null) {
 							device.Close();
 						}
@@ -909,7 +909,7 @@ namespace VELMEVIK {
 			return count >= 2;
 		}
 		protected void InitDeviceEnum(EventArgs e) {
-			keyEnum = new KeyboardEnumurator(AppParam.APP_WORK_PATH);
+			keyEnum = new KeyboardEnumurator(AppParam.APP_WORK_PATH, ".key", ".mou", true);
 			if(keyEnum != null) {
 				// 現在接続されているデバイスパスを教える
 				keyEnum.setCnnectedDevice(ref AppParam.Device);
@@ -937,7 +937,7 @@ namespace VELMEVIK {
 		}
 
 		public LibParam.AppError OnSaveTheDevice(bool fromFirmwareUpdate=false) {
-			LibParam.AppError err = LibParam.AppError.noError;
+			LibParam.AppError err = LibParam.AppError.NoError;
 			string beginHid = AppParam.Device.hidPath;
 			// 確認メッセージ、リモートワイヤレスの場合はデバイスがOFFの可能性があるためメッセージがかわる
 			string messageStr = "";
@@ -961,7 +961,7 @@ namespace VELMEVIK {
 						err = mouceDevice.CMD_RegistSetting();
 					}
 				}
-				if(err == LibParam.AppError.noError) {
+				if(err == LibParam.AppError.NoError) {
 					this.SetDeviceSettingsChanged(false);
 					((App)Application.Current).Send_UserInfo();
 					KeyboardEntryR3 entryR3 = (AppParam.Device as KeyboardEntryR3);
@@ -980,9 +980,9 @@ namespace VELMEVIK {
 
 				Mouse.OverrideCursor = oldCursor;
 			}else {
-				// Declining the prompt normally means CanceldByUser. If the HID path changed while
+				// Declining the prompt normally means UiCancel. If the HID path changed while
 				// the dialog was open, it is reported as a lost connection instead.
-				err = (beginHid != AppParam.Device.hidPath) ? LibParam.AppError.LostConnectionToDevice : LibParam.AppError.CanceldByUser;
+				err = (beginHid != AppParam.Device.hidPath) ? LibParam.AppError.LostConnectionToDevice : LibParam.AppError.UiCancel;
 			}
 			askingUserMessage = false;
 			SetDialogMask(false);
@@ -1024,11 +1024,11 @@ namespace VELMEVIK {
 					AppParam.AppCropMode			= LibParam.CropMode.CROP_SENSOR;
 					// The APC draw mode follows the keyboard's APC function. This branch assumes
 					// an R3 keyboard.
-					AppParam.KeyDrawMode			= (keyboardEntry.ApcFunction == LibParam.FunctionItem.APC_SENSOR_ON)			? LibParam.KeyDrawFrom.DRAW_LIST_BIT_ENABLE :
-													 ((keyboardEntry.ApcFunction == LibParam.FunctionItem.APC_ACTUATION_POINT)	? LibParam.KeyDrawFrom.DRAW_APC_ACTIVE : 
-													 ((keyboardEntry.ApcFunction == LibParam.FunctionItem.APC_RAPID_TRIGGER)	? LibParam.KeyDrawFrom.DRAW_APC_REPEAT :
-													 ((keyboardEntry.ApcFunction == LibParam.FunctionItem.CURVE_SETTINGS)		? LibParam.KeyDrawFrom.DRAW_APC_MULTI_ACTUATION :
-													 ((keyboardEntry.ApcFunction == LibParam.FunctionItem.EACH_ACTUATION)		? LibParam.KeyDrawFrom.DRAW_APC_DK :
+					AppParam.KeyDrawMode			= (keyboardEntry.ApcFunction == LibParam.FunctionItem.Collective)			? LibParam.KeyDrawFrom.APC :
+													 ((keyboardEntry.ApcFunction == LibParam.FunctionItem.Separate1)	? LibParam.KeyDrawFrom.APC1 : 
+													 ((keyboardEntry.ApcFunction == LibParam.FunctionItem.Separate2)	? LibParam.KeyDrawFrom.APC2 :
+													 ((keyboardEntry.ApcFunction == LibParam.FunctionItem.Separate3)		? LibParam.KeyDrawFrom.APC3 :
+													 ((keyboardEntry.ApcFunction == LibParam.FunctionItem.Separate4)		? LibParam.KeyDrawFrom.APC4 :
 													 LibParam.KeyDrawFrom.DRAW_NONE))));
 				} else if(newFunctionTab == LibParam.FunctionTab.FUNCTION_KEYMAP) {
 					AppParam.FunctionTabSelect		= LibParam.FunctionTab.FUNCTION_KEYMAP;
@@ -1096,6 +1096,9 @@ namespace VELMEVIK {
 			if(sender == this.CMenuSet) {
 				this.CMenuSet.IsChecked = false;
 				DialogSettings dlg = new DialogSettings();
+				dlg._AppLanguage = AppParam.AppLanguage;
+				dlg._Theme = AppParam.AppTheme;
+				dlg.InitDialogItem();
 				LibUtil.DialogLocate(this, dlg, false);
 				dlg.Owner = this;
 				// ダイアログを表示させる
@@ -1105,6 +1108,9 @@ namespace VELMEVIK {
 
 				// A true result from the dialog saves the profile and reapplies the wallpapers.
 				if(returnVal == true) {
+					AppParam.AppLanguage = dlg._AppLanguage;
+					AppParam.AppTheme = dlg._Theme;
+					Update_UserInfo();
 					// 保存する
 					ApplicationProfile profile = new ApplicationProfile();
 					profile.Save();
@@ -1258,12 +1264,12 @@ namespace VELMEVIK {
 					// Request 2 asks the device to discard its changes. On success the parameters
 					// are read back.
 					LibParam.AppError err= keyboard.CMD_GeneralRequest(2);
-					if(err != LibParam.AppError.noError) {
+					if(err != LibParam.AppError.NoError) {
 						// 切断された可能性
 						keyboard.Close();
 					}else { 
 						SetDeviceSettingsChanged(false);
-						if(keyboard.LoadDeviceParam() != LibParam.AppError.noError) {
+						if(keyboard.LoadDeviceParam() != LibParam.AppError.NoError) {
 							// 切断された可能性
 							keyboard.Close();
 						}
@@ -1308,7 +1314,7 @@ namespace VELMEVIK {
 		}
 
 		public LibParam.AppError ApplyAppWallPaper(string imagePath, int imageBlur) {
-			LibParam.AppError err = LibParam.AppError.noError;
+			LibParam.AppError err = LibParam.AppError.NoError;
 			if(collaboWallpaperCache != null) {
 				collaboWallpaperCache = null;
 			}
@@ -1316,7 +1322,7 @@ namespace VELMEVIK {
 			// colour. It is cached until a new wallpaper is applied.
 			if (File.Exists(imagePath)) {
 				BitmapImage bitmap;
-				if (LibUtil.LoadImageFile(imagePath, out bitmap) == LibParam.AppError.noError) {
+				if (LibUtil.LoadImageFile(imagePath, out bitmap) == LibParam.AppError.NoError) {
 					ImageBrush myImageBrush = new ImageBrush();
 					myImageBrush.ImageSource = bitmap;
 					myImageBrush.Stretch = Stretch.UniformToFill;
@@ -1344,21 +1350,21 @@ namespace VELMEVIK {
 					if(KeyboardEnumurator.isCollaboWallpaperModel(keyboard.keyboardCaseColor)) {
 						if(collaboWallpaperCache == null) {
 							string wallpaperName = "";
-							if(keyboard.keyboardCaseColor == KeyboardEntryR3.ColorsRF.X1UCM1) {
+							if(keyboard.keyboardCaseColor == KeyboardEntryR3.ColorsRF.CollaboCM) {
 								wallpaperName = "Background_X1UCM1";
-							} else if(keyboard.keyboardCaseColor == KeyboardEntryR3.ColorsRF.X1USx1) {
+							} else if(keyboard.keyboardCaseColor == KeyboardEntryR3.ColorsRF.CollaboCSB) {
 								wallpaperName = "Background_X1USx1";
-							} else if(keyboard.keyboardCaseColor == KeyboardEntryR3.ColorsRF.X1UxL1) {
+							} else if(keyboard.keyboardCaseColor == KeyboardEntryR3.ColorsRF.CollaboCLD) {
 								wallpaperName = "Background_X1UxL1";
-							} else if(keyboard.keyboardCaseColor == KeyboardEntryR3.ColorsRF.X1PCNT) {
+							} else if(keyboard.keyboardCaseColor == KeyboardEntryR3.ColorsRF.CollaboCNT) {
 								wallpaperName = "Background_X1PCNT";
-							}else if(keyboard.keyboardCaseColor == KeyboardEntryR3.ColorsRF.X1PGMCCNU) {
+							}else if(keyboard.keyboardCaseColor == KeyboardEntryR3.ColorsRF.CollaboGMCCNU) {
 								wallpaperName = "Background_X1PGMCCNU";
-							} else if(keyboard.keyboardCaseColor == KeyboardEntryR3.ColorsRF.X1PGMCCSZ) {
+							} else if(keyboard.keyboardCaseColor == KeyboardEntryR3.ColorsRF.CollaboGMCCSZ) {
 								wallpaperName = "Background_X1PGMCCSZ";
-							} else if(keyboard.keyboardCaseColor == KeyboardEntryR3.ColorsRF.X1PGMZGHS) {
+							} else if(keyboard.keyboardCaseColor == KeyboardEntryR3.ColorsRF.CollaboGMZGHS) {
 								wallpaperName = "Background_X1PGMZGHS";
-							}else if(keyboard.keyboardCaseColor == KeyboardEntryR3.ColorsRF.X1PGMZGZG) {
+							}else if(keyboard.keyboardCaseColor == KeyboardEntryR3.ColorsRF.CollaboGMZGZG) {
 								wallpaperName = "Background_X1PGMZGZG";
 							}
 							// Case colours without a mapped name give an empty file name.
@@ -1371,12 +1377,12 @@ namespace VELMEVIK {
 			return err;
 		}
 		public LibParam.AppError Load_WallpaperImage(string imagePath, out BitmapSource bitmap) {
-			LibParam.AppError err = LibParam.AppError.noError;
+			LibParam.AppError err = LibParam.AppError.NoError;
 			bitmap = null;
 			try {
 				BitmapImage image;
 				err = LibUtil.LoadImageFile(imagePath,out image);
-				if (err == LibParam.AppError.noError) {
+				if (err == LibParam.AppError.NoError) {
 					int changeW = 0, changeH = 0;
 					double imageW = 0, imageH = 0;
 					KeyboardEntryR3 keyboard = (AppParam.Device as KeyboardEntryR3);
@@ -1417,7 +1423,7 @@ namespace VELMEVIK {
 		}
 
 		public LibParam.AppError Change_ImageAspect(ref BitmapSource bitmap, double w, double h) {
-			LibParam.AppError err = LibParam.AppError.noError;
+			LibParam.AppError err = LibParam.AppError.NoError;
 			double changeW = bitmap.Width;
 			double changeH = bitmap.Height;
 			// Rescale to the w:h aspect ratio. For example, 100x100 with w 400 and h 200 becomes
@@ -1440,7 +1446,7 @@ namespace VELMEVIK {
 		}
 
 		public LibParam.AppError ApplyKeyboardWallPaper(string imagePath, int imageBlur) {
-			LibParam.AppError err = LibParam.AppError.noError;
+			LibParam.AppError err = LibParam.AppError.NoError;
 			KeyboardEntryR3 keyboard = AppParam.Device as KeyboardEntryR3;
 			// Without an R3 keyboard that supports custom top panels, or without the file, the
 			// keyboard wallpaper is cleared.
@@ -1450,7 +1456,7 @@ namespace VELMEVIK {
 				return err;
 			}
 			BitmapSource bitmap;
-			if(Load_WallpaperImage( imagePath, out bitmap) == LibParam.AppError.noError) {
+			if(Load_WallpaperImage( imagePath, out bitmap) == LibParam.AppError.NoError) {
 				// The aspect ratio is adjusted only when a panel image is present.
 				if(device_view.bkPanel.Source != null) {
 					Change_ImageAspect(ref bitmap, device_view.bkImage.Width, device_view.bkImage.Height);
@@ -1469,7 +1475,7 @@ namespace VELMEVIK {
 		}
 
 		public LibParam.AppError ApplyWallPaper() {
-			LibParam.AppError err = LibParam.AppError.noError;
+			LibParam.AppError err = LibParam.AppError.NoError;
 			string imagePath = LibUtil.PathAddBackslash(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData));
 			imagePath += AppParam.APP_WORK_PATH;
 			imagePath += AppParam.APP_WALLPAPER_FILE;
@@ -1533,8 +1539,8 @@ namespace VELMEVIK {
 			bool? returnVal = dlg.ShowDialog();
 			this.SetDialogMask(false);
 			// The edited text is copied back only when the dialog returns true.
-			LibParam.AppError result = (returnVal == true) ? LibParam.AppError.noError : LibParam.AppError.CanceldByUser;
-			if(result == LibParam.AppError.noError) {
+			LibParam.AppError result = (returnVal == true) ? LibParam.AppError.NoError : LibParam.AppError.UiCancel;
+			if(result == LibParam.AppError.NoError) {
 				editText = dlg.EditText;
 			}
 			return result;
@@ -1636,7 +1642,7 @@ namespace VELMEVIK {
 		private void settings_menu_SubmenuClosed(object sender, RoutedEventArgs e) {
 			illustSB.Pause_SpeechBallon(true);
 		}
-		private void Update_UserInfo() {
+		public void Update_UserInfo() {
 			labelUserName.Text = AppParam.UserName;
 			labelUserName.ToolTip = (AppParam.UserName != "") ? AppParam.UserName : null;
 
@@ -1645,7 +1651,7 @@ namespace VELMEVIK {
 			userImagePath += AppParam.APP_WORK_PATH;
 			userImagePath += AppParam.USER_IMAGE_FILE;
 			BitmapImage bitmap;
-			if (File.Exists(userImagePath) && LibUtil.LoadImageFile(userImagePath, out bitmap) == LibParam.AppError.noError) {
+			if (File.Exists(userImagePath) && LibUtil.LoadImageFile(userImagePath, out bitmap) == LibParam.AppError.NoError) {
 				userImageBrush.ImageSource = bitmap;
 			}else{
 				string imageName = AppParam.AppTheme == LibParam.AppTheme.Dark ? "Dark/user-photo-copy@2x.png" : "Light/user-photo-copy@2x.png";
@@ -1692,7 +1698,7 @@ namespace VELMEVIK {
 			KeyboardEntryR3 keyboardEntry = AppParam.Device as KeyboardEntryR3;
 			if(keyboardEntry != null) {
 				if(conectDevicePath != null && conectDevicePath != "") {
-					result = keyboardEntry.KeyboardSeries == KeyboardEntryR3.R3_KeyboardSeries.SERIES_WIRELESS;
+					result = keyboardEntry.KeyboardSeries == KeyboardEntryR3.R3_KeyboardSeries.X1;
 				}
 			}
 			return result;
@@ -1746,10 +1752,10 @@ namespace VELMEVIK {
 		public void Update_SceneParam(int inScene) {
 			KeyboardEntryR3 keyboard = AppParam.Device as KeyboardEntryR3;
 			if(keyboard != null) {
-				if(keyboard.keyboardGx1Generation == KeyboardEntryR3.R3_KeyboardGx1Generation.GX1_LC2) {
+				if(keyboard.keyboardGx1Generation == KeyboardEntryR3.R3_KeyboardGx1Generation.GX1P) {
 					KeyboardEntryR3.GX1_SceneParam param;
-					if(keyboard.GX1_GetSceneParam(out param) == LibParam.AppError.noError) {
-						// inScene indexes the scene parameter array. Only GX1_LC2 keyboards apply
+					if(keyboard.GX1_GetSceneParam(out param) == LibParam.AppError.NoError) {
+						// inScene indexes the scene parameter array. Only GX1P keyboards apply
 						// scenes.
 						controlPanel.grid_apc.Apply_Senen(param.Param[inScene].SceneAPC);
 						controlPanel.grid_keymap.Apply_Senen(param.Param[inScene].SceneKeymap);

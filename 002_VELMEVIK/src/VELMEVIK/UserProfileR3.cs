@@ -152,7 +152,7 @@ namespace VELMEVIK
             UserProfileR3_File profileObject = ProfileObject as UserProfileR3_File;
 
             LibParam.AppError rc = XmlUtil.ReadXmlAs<UserProfileR3_File>(ref profileObject, memoryStream);
-            if (rc == LibParam.AppError.OK)
+            if (rc == LibParam.AppError.NoError)
             {
                 ProfileObject = profileObject;
             }
@@ -177,7 +177,7 @@ namespace VELMEVIK
         /// <returns>result</returns>
         public static LibParam.AppError Write(String filePath, string keyboardType, KeyboardEntryR3 keyboard, String fileComment)
         {
-            LibParam.AppError rc = LibParam.AppError.OK;
+            LibParam.AppError rc = LibParam.AppError.NoError;
 
             try
             {
@@ -200,22 +200,22 @@ namespace VELMEVIK
                 profile.DeviceName  = Uri.EscapeUriString(tempStr);
 
                 // fetch slot name
-                if( keyboard.keyboardConnectType == KeyboardEntryR3.R3_KeyboardConnectType.HID_SLOT )
+                if( keyboard.keyboardConnectType == KeyboardEntryR3.R3_KeyboardConnectType.Hybrid )
                 {
-                    // HID_SLOT keyboards have exactly four slot names, read in order SlotName1 to
-                    // SlotName4.
+                    // Hybrid keyboards have exactly four slot names, read in order Slot1 to
+                    // Slot4.
                     profile.Slot    = new String[4];
 
-                    keyboard.R3_GetInfo(KeyboardEntryR3.R3_FirmwareInfo.SlotName1, out tempStr);
+                    keyboard.R3_GetInfo(KeyboardEntryR3.R3_FirmwareInfo.Slot1, out tempStr);
                     profile.Slot[0] = Uri.EscapeUriString(tempStr);
 
-                    keyboard.R3_GetInfo(KeyboardEntryR3.R3_FirmwareInfo.SlotName2, out tempStr);
+                    keyboard.R3_GetInfo(KeyboardEntryR3.R3_FirmwareInfo.Slot2, out tempStr);
                     profile.Slot[1] = Uri.EscapeUriString(tempStr);
 
-                    keyboard.R3_GetInfo(KeyboardEntryR3.R3_FirmwareInfo.SlotName3, out tempStr);
+                    keyboard.R3_GetInfo(KeyboardEntryR3.R3_FirmwareInfo.Slot3, out tempStr);
                     profile.Slot[2] = Uri.EscapeUriString(tempStr);
 
-                    keyboard.R3_GetInfo(KeyboardEntryR3.R3_FirmwareInfo.SlotName4, out tempStr);
+                    keyboard.R3_GetInfo(KeyboardEntryR3.R3_FirmwareInfo.Slot4, out tempStr);
                     profile.Slot[3] = Uri.EscapeUriString(tempStr);
                 }
                 else
@@ -245,12 +245,12 @@ namespace VELMEVIK
                     profile.keytopList[index].KeyMapping    = new int[maxKeymapSide * 2];
                     for (int mapping = 0; mapping < maxKeymapSide; mapping++)
                     {
-                        // Each pass handles one pair of keymap sides: 0 is Standard/StandardF, 1
-                        // is MacOsSub/MacOsSubF, 2 is TypeC2/TypeC2F, 3 is TypeC3/TypeC3F. The
+                        // Each pass handles one pair of keymap sides: 0 is A_Normal/A_Function, 1
+                        // is B_Normal/B_Function, 2 is C_Normal/C_Function, 3 is D_Normal/D_Function. The
                         // primary side goes to KeyMapping[2*m] and the secondary to [2*m+1]. For
-                        // example, m = 2 fills slots 4 and 5 with TypeC2 and TypeC2F.
-                        KeyboardEntryR3.R3_KeymapSide primary = mapping == 3 ? KeyboardEntryR3.R3_KeymapSide.TypeC3 : mapping == 2 ? KeyboardEntryR3.R3_KeymapSide.TypeC2 : mapping == 1 ? KeyboardEntryR3.R3_KeymapSide.MacOsSub : KeyboardEntryR3.R3_KeymapSide.Standard;
-                        KeyboardEntryR3.R3_KeymapSide secondary = mapping == 3 ? KeyboardEntryR3.R3_KeymapSide.TypeC3F : mapping == 2 ? KeyboardEntryR3.R3_KeymapSide.TypeC2F : mapping == 1 ? KeyboardEntryR3.R3_KeymapSide.MacOsSubF : KeyboardEntryR3.R3_KeymapSide.StandardF;
+                        // example, m = 2 fills slots 4 and 5 with C_Normal and C_Function.
+                        KeyboardEntryR3.R3_KeymapSide primary = mapping == 3 ? KeyboardEntryR3.R3_KeymapSide.D_Normal : mapping == 2 ? KeyboardEntryR3.R3_KeymapSide.C_Normal : mapping == 1 ? KeyboardEntryR3.R3_KeymapSide.B_Normal : KeyboardEntryR3.R3_KeymapSide.A_Normal;
+                        KeyboardEntryR3.R3_KeymapSide secondary = mapping == 3 ? KeyboardEntryR3.R3_KeymapSide.D_Function : mapping == 2 ? KeyboardEntryR3.R3_KeymapSide.C_Function : mapping == 1 ? KeyboardEntryR3.R3_KeymapSide.B_Function : KeyboardEntryR3.R3_KeymapSide.A_Function;
 
                         // The device keymap is addressed by the keytop Code minus one. Apply uses
                         // the same offset when it sets key codes.
@@ -287,7 +287,7 @@ namespace VELMEVIK
                     profile.MacroParam      = new KeyboardEntryR3.MacroParam[8];
                     for( int index = 0; index < 8; index++ )
                     {
-                        keyboard.X1_GetMacro(index, ref profile.MacroParam[index]);
+                        keyboard.X1_GetMacro(index, out profile.MacroParam[index]);
                     }
                 }
 
@@ -321,12 +321,12 @@ namespace VELMEVIK
                     profile.Illumi_IdleEnterTime    = keyboard.IdleEnterTime;
 
                     // Generation2 and later keyboards store 4 illumination parameters.
-                    if( keyboard.keyboardGx1Generation >= KeyboardEntryR3.R3_KeyboardGx1Generation.Generation2 )
+                    if( keyboard.keyboardGx1Generation >= KeyboardEntryR3.R3_KeyboardGx1Generation.GX1P )
                     {
                         profile.IllumiParam     = new KeyboardEntryR3.GX1P_IllumiParam[4];
                         for (int index = 0; index < profile.IllumiParam.Length; index++)
                         {
-                            keyboard.GX1_GetIllumiParam( index, ref profile.IllumiParam[index] );
+                            keyboard.GX1_GetIllumiParam( index, out profile.IllumiParam[index] );
                         }
                     }
                 }
@@ -420,7 +420,7 @@ namespace VELMEVIK
             }
             catch
             {
-                rc = LibParam.AppError.ERR_FILE_ACCESS;
+                rc = LibParam.AppError.FileWrite;
             }
 
             return rc;
@@ -438,7 +438,7 @@ namespace VELMEVIK
 
             LibParam.AppError rc = LibUtil.LoadProfile<UserProfileR3_File>(filePath, out profile, fileSign);
             
-            if( rc == LibParam.AppError.OK )
+            if( rc == LibParam.AppError.NoError )
             {
                 Verify( ref profile );
 
@@ -478,7 +478,7 @@ namespace VELMEVIK
         /// <returns>result</returns>
         public static LibParam.AppError Verify(ref UserProfileR3_File profile)
         {
-            LibParam.AppError rc = LibParam.AppError.OK;
+            LibParam.AppError rc = LibParam.AppError.NoError;
 
             return rc;
         }                       // end of verify
@@ -516,7 +516,7 @@ namespace VELMEVIK
         /// <returns></returns>
         public static LibParam.AppError Apply(ref KeyboardEntryR3 keyboard, UserProfileR3_File profile, Dictionary<LibParam.ProfileEntry, Boolean> enableFunction)
         {
-            LibParam.AppError rc = LibParam.AppError.OK;
+            LibParam.AppError rc = LibParam.AppError.NoError;
 
             // check keyboard type
             if (profile.KeyboardType != Uri.EscapeUriString(keyboard.keyboardLayoutType.ToString()))
@@ -544,31 +544,31 @@ namespace VELMEVIK
                 rc = LibParam.AppError.ERR_KEYBOARD_UNMATCH;
             }
 
-            if( rc == LibParam.AppError.OK )
+            if( rc == LibParam.AppError.NoError )
             {
                 string tempStr;
                 int keytopIndex;
 
-                if( rc == LibParam.AppError.OK )
+                if( rc == LibParam.AppError.NoError )
                 {
                     tempStr = Uri.UnescapeDataString(profile.DeviceName);
                     rc = keyboard.R3_SetInfo(KeyboardEntryR3.R3_FirmwareInfo.DeviceName, tempStr);
                 }
 
                 // write slot name
-                if (keyboard.keyboardConnectType == KeyboardEntryR3.R3_KeyboardConnectType.HID_SLOT)
+                if (keyboard.keyboardConnectType == KeyboardEntryR3.R3_KeyboardConnectType.Hybrid)
                 {
                     if (profile.Slot != null && profile.Slot.Length != 0)
                     {
                         // Stops at the first failed write. Entries past the fourth are skipped
-                        // because only four slot names exist. Names are written as SlotName1 +
+                        // because only four slot names exist. Names are written as Slot1 +
                         // index, so they are taken in that order.
-                        for (int index = 0; rc == LibParam.AppError.OK && index < profile.Slot.Length; index++)
+                        for (int index = 0; rc == LibParam.AppError.NoError && index < profile.Slot.Length; index++)
                         {
                             if (index < 4)
                             {
                                 tempStr = Uri.UnescapeDataString(profile.Slot[index]);
-                                rc = keyboard.R3_SetInfo(KeyboardEntryR3.R3_FirmwareInfo.SlotName1 + index, tempStr);
+                                rc = keyboard.R3_SetInfo(KeyboardEntryR3.R3_FirmwareInfo.Slot1 + index, tempStr);
                             }
                         }
                     }
@@ -577,7 +577,7 @@ namespace VELMEVIK
 
                 // Keytop settings are only written when the device name and slot names were
                 // written without error.
-                if (rc == LibParam.AppError.OK)
+                if (rc == LibParam.AppError.NoError)
                 {
                     int[] keytopIndexTable = new int[profile.keytopList.Count()];
                     for (int index = 0; index < keytopIndexTable.Count(); index++)
@@ -591,7 +591,7 @@ namespace VELMEVIK
                         if( (keytopIndex = keytopIndexTable[index]) != -1 )
                         {
                             // apc check
-                            if (keyboard.KeytopList[keytopIndex].Type == LibParam.KeytopEntryType.Alphakey)
+                            if (keyboard.KeytopList[keytopIndex].Type == LibParam.KeytopEntryType.Button)
                             {
                                 // Only Alphakey keytops carry APC levels. Levels 2 and 3 are
                                 // copied only when the profile and the device both use 3rd gen APC
@@ -612,18 +612,18 @@ namespace VELMEVIK
 
                             if (profile.keytopList[index].KeyMapping.Count() >= 4)
                             {
-                                keyboard.R3_SetKeyCode(KeyboardEntryR3.R3_KeymapSide.Standard, keyboard.KeytopList[index].Code - 1, profile.keytopList[index].KeyMapping[0], false);
-                                keyboard.R3_SetKeyCode(KeyboardEntryR3.R3_KeymapSide.StandardF, keyboard.KeytopList[index].Code - 1, profile.keytopList[index].KeyMapping[1], false);
-                                keyboard.R3_SetKeyCode(KeyboardEntryR3.R3_KeymapSide.MacOsSub, keyboard.KeytopList[index].Code - 1, profile.keytopList[index].KeyMapping[2], false);
-                                keyboard.R3_SetKeyCode(KeyboardEntryR3.R3_KeymapSide.MacOsSubF, keyboard.KeytopList[index].Code - 1, profile.keytopList[index].KeyMapping[3], false);
+                                keyboard.R3_SetKeyCode(KeyboardEntryR3.R3_KeymapSide.A_Normal, keyboard.KeytopList[keytopIndex].Code - 1, profile.keytopList[index].KeyMapping[0], false);
+                                keyboard.R3_SetKeyCode(KeyboardEntryR3.R3_KeymapSide.A_Function, keyboard.KeytopList[keytopIndex].Code - 1, profile.keytopList[index].KeyMapping[1], false);
+                                keyboard.R3_SetKeyCode(KeyboardEntryR3.R3_KeymapSide.B_Normal, keyboard.KeytopList[keytopIndex].Code - 1, profile.keytopList[index].KeyMapping[2], false);
+                                keyboard.R3_SetKeyCode(KeyboardEntryR3.R3_KeymapSide.B_Function, keyboard.KeytopList[keytopIndex].Code - 1, profile.keytopList[index].KeyMapping[3], false);
                             }
 
                             if (profile.keyboardSupport_3rdGenAPC && keyboard.keyboardSupport_3rdGenAPC && profile.keytopList[index].KeyMapping.Count() >= 8)
                             {
-                                keyboard.R3_SetKeyCode(KeyboardEntryR3.R3_KeymapSide.TypeC2, keyboard.KeytopList[index].Code - 1, profile.keytopList[index].KeyMapping[4], false);
-                                keyboard.R3_SetKeyCode(KeyboardEntryR3.R3_KeymapSide.TypeC2F, keyboard.KeytopList[index].Code - 1, profile.keytopList[index].KeyMapping[5], false);
-                                keyboard.R3_SetKeyCode(KeyboardEntryR3.R3_KeymapSide.TypeC3, keyboard.KeytopList[index].Code - 1, profile.keytopList[index].KeyMapping[6], false);
-                                keyboard.R3_SetKeyCode(KeyboardEntryR3.R3_KeymapSide.TypeC3F, keyboard.KeytopList[index].Code - 1, profile.keytopList[index].KeyMapping[7], false);
+                                keyboard.R3_SetKeyCode(KeyboardEntryR3.R3_KeymapSide.C_Normal, keyboard.KeytopList[keytopIndex].Code - 1, profile.keytopList[index].KeyMapping[4], false);
+                                keyboard.R3_SetKeyCode(KeyboardEntryR3.R3_KeymapSide.C_Function, keyboard.KeytopList[keytopIndex].Code - 1, profile.keytopList[index].KeyMapping[5], false);
+                                keyboard.R3_SetKeyCode(KeyboardEntryR3.R3_KeymapSide.D_Normal, keyboard.KeytopList[keytopIndex].Code - 1, profile.keytopList[index].KeyMapping[6], false);
+                                keyboard.R3_SetKeyCode(KeyboardEntryR3.R3_KeymapSide.D_Function, keyboard.KeytopList[keytopIndex].Code - 1, profile.keytopList[index].KeyMapping[7], false);
                             }
 
                             // set hold swap
@@ -645,28 +645,28 @@ namespace VELMEVIK
                             {
                                 if (profile.keytopList[index].MashAssist != null)
                                 {
-                                    keyboard.KeytopList[index].MashAssist = profile.keytopList[index].MashAssist;
+                                    keyboard.KeytopList[keytopIndex].MashAssist = profile.keytopList[index].MashAssist;
                                 }
 
-                                keyboard.KeytopList[index].KeyEffect            = profile.keytopList[index].KeyEffect;
-                                keyboard.KeytopList[index].KeyEffectAction      = profile.keytopList[index].KeyEffectAction;
-                                keyboard.KeytopList[index].KeyEffectColor       = profile.keytopList[index].KeyEffectColor;
+                                keyboard.KeytopList[keytopIndex].KeyEffect            = profile.keytopList[index].KeyEffect;
+                                keyboard.KeytopList[keytopIndex].KeyEffectAction      = profile.keytopList[index].KeyEffectAction;
+                                keyboard.KeytopList[keytopIndex].KeyEffectColor       = profile.keytopList[index].KeyEffectColor;
                             }
                         }
                     }      // end of keytop checking loop
 
                     // apply key code to the keyboard
                     keyboard.R3_ApplyApcLevel();
-                    keyboard.R3_ApplyKeyCode(KeyboardEntryR3.R3_KeymapSide.Standard);
-                    keyboard.R3_ApplyKeyCode(KeyboardEntryR3.R3_KeymapSide.StandardF);
-                    keyboard.R3_ApplyKeyCode(KeyboardEntryR3.R3_KeymapSide.MacOsSub);
-                    keyboard.R3_ApplyKeyCode(KeyboardEntryR3.R3_KeymapSide.MacOsSubF);
+                    keyboard.R3_ApplyKeyCode(KeyboardEntryR3.R3_KeymapSide.A_Normal);
+                    keyboard.R3_ApplyKeyCode(KeyboardEntryR3.R3_KeymapSide.A_Function);
+                    keyboard.R3_ApplyKeyCode(KeyboardEntryR3.R3_KeymapSide.B_Normal);
+                    keyboard.R3_ApplyKeyCode(KeyboardEntryR3.R3_KeymapSide.B_Function);
                     if (profile.keyboardSupport_3rdGenAPC && keyboard.keyboardSupport_3rdGenAPC)
                     {
-                        keyboard.R3_ApplyKeyCode(KeyboardEntryR3.R3_KeymapSide.TypeC2);
-                        keyboard.R3_ApplyKeyCode(KeyboardEntryR3.R3_KeymapSide.TypeC2F);
-                        keyboard.R3_ApplyKeyCode(KeyboardEntryR3.R3_KeymapSide.TypeC3);
-                        keyboard.R3_ApplyKeyCode(KeyboardEntryR3.R3_KeymapSide.TypeC3F);
+                        keyboard.R3_ApplyKeyCode(KeyboardEntryR3.R3_KeymapSide.C_Normal);
+                        keyboard.R3_ApplyKeyCode(KeyboardEntryR3.R3_KeymapSide.C_Function);
+                        keyboard.R3_ApplyKeyCode(KeyboardEntryR3.R3_KeymapSide.D_Normal);
+                        keyboard.R3_ApplyKeyCode(KeyboardEntryR3.R3_KeymapSide.D_Function);
                     }
 
                     // set effect and action
@@ -732,7 +732,7 @@ namespace VELMEVIK
                     keyboard.IdleMode	        = keyboard.IsEnableItem(profile.Illumi_IdleMode) ? profile.Illumi_IdleMode : keyboard.IdleMode;
                     keyboard.IdleEnterTime      = profile.Illumi_IdleEnterTime;
 
-                    if (keyboard.keyboardGx1Generation >= KeyboardEntryR3.R3_KeyboardGx1Generation.Generation2 && profile.IllumiParam != null )
+                    if (keyboard.keyboardGx1Generation >= KeyboardEntryR3.R3_KeyboardGx1Generation.GX1P && profile.IllumiParam != null )
                     {
                         for (int index = 0; index < profile.IllumiParam.Length; index++)
                         {
@@ -740,7 +740,7 @@ namespace VELMEVIK
                             // NormalMode and IdleMode come from the profile. All other fields keep
                             // their device values.
                             KeyboardEntryR3.GX1P_IllumiParam illuminationParam = new KeyboardEntryR3.GX1P_IllumiParam();
-                            keyboard.GX1_GetIllumiParam(index, ref illuminationParam);
+                            keyboard.GX1_GetIllumiParam(index, out illuminationParam);
                             illuminationParam.NormalMode   = keyboard.IsEnableItem( profile.IllumiParam[index].NormalMode ) ? profile.IllumiParam[index].NormalMode : illuminationParam.NormalMode;
                             illuminationParam.IdleMode	    = keyboard.IsEnableItem( profile.IllumiParam[index].IdleMode ) ? profile.IllumiParam[index].IdleMode : illuminationParam.IdleMode;
                             

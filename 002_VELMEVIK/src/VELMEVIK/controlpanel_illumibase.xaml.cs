@@ -68,13 +68,13 @@ namespace VELMEVIK
 
 
             // X1_IllumiPattern: 設定可能な動作メニュー
-            MenuItem_CollaboCNT.Visibility= device.IsEnableItem(KeyboardEntryR3.X1_IllumiPattern.RMPatternTurnCnt)  ? Visibility.Visible : Visibility.Collapsed;
+            MenuItem_CollaboCNT.Visibility= device.IsEnableItem(KeyboardEntryR3.X1_IllumiPattern.Pattern101)  ? Visibility.Visible : Visibility.Collapsed;
 
             // All four GM items share one capability flag, so they are shown or hidden together.
             MenuItem_CollaboGMZGHS.Visibility = 
             MenuItem_CollaboGMCCSZ.Visibility =
             MenuItem_CollaboGMZGZG.Visibility = 
-            MenuItem_CollaboGMCCNU.Visibility = device.IsEnableItem(KeyboardEntryR3.X1_IllumiPattern.RMPatternTurnGm)  ? Visibility.Visible : Visibility.Collapsed;
+            MenuItem_CollaboGMCCNU.Visibility = device.IsEnableItem(KeyboardEntryR3.X1_IllumiPattern.Pattern102)  ? Visibility.Visible : Visibility.Collapsed;
 
 
         // 値を取得する
@@ -126,10 +126,10 @@ namespace VELMEVIK
             // Any slider value that matches none of the four brightness levels shows an empty
             // label.
             ledBrightnessLabel.Content =
-           (id == (int)KeyboardEntryR3.X1_IllumiBrightness.High) ? Properties.Resources.IllumiBrightnessHIGH :
-           (id == (int)KeyboardEntryR3.X1_IllumiBrightness.Mid) ? Properties.Resources.IllumiBrightnessMID :
-           (id == (int)KeyboardEntryR3.X1_IllumiBrightness.Low) ? Properties.Resources.IllumiBrightnessLOW :
-           (id == (int)KeyboardEntryR3.X1_IllumiBrightness.Off) ? Properties.Resources.IllumiBrightnessOFF :
+           (id == (int)KeyboardEntryR3.X1_IllumiBrightness.HIGH) ? Properties.Resources.IllumiBrightnessHIGH :
+           (id == (int)KeyboardEntryR3.X1_IllumiBrightness.MID) ? Properties.Resources.IllumiBrightnessMID :
+           (id == (int)KeyboardEntryR3.X1_IllumiBrightness.LOW) ? Properties.Resources.IllumiBrightnessLOW :
+           (id == (int)KeyboardEntryR3.X1_IllumiBrightness.OFF) ? Properties.Resources.IllumiBrightnessOFF :
            "";
         }
 
@@ -196,8 +196,8 @@ namespace VELMEVIK
                 mv.SetDialogMask(true);
 
                 // ShowDialog returns a nullable bool. Closing without setting a result gives
-                // false, which counts as UserCancel.
-                err = ((bool)dlg.ShowDialog()) ? AppError.NoError : AppError.UserCancel;
+                // false, which counts as UiCancel.
+                err = ((bool)dlg.ShowDialog()) ? AppError.NoError : AppError.UiCancel;
                 if (err == AppError.NoError)
                 {
                     selectColor = dlg.selectColor;

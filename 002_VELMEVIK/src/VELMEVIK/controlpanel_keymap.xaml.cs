@@ -75,9 +75,9 @@ namespace VELMEVIK
             KeyMap.LoadKeyMapData();
 
 
-            KeyboardEntryR3.R3_KeymapSurface keymapSurface = R3_KeymapSurface.A;
+            KeyboardEntryR3.R3_KeymapSurface keymapSurface = R3_KeymapSurface.A_Surface;
 
-            device1.R3_GetKeyMapSurface(ref keymapSurface);
+            device1.R3_GetKeyMapSurface(out keymapSurface);
 
             if (device1.keyboardSupport_3rdGenAPC)
             {
@@ -85,16 +85,16 @@ namespace VELMEVIK
                 KeymapSurface OldVersionKeymapSurface = 0;
                 switch (keymapSurface)
                 {
-                    case R3_KeymapSurface.A:
+                    case R3_KeymapSurface.A_Surface:
                         OldVersionKeymapSurface = AppParam.KeymapSurface.A_Surface;					//Aサーフェス
                         break;
-                    case R3_KeymapSurface.B:
+                    case R3_KeymapSurface.B_Surface:
                         OldVersionKeymapSurface = AppParam.KeymapSurface.B_Surface;					//Bサーフェス
                         break;
-                    case R3_KeymapSurface.C:
+                    case R3_KeymapSurface.C_Surface:
                         OldVersionKeymapSurface = AppParam.KeymapSurface.C_Surface;                 //Cサーフェス
                         break;
-                    case R3_KeymapSurface.D:
+                    case R3_KeymapSurface.D_Surface:
                         OldVersionKeymapSurface = AppParam.KeymapSurface.D_Surface;                 //Dサーフェス
                         break;
                     default:
@@ -106,7 +106,7 @@ namespace VELMEVIK
             else
             {
                 // Devices with two layers show every layer other than B as A.
-                AppParam.keymapDispSurface = (keymapSurface == R3_KeymapSurface.B) ?
+                AppParam.keymapDispSurface = (keymapSurface == R3_KeymapSurface.B_Surface) ?
                 KeymapSurface.B_Surface :
                 KeymapSurface.A_Surface;
             }
@@ -381,7 +381,7 @@ namespace VELMEVIK
             if (mainWindow != null)
             {
                 var ret = mainWindow.ExecDialogEditText(value, limit, ref value2);
-                if (ret == LibParam.AppError.NONE)
+                if (ret == LibParam.AppError.NoError)
                 {
                     if (sender == button_add)
                     {
@@ -392,7 +392,7 @@ namespace VELMEVIK
                     }
 
 
-                    if (ret == LibParam.AppError.NONE)
+                    if (ret == LibParam.AppError.NoError)
                     {
                         if (sender != button_add)        // increment時は設定ファイル更新しない        P.128 【5-52】
                         {
@@ -571,10 +571,10 @@ namespace VELMEVIK
                 {
 
 
-                    var value = AppParam.keymapDispSurface == KeymapSurface.B_Surface ? R3_KeymapSurface.B :
-                                AppParam.keymapDispSurface == KeymapSurface.C_Surface ? R3_KeymapSurface.C :
-                                AppParam.keymapDispSurface == KeymapSurface.D_Surface ? R3_KeymapSurface.D :
-                                R3_KeymapSurface.A;
+                    var value = AppParam.keymapDispSurface == KeymapSurface.B_Surface ? R3_KeymapSurface.B_Surface :
+                                AppParam.keymapDispSurface == KeymapSurface.C_Surface ? R3_KeymapSurface.C_Surface :
+                                AppParam.keymapDispSurface == KeymapSurface.D_Surface ? R3_KeymapSurface.D_Surface :
+                                R3_KeymapSurface.A_Surface;
                     device1.R3_SetKeyMapSurface(value);
 
 
@@ -631,9 +631,9 @@ namespace VELMEVIK
                     }
                 }
 
-                // The function key entry (0x1000) is listed only while the lower side is shown. It
+                // The function key entry (0x1000) is listed only while the normal side is shown. It
                 // is put at the top and never duplicated, and it is removed on the other sides.
-                if (AppParam.keymapDispSide == KeymapSide.Lower)
+                if (AppParam.keymapDispSide == KeymapSide.Normal)
                 {
                     if (functionListPos == -1)
                     {
@@ -671,37 +671,37 @@ namespace VELMEVIK
 
                 if (AppParam.keymapDispSurface == KeymapSurface.A_Surface)                                                  //Aサーフェス
                 {
-                    device1.R3_GetKeyCode(KeyboardEntryR3.R3_KeymapSide.AS, index, out keyCode);
+                    device1.R3_GetKeyCode(KeyboardEntryR3.R3_KeymapSide.A_Normal, index, out keyCode);
                     // In remap mode with the function side shown, the key's function-layer code is
                     // shown instead. Keys whose standard-layer code is the function key itself
                     // (0x1000) keep that code.
                     if (keyCode != 0x1000 && AppParam.keymapDispSide == KeymapSide.Function && AppParam.keymapDispMode == KeymapMode.Remap)
                     {
-                        device1.R3_GetKeyCode(KeyboardEntryR3.R3_KeymapSide.AF, index, out keyCode);
+                        device1.R3_GetKeyCode(KeyboardEntryR3.R3_KeymapSide.A_Function, index, out keyCode);
                     }
                 }else
                 if (AppParam.keymapDispSurface == KeymapSurface.B_Surface)                                                  //Bサーフェス
                 {
-                    device1.R3_GetKeyCode(KeyboardEntryR3.R3_KeymapSide.BS, index, out keyCode);
+                    device1.R3_GetKeyCode(KeyboardEntryR3.R3_KeymapSide.B_Normal, index, out keyCode);
                     if (keyCode != 0x1000 && AppParam.keymapDispSide == KeymapSide.Function && AppParam.keymapDispMode == KeymapMode.Remap)
                     {
-                        device1.R3_GetKeyCode(KeyboardEntryR3.R3_KeymapSide.BF, index, out keyCode);
+                        device1.R3_GetKeyCode(KeyboardEntryR3.R3_KeymapSide.B_Function, index, out keyCode);
                     }
                 }
                 else if (AppParam.keymapDispSurface == KeymapSurface.C_Surface)                                             //Cサーフェス
                 {
-                device1.R3_GetKeyCode(KeyboardEntryR3.R3_KeymapSide.CS, index, out keyCode);
+                device1.R3_GetKeyCode(KeyboardEntryR3.R3_KeymapSide.C_Normal, index, out keyCode);
                     if (keyCode != 0x1000 && AppParam.keymapDispSide == KeymapSide.Function && AppParam.keymapDispMode == KeymapMode.Remap)
                     {
-                        device1.R3_GetKeyCode(KeyboardEntryR3.R3_KeymapSide.CF, index, out keyCode);
+                        device1.R3_GetKeyCode(KeyboardEntryR3.R3_KeymapSide.C_Function, index, out keyCode);
                     }
                 }
                 else if (AppParam.keymapDispSurface == KeymapSurface.D_Surface)                                             //Dサーフェス
                 {
-                device1.R3_GetKeyCode(KeyboardEntryR3.R3_KeymapSide.DS, index, out keyCode);
+                device1.R3_GetKeyCode(KeyboardEntryR3.R3_KeymapSide.D_Normal, index, out keyCode);
                     if (keyCode != 0x1000 && AppParam.keymapDispSide == KeymapSide.Function && AppParam.keymapDispMode == KeymapMode.Remap)
                     {
-                        device1.R3_GetKeyCode(KeyboardEntryR3.R3_KeymapSide.DF, index, out keyCode);
+                        device1.R3_GetKeyCode(KeyboardEntryR3.R3_KeymapSide.D_Function, index, out keyCode);
                     }
                 }
 
@@ -732,7 +732,7 @@ namespace VELMEVIK
 
                 // In default mode, or for an unassigned key (0), the content is cleared and the
                 // event is handled, so no tooltip appears.
-                if (AppParam.keymapDispMode == KeymapMode.Default || keyCode == 0)
+                if (AppParam.keymapDispMode == KeymapMode.Image || keyCode == 0)
                 {
                     toolTip.Content = null;
                     if (e != null)
@@ -765,7 +765,7 @@ namespace VELMEVIK
         public void Send_Scene(int index)
         {
             KeyboardEntryR3 keyboard = AppParam.Device as KeyboardEntryR3;
-            if (keyboard != null && keyboard.keyboardGx1Generation == R3_KeyboardGx1Generation.GX1_2nd)
+            if (keyboard != null && keyboard.keyboardGx1Generation == R3_KeyboardGx1Generation.GX1P)
             {
                 int sceneSelect;
                 keyboard.GX1_GetSceneSelect(out sceneSelect);

@@ -32,9 +32,9 @@ namespace VELMEVIK
                 deviceOwner.R3_GetSpacerSetting(out currentSetting);
                 // Only the button matching the stored value is checked. A value outside the three
                 // cases leaves all three unchecked.
-                radioSpacerSetting_None.IsChecked = currentSetting == SelviRen.KeyboardEntryR3.R3_SpacerSetting.Disable;
-                radioSpacerSetting_2mm.IsChecked = currentSetting == SelviRen.KeyboardEntryR3.R3_SpacerSetting.TwoMilli;
-                radioSpacerSetting_3mm.IsChecked = currentSetting == SelviRen.KeyboardEntryR3.R3_SpacerSetting.ThreeMilli;
+                radioSpacerSetting_None.IsChecked = currentSetting == SelviRen.KeyboardEntryR3.R3_SpacerSetting.None;
+                radioSpacerSetting_2mm.IsChecked = currentSetting == SelviRen.KeyboardEntryR3.R3_SpacerSetting.Spacer2mm;
+                radioSpacerSetting_3mm.IsChecked = currentSetting == SelviRen.KeyboardEntryR3.R3_SpacerSetting.Spacer3mm;
             }
             Apply_AppTheme();
         }
@@ -91,9 +91,9 @@ namespace VELMEVIK
             {
                 deviceOwner.R3_GetSpacerSetting(out currentSetting);
                 // If 2 mm is checked it wins, then 3 mm. With nothing checked the setting falls
-                // back to Disable.
-                SelviRen.KeyboardEntryR3.R3_SpacerSetting setting = (radioSpacerSetting_2mm.IsChecked.Value) ? SelviRen.KeyboardEntryR3.R3_SpacerSetting.TwoMilli :
-                    (radioSpacerSetting_3mm.IsChecked.Value) ? SelviRen.KeyboardEntryR3.R3_SpacerSetting.ThreeMilli : SelviRen.KeyboardEntryR3.R3_SpacerSetting.Disable;
+                // back to None.
+                SelviRen.KeyboardEntryR3.R3_SpacerSetting setting = (radioSpacerSetting_2mm.IsChecked.Value) ? SelviRen.KeyboardEntryR3.R3_SpacerSetting.Spacer2mm :
+                    (radioSpacerSetting_3mm.IsChecked.Value) ? SelviRen.KeyboardEntryR3.R3_SpacerSetting.Spacer3mm : SelviRen.KeyboardEntryR3.R3_SpacerSetting.None;
                 // The device is written and the main window flagged only on a real change, so
                 // reopening and pressing OK leaves the change state alone.
                 if (currentSetting != setting)

@@ -180,7 +180,7 @@ public partial class DialogIllumiEffectEditor : Window
 			System.Windows.Media.Color color = gradationPicker.GetSelectedColor();
 
 			// 色設定ダイアログ表示
-			if (Call_ColorPickerDialog(ref color) == SelviRen.LibParam.AppError.Success)
+			if (Call_ColorPickerDialog(ref color) == SelviRen.LibParam.AppError.NoError)
 			{
 				button_EffectColor.Background = new SolidColorBrush(color);
 				gradationPicker.SetSelectedColor(color);	// 色を反映
@@ -207,9 +207,9 @@ public partial class DialogIllumiEffectEditor : Window
 		grid_dialog_mask.Visibility = Visibility.Visible;
 		var result = dialog.ShowDialog();
 		grid_dialog_mask.Visibility = Visibility.Collapsed;
-		// Anything but true counts as Cancel, and color is then left unchanged.
-		SelviRen.LibParam.AppError error = result.Value ? SelviRen.LibParam.AppError.Success : SelviRen.LibParam.AppError.Cancel;
-		if (error == SelviRen.LibParam.AppError.Success)
+		// Anything but true counts as UiCancel, and color is then left unchanged.
+		SelviRen.LibParam.AppError error = result.Value ? SelviRen.LibParam.AppError.NoError : SelviRen.LibParam.AppError.UiCancel;
+		if (error == SelviRen.LibParam.AppError.NoError)
 		{
 			color = dialog.selectColor;
 		}
@@ -284,10 +284,10 @@ public partial class DialogIllumiEffectEditor : Window
 		Update_SliderText(slider_EffectSpeed);
 		// とりあえず、前に定義されているものは初期化する
 		if (init ||
-			(effectParam.Type == SelviRen.KeyboardEntryR3.X1_IllumiEffectType.Reactive ||
-					effectParam.Type == SelviRen.KeyboardEntryR3.X1_IllumiEffectType.Spotlight ||
-					effectParam.Type == SelviRen.KeyboardEntryR3.X1_IllumiEffectType.Circular ||
-					effectParam.Type == SelviRen.KeyboardEntryR3.X1_IllumiEffectType.Meteor))
+			(effectParam.Type == SelviRen.KeyboardEntryR3.X1_IllumiEffectType.RightWave ||
+					effectParam.Type == SelviRen.KeyboardEntryR3.X1_IllumiEffectType.LeftWave ||
+					effectParam.Type == SelviRen.KeyboardEntryR3.X1_IllumiEffectType.UpWave ||
+					effectParam.Type == SelviRen.KeyboardEntryR3.X1_IllumiEffectType.DownWave))
 		{
 			// For types without a size, the slider keeps its current value unless initialising.
 			this.slider_EffectSizeValue.Value = effectParam.Size;
@@ -313,18 +313,18 @@ public partial class DialogIllumiEffectEditor : Window
 		SelviRen.KeyboardEntryR3.EffectParam effectParam = new SelviRen.KeyboardEntryR3.EffectParam();
 
 		effectParam.Name = this.edit_EffectName.GetText();
-		// Falls back to Stable when nothing is selected.
-		effectParam.Type = SelviRen.KeyboardEntryR3.X1_IllumiEffectType.Stable;
+		// Falls back to Fade (Stable) when nothing is selected.
+		effectParam.Type = SelviRen.KeyboardEntryR3.X1_IllumiEffectType.Fade;
 		if (this.cmb_EffectType.SelectedIndex != -1 && this.cmb_EffectType.SelectedItem != null)
 		{
 			effectParam.Type = (SelviRen.KeyboardEntryR3.X1_IllumiEffectType)(Convert.ToInt32(((ComboBoxItem)((this.cmb_EffectType).SelectedItem)).Tag));
 		}
 		effectParam.Speed = (int)this.slider_EffectSpeed.Value;
 		// Types without a size send the last loaded or saved size, not the hidden slider value.
-		effectParam.Size = (effectParam.Type == SelviRen.KeyboardEntryR3.X1_IllumiEffectType.Reactive ||
-				effectParam.Type == SelviRen.KeyboardEntryR3.X1_IllumiEffectType.Spotlight ||
-				effectParam.Type == SelviRen.KeyboardEntryR3.X1_IllumiEffectType.Circular ||
-				effectParam.Type == SelviRen.KeyboardEntryR3.X1_IllumiEffectType.Meteor) ? (int)this.slider_EffectSizeValue.Value : orgEffectParam.Size;
+		effectParam.Size = (effectParam.Type == SelviRen.KeyboardEntryR3.X1_IllumiEffectType.RightWave ||
+				effectParam.Type == SelviRen.KeyboardEntryR3.X1_IllumiEffectType.LeftWave ||
+				effectParam.Type == SelviRen.KeyboardEntryR3.X1_IllumiEffectType.UpWave ||
+				effectParam.Type == SelviRen.KeyboardEntryR3.X1_IllumiEffectType.DownWave) ? (int)this.slider_EffectSizeValue.Value : orgEffectParam.Size;
 
 		// エフェクトのグラデーション
 		this.gradationPicker.GetGradient(ref effectParam.gradCount, ref effectParam.gradPosition, ref effectParam.gradColor);
@@ -356,10 +356,10 @@ public partial class DialogIllumiEffectEditor : Window
 				SelviRen.KeyboardEntryR3.X1_IllumiEffectType effectType = (SelviRen.KeyboardEntryR3.X1_IllumiEffectType)(Convert.ToInt32(((ComboBoxItem)cmb_EffectType.Items[cmb_EffectType.SelectedIndex]).Tag));
 				// Same four sized types as in ApplyEffectParam and Send_EffectParam; keep the
 				// lists in step.
-				visibility = (effectType == SelviRen.KeyboardEntryR3.X1_IllumiEffectType.Reactive ||
-				effectType == SelviRen.KeyboardEntryR3.X1_IllumiEffectType.Spotlight ||
-				effectType == SelviRen.KeyboardEntryR3.X1_IllumiEffectType.Circular ||
-				effectType == SelviRen.KeyboardEntryR3.X1_IllumiEffectType.Meteor) ? Visibility.Visible : Visibility.Collapsed;
+				visibility = (effectType == SelviRen.KeyboardEntryR3.X1_IllumiEffectType.RightWave ||
+				effectType == SelviRen.KeyboardEntryR3.X1_IllumiEffectType.LeftWave ||
+				effectType == SelviRen.KeyboardEntryR3.X1_IllumiEffectType.UpWave ||
+				effectType == SelviRen.KeyboardEntryR3.X1_IllumiEffectType.DownWave) ? Visibility.Visible : Visibility.Collapsed;
 			}
 		}
 		if (label_EffectSize != null)

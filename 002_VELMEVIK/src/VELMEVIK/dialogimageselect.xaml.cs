@@ -124,13 +124,13 @@ namespace VELMEVIK
         }
 
         /// <summary>
-        /// Returns ApplicationAbort when the user cancels the file dialog. On a failed load it
+        /// Returns UiCancel when the user cancels the file dialog. On a failed load it
         /// shows a message, returns the LoadImage error and leaves accessPath and both canvases as
         /// they were.
         /// </summary>
         public SelviRen.LibParam.AppError SelectImageDialog(System.Windows.Window parent, String defaultPath, Rect defaultCrop)
         {
-            SelviRen.LibParam.AppError ret = SelviRen.LibParam.AppError.Success;
+            SelviRen.LibParam.AppError ret = SelviRen.LibParam.AppError.NoError;
             String defaultDir = SelviRen.LibUtil.PathAddBackslash(SelviRen.LibUtil.GetDirectoryName(defaultPath));
             String defaultFile = System.IO.Path.GetFileName(defaultPath);
             // Falls back to My Pictures when the stored directory is empty, only a backslash, or
@@ -159,7 +159,7 @@ namespace VELMEVIK
             if (result == true)
             {
                 ret = cropCanvas.LoadImage(dialog.FileName);
-                if(ret == SelviRen.LibParam.AppError.Success)
+                if(ret == SelviRen.LibParam.AppError.NoError)
                 {
                     accessPath = dialog.FileName;
                     // 矩形は読み込んだファイルが同名のときのみ反映
@@ -187,7 +187,7 @@ namespace VELMEVIK
             }
             else
             {
-                ret = SelviRen.LibParam.AppError.ApplicationAbort;
+                ret = SelviRen.LibParam.AppError.UiCancel;
             }
             return ret;
         }
@@ -240,7 +240,7 @@ namespace VELMEVIK
         /// </summary>
         public SelviRen.LibParam.AppError SelectImage(System.Windows.Window parent, String defaultPath, Rect defaultCrop, bool loadImage, Double blurValue)
         {
-            SelviRen.LibParam.AppError ret = SelviRen.LibParam.AppError.Success;
+            SelviRen.LibParam.AppError ret = SelviRen.LibParam.AppError.NoError;
             if ((System.IO.Path.GetFileName(defaultPath) == "") || loadImage == false)
             {
                 ret = SelectImageDialog(parent, defaultPath, defaultCrop);
@@ -251,7 +251,7 @@ namespace VELMEVIK
                 if (loadImage == true)
                 {
                     ret = cropCanvas.LoadImage(accessPath);
-                    if(ret == SelviRen.LibParam.AppError.Success)
+                    if(ret == SelviRen.LibParam.AppError.NoError)
                     {
                         // 矩形は読み込んだファイルが同名、かつアスペクトが同一のときのみ反映
                         if ((SelviRen.LibUtil.IsRectZero(defaultCrop) == false) && (String.Compare(accessPath, defaultPath, true) == 0))
@@ -295,7 +295,7 @@ namespace VELMEVIK
                 }
                 imageCanvas.image = cropCanvas.image;
                 imageCanvas.InvalidateVisual();
-                ret = SelviRen.LibParam.AppError.Success;
+                ret = SelviRen.LibParam.AppError.NoError;
             }
             // Clamps to the slider's 0 to 100 range.
             blurSlider.Value = Math.Max(0 , Math.Min(blurValue, 100));
@@ -305,7 +305,7 @@ namespace VELMEVIK
         
         public SelviRen.LibParam.AppError SaveClipImage(String savePath)
         {
-            SelviRen.LibParam.AppError ret = SelviRen.LibParam.AppError.Success;
+            SelviRen.LibParam.AppError ret = SelviRen.LibParam.AppError.NoError;
             CroppedBitmap clipBitmap = new CroppedBitmap(cropCanvas.image, cropCanvas.GetCrop32());
             FileStream fs = null;
             try
@@ -318,7 +318,7 @@ namespace VELMEVIK
             }
             catch (Exception)
             {
-                ret = SelviRen.LibParam.AppError.FileError;
+                ret = SelviRen.LibParam.AppError.FileWrite;
             }
             finally
             {

@@ -116,7 +116,7 @@ namespace VELMEVIK
 
 		private void Apply_AppTheme()
 		{
-			string theme = AppParam.AppTheme == LibParam.AppTheme.dark ? "Dark" : "Light";
+			string theme = AppParam.AppTheme == LibParam.AppTheme.Dark ? "Dark" : "Light";
 			string url;
 
 			url = String.Format("pack://application:,,,/OBRARIX Software;component/Resource/{0}/icon-close@2x.png", theme);
@@ -178,7 +178,7 @@ namespace VELMEVIK
 
 		private AppError ComboBox_SelectByTag(ComboBox comboBox, int tagValue)
 		{
-			AppError result = AppError.Success;
+			AppError result = AppError.NoError;
 
 			int i;
 			for (i = 0; i < comboBox.Items.Count; ++i)

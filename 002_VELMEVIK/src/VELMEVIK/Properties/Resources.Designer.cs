@@ -461,6 +461,42 @@ namespace VELMEVIK.Properties {
             }
         }
         
+        public static string ConnectdisconnectMsg_1 {
+            get {
+                return ResourceManager.GetString("ConnectdisconnectMsg_1", resourceCulture);
+            }
+        }
+        
+        public static string ConnectdisconnectMsg_2 {
+            get {
+                return ResourceManager.GetString("ConnectdisconnectMsg_2", resourceCulture);
+            }
+        }
+        
+        public static string ConnectdisconnectMsg_3 {
+            get {
+                return ResourceManager.GetString("ConnectdisconnectMsg_3", resourceCulture);
+            }
+        }
+        
+        public static string ConnectSettingInfomationSupportLink {
+            get {
+                return ResourceManager.GetString("ConnectSettingInfomationSupportLink", resourceCulture);
+            }
+        }
+        
+        public static string ConnectSettingInterfaceLunguageEnglish {
+            get {
+                return ResourceManager.GetString("ConnectSettingInterfaceLunguageEnglish", resourceCulture);
+            }
+        }
+        
+        public static string ConnectSettingInterfaceLunguageJapanese {
+            get {
+                return ResourceManager.GetString("ConnectSettingInterfaceLunguageJapanese", resourceCulture);
+            }
+        }
+        
         public static string Copyright_COVER_CORP {
             get {
                 return ResourceManager.GetString("Copyright_COVER_CORP", resourceCulture);
@@ -2405,6 +2441,12 @@ namespace VELMEVIK.Properties {
             }
         }
         
+        public static string MainMenuPerKeyRGB {
+            get {
+                return ResourceManager.GetString("MainMenuPerKeyRGB", resourceCulture);
+            }
+        }
+        
         public static string MainMyObrarix {
             get {
                 return ResourceManager.GetString("MainMyObrarix", resourceCulture);
@@ -2492,6 +2534,12 @@ namespace VELMEVIK.Properties {
         public static string MessageBoxTitleNote {
             get {
                 return ResourceManager.GetString("MessageBoxTitleNote", resourceCulture);
+            }
+        }
+        
+        public static string MiscWelcome {
+            get {
+                return ResourceManager.GetString("MiscWelcome", resourceCulture);
             }
         }
         
@@ -2618,6 +2666,12 @@ namespace VELMEVIK.Properties {
         public static string MsgYouWantExitWithoutSaving {
             get {
                 return ResourceManager.GetString("MsgYouWantExitWithoutSaving", resourceCulture);
+            }
+        }
+        
+        public static string PrefixMouseModelNumber {
+            get {
+                return ResourceManager.GetString("PrefixMouseModelNumber", resourceCulture);
             }
         }
         
