@@ -148,6 +148,13 @@ namespace SelviRen
 
             System.IO.Directory.CreateDirectory( sFolderPath );
             LibUtil.SaveProfile( sFolderPath + AppParam.APP_SETTINGS_INI, ref profile );
+
+            // 共通設定ファイル (設定ダイアログで変えた言語、テーマ、ユーザー名)
+            CommonProfile commonProfile = new CommonProfile();
+            commonProfile.Language = AppParam.AppLanguage;
+            commonProfile.Theme = AppParam.AppTheme;
+            commonProfile.UserName = Uri.EscapeDataString( AppParam.UserName );
+            LibUtil.SaveProfile( sFolderPath + AppParam.APP_COMMON_INI, ref commonProfile );
         }
 
         public void Verify( ref ApplicationProfile profile)
