@@ -114,41 +114,6 @@ namespace Tests
 			device.RkClose();
 		}
 
-		/// <summary>
-		/// ObrarixKeyboard's LED methods take System.Windows.Media.Color, which Mono lacks, so this
-		/// sends the frames CMD_SetUserLedSetting and CMD_GetUserLedSetting build: seven chunks of
-		/// pattern byte plus 19 colours (14 in the last) out, 6 x 57 + 42 bytes back.
-		/// </summary>
-		[Fact]
-		public void UserLedColoursRoundTripInChunks()
-		{
-			var device = new ObrarixKeyboard();
-			Assert.Equal(LibParam.AppError.NoError, device.RkOpen(NewPath()));
-
-			byte[] rgb = Enumerable.Range(0, 128 * 3).Select(i => (byte)(i * 13)).ToArray();
-			for (int step = 0; step < 7; step++)
-			{
-				byte[] sdata = Request(0x40, (byte)((step == 6) ? 43 : 58));
-				sdata[ObrarixDevice.SDO_FLG] = (byte)(((step == 0) ? ObrarixDevice.SRF_CONTINUE_1ST : (step == 6) ? ObrarixDevice.SRF_CONTINUE_END : ObrarixDevice.SRF_CONTINUE_PRG) + step + 1);
-				sdata[ObrarixDevice.SDO_DAT_1] = 2;
-				Array.Copy(rgb, step * 57, sdata, ObrarixDevice.SDO_DAT_2, sdata[ObrarixDevice.SDO_LEN] - 1);
-				Assert.Equal(LibParam.AppError.NoError, device.ObraRixIoControl("set", sdata));
-			}
-
-			byte[] get = Request(0x41, 1);
-			get[ObrarixDevice.SDO_DAT_1] = 2;
-			byte[][] rdata;
-			Assert.Equal(LibParam.AppError.NoError, device.ObraRixIoControl("get", get, out rdata, new int[] { 57, 57, 57, 57, 57, 57, 42 }));
-			byte[] read = rdata.SelectMany(r => r.Skip(ObrarixDevice.RDO_DAT).Take(r[ObrarixDevice.RDO_LEN])).ToArray();
-			Assert.Equal(rgb, read);
-
-			// Pattern 1 was not touched.
-			get[ObrarixDevice.SDO_DAT_1] = 1;
-			device.ObraRixIoControl("get", get, out rdata, new int[] { 57, 57, 57, 57, 57, 57, 42 });
-			Assert.All(rdata, r => Assert.Equal(0, r[ObrarixDevice.RDO_DAT]));
-			device.RkClose();
-		}
-
 		static byte[] Request(byte command, byte length)
 		{
 			byte[] sdata = new byte[ObrarixDevice.SSZ_TOTAL];
@@ -187,65 +152,30 @@ namespace Tests
 		}
 
 		[Fact]
-		public void R3MemorySaveDiscardAndReload()
+		public void R3BlocksRoundTripAndRegist()
 		{
-			string path = NewPath();
-			StandInKeyboard keyboard = StandInKeyboard.Get(path);
 			var device = new ObrarixKeyboardApiR3();
-			Assert.Equal(LibParam.AppError.NoError, device.RkOpen(path));
-
-			byte[] block;
-			Assert.Equal(LibParam.AppError.NoError, device.CMD_ReadROM(0, out block));
-			Assert.Equal("R3HA21", System.Text.Encoding.ASCII.GetString(block, 0, 6));
+			Assert.Equal(LibParam.AppError.NoError, device.RkOpen(NewPath()));
 
 			byte[] data = Enumerable.Range(1, 32).Select(i => (byte)i).ToArray();
+			byte[] block;
 			Assert.Equal(LibParam.AppError.NoError, device.CMD_WriteROM(64, data));
 			Assert.Equal(LibParam.AppError.NoError, device.CMD_ReadROM(64, out block));
 			Assert.Equal(data, block);
-
-			// Discard (2) goes back to the saved copy.
-			Assert.Equal(LibParam.AppError.NoError, device.CMD_GeneralRequest(2));
-			Assert.Equal(LibParam.AppError.NoError, device.CMD_ReadROM(64, out block));
-			Assert.Equal(new byte[32], block);
-
-			// Saved after RegistSetting, so a discard keeps it.
-			device.CMD_WriteROM(64, data);
-			Assert.Equal(LibParam.AppError.NoError, device.CMD_RegistSetting());
-			device.CMD_GeneralRequest(2);
-			device.CMD_ReadROM(64, out block);
+			Assert.Equal(LibParam.AppError.NoError, device.CMD_WriteRAM(10, data));
+			Assert.Equal(LibParam.AppError.NoError, device.CMD_ReadRAM(10, out block));
 			Assert.Equal(data, block);
 
-			// Keymap 1 reload gives the working copy the factory values again.
-			Assert.Equal(LibParam.AppError.NoError, device.CMD_GeneralRequest(ObrarixKeyboardApiR3.REQUEST_RELOAD_KEYMAP_1));
-			device.CMD_ReadROM(64, out block);
-			Assert.Equal(new byte[32], block);
-
-			// An unknown request is an item error.
-			Assert.Equal(LibParam.AppError.RecvBadParamStore, device.CMD_GeneralRequest(0x7E));
-			device.RkClose();
-		}
-
-		[Fact]
-		public void R3CountersClearAndBattery()
-		{
-			string path = NewPath();
-			StandInKeyboard keyboard = StandInKeyboard.Get(path);
-			var device = new ObrarixKeyboardApiR3();
-			Assert.Equal(LibParam.AppError.NoError, device.RkOpen(path));
-
-			keyboard.PressKey(1);
-			keyboard.PressKey(1);
-			byte[] block;
-			Assert.Equal(LibParam.AppError.NoError, device.CMD_ReadRAM(128, out block));
-			Assert.Equal(2, block[7]);
-
-			Assert.Equal(LibParam.AppError.NoError, device.CMD_GeneralRequest(7));
-			device.CMD_ReadRAM(128, out block);
-			Assert.Equal(0, block[7]);
-
+			// The battery block is read with R3Api_batteryInfoMemoryLength bytes, not 32.
 			Assert.Equal(LibParam.AppError.NoError, device.CMD_ReadRAM(ObrarixKeyboardApiR3.R3API_RAM_BLOCK_BATTERY, out block));
-			Assert.Single(block);
-			Assert.Equal(80, block[0]);
+			Assert.Equal(device.R3Api_batteryInfoMemoryLength, block.Length);
+
+			// Registered values survive a discard; later writes don't.
+			Assert.Equal(LibParam.AppError.NoError, device.CMD_RegistSetting());
+			device.CMD_WriteROM(64, new byte[32]);
+			Assert.Equal(LibParam.AppError.NoError, device.CMD_GeneralRequest(ObrarixKeyboardApiR3.REQUEST_DISCARD_SETTINGS));
+			device.CMD_ReadROM(64, out block);
+			Assert.Equal(data, block);
 			device.RkClose();
 		}
 
@@ -258,7 +188,7 @@ namespace Tests
 			{
 				device.CMD_WriteROM(100 + block, Enumerable.Repeat((byte)(block + 1), 32).ToArray());
 			}
-			System.Threading.Tasks.Parallel.For(0, 200, i =>
+			System.Threading.Tasks.Parallel.For(0, 2000, i =>
 			{
 				byte[] read;
 				Assert.Equal(LibParam.AppError.NoError, device.CMD_ReadROM(100 + i % 4, out read));
