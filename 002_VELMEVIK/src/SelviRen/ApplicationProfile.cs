@@ -40,6 +40,10 @@ namespace SelviRen
 
         public int AppWallpaperBlur;
 
+        public string AppUserImagePath = "";
+
+        public Rect AppUserImageRect = new Rect( 0, 0, 0, 0 );
+
         public LibParam.WapllPaperType KeyboardTopPanel;
 
         public Color KeyboardPanelUserColor = System.Windows.Media.Colors.Red;
@@ -121,6 +125,8 @@ namespace SelviRen
             profile.AppWallpaperPath = AppParam.AppWallpaperPath;
             profile.AppWallpaperRect = AppParam.AppWallpaperRect;
             profile.AppWallpaperBlur = AppParam.AppWallpaperBlur;
+            profile.AppUserImagePath = AppParam.AppUserImagePath;
+            profile.AppUserImageRect = AppParam.AppUserImageRect;
             profile.KeyboardTopPanel = AppParam.KeyboardTopPanel;
             profile.KeyboardPanelUserColor = AppParam.KeyboardPanelUserColor;
             profile.KeyboardWallpaperPath = AppParam.KeyboardWallpaperPath;
@@ -301,6 +307,8 @@ namespace SelviRen
                 AppParam.AppWallpaperPath = profile.AppWallpaperPath;
                 AppParam.AppWallpaperRect = profile.AppWallpaperRect;
                 AppParam.AppWallpaperBlur = profile.AppWallpaperBlur;
+                AppParam.AppUserImagePath = profile.AppUserImagePath;
+                AppParam.AppUserImageRect = profile.AppUserImageRect;
                 AppParam.KeyboardTopPanel = profile.KeyboardTopPanel;
                 AppParam.KeyboardPanelUserColor = profile.KeyboardPanelUserColor;
                 AppParam.KeyboardWallpaperPath = profile.KeyboardWallpaperPath;

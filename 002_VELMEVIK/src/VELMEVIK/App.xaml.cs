@@ -41,6 +41,7 @@ namespace VELMEVIK
 			// 二重起動：先に起動しているウインドウへデバイスパスを渡して終了する
 			instanceMutex = new Mutex(true, AppParam.APP_WORK_PATH.Replace('\\', '_'), out bool createdNew);
 			if(!createdNew) {
+				instanceMutex = null;	// 設定を読んでいないので終了時に保存しない
 				Send_Message(Process.GetCurrentProcess().ProcessName, devicePath ?? "");
 				Shutdown();
 				return;

@@ -104,10 +104,11 @@ namespace VELMEVIK
 			dialog.CheckFileExists = true;
 			dialog.CheckPathExists = true;
 			dialog.Filter = Properties.Resources.FwFirmwareExt;
-			// The file dialog opens at the folder of the file shown, when that file still exists.
-			if (File.Exists(textFilePath.Text))
+			// The file dialog opens at the folder of the path shown, when that folder still exists:
+			// the last file chosen, or the folder the settings file keeps (it keeps only the folder).
+			if (Directory.Exists(LibUtil.GetDirectoryName(textFilePath.Text)))
 			{
-				dialog.InitialDirectory = Path.GetDirectoryName(textFilePath.Text);
+				dialog.InitialDirectory = LibUtil.GetDirectoryName(textFilePath.Text);
 				dialog.FileName = Path.GetFileName(textFilePath.Text);
 			}
 			if (dialog.ShowDialog(this) == true)

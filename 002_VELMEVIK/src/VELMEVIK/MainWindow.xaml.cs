@@ -212,7 +212,7 @@ namespace VELMEVIK {
 			} else if(msg == WM_NCHITTEST && this.WindowState == WindowState.Maximized) {
 				// lParam carries screen coordinates as two signed 16-bit words. The casts to short
 				// keep negative values, which occur on monitors left of or above the primary one.
-				Point mousePoint = new Point((short)(((int)lParam) & 0xffff), (short)((((int)lParam) >> 16) & 0xffff) );
+				Point mousePoint = new Point((short)(((int)(long)lParam) & 0xffff), (short)((((int)(long)lParam) >> 16) & 0xffff) );
 				// タイトルバーの上か？
 				if(this.isInner(grid_title_bar, mousePoint )){
 					// タイトルバー内ならボタンの範囲かを判定する、ボタンのパネル
@@ -687,6 +687,7 @@ namespace VELMEVIK {
 					AppParam.Kyboard_ScanStroke = -1;
 					device_view.ExecluteCallClear();
 					AppParam.Device = device;
+					keyEnum.setCnnectedDevice(ref AppParam.Device);
 					AppParam.SelectDevice = entry.DevicePath;
 					conectDevicePath = entry.DevicePath;
 					AppParam.DeviceDisconnectReason_PollingRateChanged = false;
