@@ -29,7 +29,7 @@ namespace SelviRen
             RecvBadLengthStore,
             RecvErrorStore,
             MemAlloc,
-            UiCancel,
+            CanceldByUser,
             AbortFirmwareUpdate,
             NotExistDevice,
             NotUnsatisfied,

@@ -157,7 +157,7 @@ namespace VELMEVIK
 					LibParam.AppError result = mainWindow.OnSaveTheDevice(true);
 					// Only success or a cancelled transfer lets the update go on; any other save
 					// error aborts it.
-					if (!((result == LibParam.AppError.NoError) || (result == LibParam.AppError.UiCancel))) {
+					if (!((result == LibParam.AppError.NoError) || (result == LibParam.AppError.CanceldByUser))) {
 						mainWindow.SetDialogMask(false);
 						return;
 					}

@@ -366,7 +366,7 @@ namespace VELMEVIK
 				Boolean? isClickOK = dialog.ShowDialog();
 				// Only an explicit OK counts as success. With no main window or no enabled device,
 				// this returns NoError and leaves the colour unchanged.
-				result = (isClickOK.Value) ? AppError.NoError : AppError.UiCancel;
+				result = (isClickOK.Value) ? AppError.NoError : AppError.CanceldByUser;
 				if (result == AppError.NoError)
 				{
 					selectColor = dialog.selectColor;

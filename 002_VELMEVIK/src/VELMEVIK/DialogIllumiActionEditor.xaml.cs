@@ -189,7 +189,7 @@ namespace VELMEVIK
 		// ColorPickerダイアログを呼び出す
 		private LibParam.AppError Call_ColorPickerDialog( ref Color color )
 		{
-			LibParam.AppError	ret	= LibParam.AppError.UiCancel;
+			LibParam.AppError	ret	= LibParam.AppError.CanceldByUser;
 			
 			// 初期化
 			DialogColorPicker		dialog				= new DialogColorPicker();

@@ -549,7 +549,7 @@ namespace VELMEVIK {
 			// ダイアログマスクを解除
 			grid_dialog_mask.Visibility = Visibility.Collapsed;
 
-			LibParam.AppError retError = flgDialogResult == true ? LibParam.AppError.NoError : LibParam.AppError.UiCancel;
+			LibParam.AppError retError = flgDialogResult == true ? LibParam.AppError.NoError : LibParam.AppError.CanceldByUser;
 			if(retError == LibParam.AppError.NoError) {
 				// New items go at the focused row, clamped so the position just before "end" is
 				// the furthest allowed.

@@ -973,7 +973,7 @@ namespace VELMEVIK
 
         /// <summary>
         /// All exceptions, including those from the printer, map to LoadImageError and show
-        /// PrintPrinterError. A declined oversize prompt returns UiCancel without a message.
+        /// PrintPrinterError. A declined oversize prompt returns CanceldByUser without a message.
         /// </summary>
         public LibParam.AppError Print_WallPaperImage()
         {
@@ -1000,7 +1000,7 @@ namespace VELMEVIK
                         }
                         else
                         {
-                            ret = LibParam.AppError.UiCancel;
+                            ret = LibParam.AppError.CanceldByUser;
                         }
                     }
                 }
@@ -1023,7 +1023,7 @@ namespace VELMEVIK
             switch (ret)
             {
                 case LibParam.AppError.NoError:
-                case LibParam.AppError.UiCancel:
+                case LibParam.AppError.CanceldByUser:
                     break;
 
                 default:

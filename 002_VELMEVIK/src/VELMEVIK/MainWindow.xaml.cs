@@ -585,7 +585,7 @@ namespace VELMEVIK {
 								// If the user declines to save, the changes are discarded and the
 								// switch goes ahead. Any other save error aborts the switch and
 								// keeps the current device.
-								if(err == LibParam.AppError.UiCancel) {
+								if(err == LibParam.AppError.CanceldByUser) {
 									SetDeviceSettingsChanged(false);
 								}else if(err != LibParam.AppError.NoError) {
 									return;
@@ -598,7 +598,7 @@ namespace VELMEVIK {
 			}else {
 				// An out-of-range index, including -1 for an empty list, counts as a failure and
 				// leads to a disconnect.
-				err = LibParam.AppError.UiCancel;
+				err = LibParam.AppError.CanceldByUser;
 			}
 
 			if(err != LibParam.AppError.NoError) {
@@ -981,9 +981,9 @@ namespace VELMEVIK {
 
 				Mouse.OverrideCursor = oldCursor;
 			}else {
-				// Declining the prompt normally means UiCancel. If the HID path changed while
+				// Declining the prompt normally means CanceldByUser. If the HID path changed while
 				// the dialog was open, it is reported as a lost connection instead.
-				err = (beginHid != AppParam.Device.hidPath) ? LibParam.AppError.LostConnectionToDevice : LibParam.AppError.UiCancel;
+				err = (beginHid != AppParam.Device.hidPath) ? LibParam.AppError.LostConnectionToDevice : LibParam.AppError.CanceldByUser;
 			}
 			askingUserMessage = false;
 			SetDialogMask(false);
@@ -1540,7 +1540,7 @@ namespace VELMEVIK {
 			bool? returnVal = dlg.ShowDialog();
 			this.SetDialogMask(false);
 			// The edited text is copied back only when the dialog returns true.
-			LibParam.AppError result = (returnVal == true) ? LibParam.AppError.NoError : LibParam.AppError.UiCancel;
+			LibParam.AppError result = (returnVal == true) ? LibParam.AppError.NoError : LibParam.AppError.CanceldByUser;
 			if(result == LibParam.AppError.NoError) {
 				editText = dlg.EditText;
 			}

@@ -196,8 +196,8 @@ namespace VELMEVIK
                 mv.SetDialogMask(true);
 
                 // ShowDialog returns a nullable bool. Closing without setting a result gives
-                // false, which counts as UiCancel.
-                err = ((bool)dlg.ShowDialog()) ? AppError.NoError : AppError.UiCancel;
+                // false, which counts as CanceldByUser.
+                err = ((bool)dlg.ShowDialog()) ? AppError.NoError : AppError.CanceldByUser;
                 if (err == AppError.NoError)
                 {
                     selectColor = dlg.selectColor;

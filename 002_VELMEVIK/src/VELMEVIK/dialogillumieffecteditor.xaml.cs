@@ -207,8 +207,8 @@ public partial class DialogIllumiEffectEditor : Window
 		grid_dialog_mask.Visibility = Visibility.Visible;
 		var result = dialog.ShowDialog();
 		grid_dialog_mask.Visibility = Visibility.Collapsed;
-		// Anything but true counts as UiCancel, and color is then left unchanged.
-		SelviRen.LibParam.AppError error = result.Value ? SelviRen.LibParam.AppError.NoError : SelviRen.LibParam.AppError.UiCancel;
+		// Anything but true counts as CanceldByUser, and color is then left unchanged.
+		SelviRen.LibParam.AppError error = result.Value ? SelviRen.LibParam.AppError.NoError : SelviRen.LibParam.AppError.CanceldByUser;
 		if (error == SelviRen.LibParam.AppError.NoError)
 		{
 			color = dialog.selectColor;

@@ -124,7 +124,7 @@ namespace VELMEVIK
         }
 
         /// <summary>
-        /// Returns UiCancel when the user cancels the file dialog. On a failed load it
+        /// Returns CanceldByUser when the user cancels the file dialog. On a failed load it
         /// shows a message, returns the LoadImage error and leaves accessPath and both canvases as
         /// they were.
         /// </summary>
@@ -187,7 +187,7 @@ namespace VELMEVIK
             }
             else
             {
-                ret = SelviRen.LibParam.AppError.UiCancel;
+                ret = SelviRen.LibParam.AppError.CanceldByUser;
             }
             return ret;
         }
