@@ -311,26 +311,6 @@ namespace SelviRen
 
         #region キーボード側の出来事
         /// <summary>
-        /// A press of key index (0-based): its press counter goes up. The count is the keyboard's
-        /// own, so the saved copy follows.
-        /// </summary>
-        public void PressKey(int index)
-        {
-            lock (sync)
-            {
-                int offset = 128 * BLOCK + index * 4;
-                uint count = ((uint)RAM.Working[offset] << 24) | ((uint)RAM.Working[offset + 1] << 16)
-                    | ((uint)RAM.Working[offset + 2] << 8) | RAM.Working[offset + 3];
-                count++;
-                for (int i = 0; i < 4; i++)
-                {
-                    RAM.Working[offset + i] = (byte)(count >> (24 - i * 8));
-                    RAM.Saved[offset + i] = RAM.Working[offset + i];
-                }
-            }
-        }
-
-        /// <summary>
         /// An input report the keyboard sends on its own. Every open handle receives it; with no
         /// handle open it waits for the next one.
         /// </summary>

@@ -56,7 +56,6 @@ namespace SelviRen
         public const byte SRF_CONTINUE_1ST = 0x40;
         public const byte SRF_CONTINUE_PRG = 0x80;
         public const byte SRF_CONTINUE_END = 0xC0;
-        public const byte SRF_CONTINUE_MASK = 0xC0;
         public const byte SRF_CHUNK_MASK = 0x07;
 
         // 応答結果 (ObrarixKeyboard.CMD_GetUserLedSetting のレスポンス処理)
