@@ -337,22 +337,19 @@ namespace SelviRen
         }
 
         /// <summary>
-        /// The image (or, when image is null, the file at path) scaled to width x height pixels.
-        /// A size of 0 follows the other one's scale; both 0 keep the image's own size.
+        /// The image's source (or, when image is null, the file at path) decoded at width x height
+        /// pixels. A size of 0 follows the other one's scale; both 0 keep the image's own size.
         /// </summary>
-        public static BitmapSource OptimalLoadImage(BitmapSource image, string path, int width, int height)
+        public static BitmapImage OptimalLoadImage(BitmapImage image, string path, int width, int height)
         {
-            if (image == null)
-            {
-                image = new BitmapImage(new Uri(path, UriKind.RelativeOrAbsolute));
-            }
-            double scaleX = (width > 0) ? (double)width / image.PixelWidth : 0;
-            double scaleY = (height > 0) ? (double)height / image.PixelHeight : scaleX;
-            if (scaleY == 0)
-            {
-                return image;
-            }
-            return new TransformedBitmap(image, new ScaleTransform((scaleX == 0) ? scaleY : scaleX, scaleY));
+            BitmapImage bitmap = new BitmapImage();
+            bitmap.BeginInit();
+            bitmap.UriSource = (image != null) ? image.UriSource : new Uri(path, UriKind.RelativeOrAbsolute);
+            bitmap.DecodePixelWidth = width;
+            bitmap.DecodePixelHeight = height;
+            bitmap.CacheOption = BitmapCacheOption.OnLoad;
+            bitmap.EndInit();
+            return bitmap;
         }
         #endregion
 

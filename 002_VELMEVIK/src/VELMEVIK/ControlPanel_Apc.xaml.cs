@@ -74,6 +74,7 @@ namespace VELMEVIK
                     images[0] = "";
                     images[1] = "APC/click-1@2x.png";
                     apcLevel1.button.Init(menus, images, 0);
+                    apcLevel1.MyImage = new BitmapImage(new Uri("pack://application:,,,/OBRARIX Software;component/Resource/APC/icon-apc-key-1@2x.png", UriKind.Absolute));
 
                     //
                     menus = new string[2];
@@ -83,6 +84,7 @@ namespace VELMEVIK
                     images[0] = "";
                     images[1] = "APC/click-2@2x.png";
                     apcLevel2.button.Init(menus, images, 0);
+                    apcLevel2.MyImage = new BitmapImage(new Uri("pack://application:,,,/OBRARIX Software;component/Resource/APC/icon-apc-key-2@2x.png", UriKind.Absolute));
 
                     //
                     menus = new string[2];
@@ -92,6 +94,7 @@ namespace VELMEVIK
                     images[0] = "";
                     images[1] = "APC/click-3@2x.png";
                     apcLevel3.button.Init(menus, images, 0);
+                    apcLevel3.MyImage = new BitmapImage(new Uri("pack://application:,,,/OBRARIX Software;component/Resource/APC/icon-apc-key-3@2x.png", UriKind.Absolute));
 
                     //
                     menus = new string[2];
@@ -101,6 +104,7 @@ namespace VELMEVIK
                     images[0] = "";
                     images[1] = "APC/click-4@2x.png";
                     apcLevel4.button.Init(menus, images, 0);
+                    apcLevel4.MyImage = new BitmapImage(new Uri("pack://application:,,,/OBRARIX Software;component/Resource/APC/icon-apc-key-4@2x.png", UriKind.Absolute));
 
                     //
                     menus = new string[2];

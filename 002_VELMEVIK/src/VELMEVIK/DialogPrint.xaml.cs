@@ -240,7 +240,7 @@ namespace VELMEVIK
 
         private void Check_PrinterSettings()
         {
-            string selectedPrinter = this.cmbPrinterList.SelectedItem as string;
+            string selectedPrinter = this.cmbPrinterList.SelectedItem as string ?? "";
             // An empty name means no printer was found, so there is no queue to open.
             if (selectedPrinter == "") return;
 
@@ -265,7 +265,7 @@ namespace VELMEVIK
 
         private void Store_AppSettings()
         {
-            AppParam.PrinterName = cmbPrinterList.SelectedItem as string;
+            AppParam.PrinterName = cmbPrinterList.SelectedItem as string ?? "";
             AppParam.PrintZoom = spnPrintZoom.GetValue();
             AppParam.PrintOffsetX = spnPrintOffsetX.GetValue();
             AppParam.PrintOffsetY = spnPrintOffsetY.GetValue();

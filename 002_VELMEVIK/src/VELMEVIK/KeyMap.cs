@@ -2496,10 +2496,9 @@ namespace VELMEVIK
 			for (int i = 0; i < 8; i++)
 			{
 				r3.X1_GetMacro(i, out val);
-				// Names are read at index 0 and index 7, so each macro name must have at least 8
-				// characters. A name with whitespace at either end goes through
-				// LibUtil.TrimStringMacroName instead of a plain Trim.
-				string text = ((char.IsWhiteSpace(val.Name[0]) || char.IsWhiteSpace(val.Name[7])) ? LibUtil.TrimStringMacroName(val.Name) : val.Name.Trim());
+				// A name shorter than 8 characters, or with whitespace at index 0 or 7, goes
+				// through LibUtil.TrimStringMacroName instead of a plain Trim.
+				string text = ((val.Name.Length < 8 || char.IsWhiteSpace(val.Name[0]) || char.IsWhiteSpace(val.Name[7])) ? LibUtil.TrimStringMacroName(val.Name) : val.Name.Trim());
 				text = "M" + (i + 1) + ((text == "") ? "" : " ") + text;
 				lbItems[4][i].Content = text;
 			}
