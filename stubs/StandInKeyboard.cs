@@ -6,11 +6,14 @@
 // a keyboard keeps: R3 ROM/RAM blocks with working, saved and factory copies, the old
 // protocol's per-key and LED settings, and a queue of pending input reports per open handle
 // (reports sent while no handle is open wait for the next one).
-// One keyboard exists per device path, shared by every handle opened on it. It reports model
-// number R3HA21. Mouse commands are not known to it and get a protocol error.
+// One keyboard exists per device path, shared by every handle opened on it. It reports the model
+// number that follows the marker in the path (dumy_dev_X1PC21 is an X1PC21) when those six
+// characters are one of the R3 family (R3, R4, X1, C1, T1 and four letters or digits), otherwise
+// R3HA21. Mouse commands are not known to it and get a protocol error.
 using System;
 using System.Collections.Generic;
 using System.Text;
+using System.Text.RegularExpressions;
 
 namespace SelviRen
 {
@@ -29,11 +32,22 @@ namespace SelviRen
                 StandInKeyboard keyboard;
                 if (!keyboards.TryGetValue(path, out keyboard))
                 {
-                    keyboard = new StandInKeyboard();
+                    keyboard = new StandInKeyboard(ModelNumberOf(path));
                     keyboards[path] = keyboard;
                 }
                 return keyboard;
             }
+        }
+
+        /// <summary>
+        /// The six characters after the marker when they are an R3-family model number, otherwise
+        /// R3HA21.
+        /// </summary>
+        static string ModelNumberOf(string path)
+        {
+            int start = path.IndexOf(ObrarixDevice.DUMMY_DEVICE_MARKER, StringComparison.OrdinalIgnoreCase) + ObrarixDevice.DUMMY_DEVICE_MARKER.Length;
+            string model = path.Substring(start, Math.Min(6, path.Length - start));
+            return Regex.IsMatch(model, "^(R3|R4|X1|C1|T1)[A-Z0-9]{4}$") ? model : "R3HA21";
         }
 
         /// <summary>
@@ -148,7 +162,7 @@ namespace SelviRen
         readonly List<Connection> connections = new List<Connection>();
         readonly Queue<byte[]> unsent = new Queue<byte[]>();
 
-        public string ModelNumber = "R3HA21";
+        public readonly string ModelNumber;
         public string FirmwareVersion = "1.10";
         public string FirmwareVersionCompare = "0110";
 
@@ -229,12 +243,14 @@ namespace SelviRen
         readonly List<byte> firmwareBuffer = new List<byte>();
         int firmwareNextBlock;
 
-        StandInKeyboard()
+        StandInKeyboard(string modelNumber)
         {
+            ModelNumber = modelNumber;
             // ROM: block 0 model code and its option byte (bit 0x10: APC mode; low nibble:
             // keytop colour) and colour byte (low five bits: case colour; bit 0x80 clear: not a
             // find-only firmware), 1 hardware number, 2 serial number, 40 device name, 41-44 slot
-            // names unset (0xFF), key effects and actions off.
+            // names unset (0xFF), key effects and actions off, 191 boot options (byte 7: polling
+            // rate 1000 Hz, which GX1P models read).
             byte[] rom = ROM.Factory;
             PutAscii(rom, 0 * BLOCK, ModelNumber);
             rom[0 * BLOCK + 6] = 0x10;
@@ -251,6 +267,7 @@ namespace SelviRen
                 rom[98 * BLOCK + key * 4] = (byte)R3_KeyButtonEffect.Off0;
                 rom[114 * BLOCK + key] = (byte)R3_KeyButtonEffect.Off0;
             }
+            rom[191 * BLOCK + 7] = 0x01;
 
             // RAM: 0-127 key status (status, lock, raw, minimum, maximum, eight thresholds, words
             // high byte first), 128-143 press counters, 157 supported functions, 158 pairing,
@@ -614,7 +631,16 @@ namespace SelviRen
                     Array.Copy(RAM.Working, 128 * BLOCK, RAM.Saved, 128 * BLOCK, 16 * BLOCK);
                     break;
                 case ObrarixKeyboardApiR3.REQUEST_RELOAD_STRINGS: ReloadBlocks(40, 44); break;
-                case ObrarixKeyboardApiR3.REQUEST_RELOAD_APC_MODE: ReloadBlocks(48, 48); break;
+                case ObrarixKeyboardApiR3.REQUEST_RELOAD_APC_MODE:
+                    // A keyboard that reports shortcut keys resets every APC page with the mode.
+                    if ((RAM.Working[157 * BLOCK] & KeyboardEntryR3.R3_FUNC_SUPPORT_SHORTCUT_KEY) != 0)
+                    {
+                        ReloadBlocks(46, 47);
+                        ReloadBlocks(56, 63);
+                        ReloadBlocks(136, 145);
+                    }
+                    ReloadBlocks(48, 48);
+                    break;
                 case ObrarixKeyboardApiR3.REQUEST_RELOAD_APC_1: ReloadBlocks(56, 59); ReloadBlocks(46, 46); break;
                 case ObrarixKeyboardApiR3.REQUEST_RELOAD_APC_2: ReloadBlocks(60, 63); ReloadBlocks(47, 47); break;
                 case ObrarixKeyboardApiR3.REQUEST_RELOAD_APC_3: ReloadBlocks(138, 141); ReloadBlocks(136, 136); break;

@@ -151,6 +151,18 @@ namespace Tests
 			Assert.Equal("1.10", entry.FirmwareVersion);
 		}
 
+		/// <summary>
+		/// With no keyboard connected the device's path is null: the path checks that the start
+		/// makes through LibUtil.ContainsI (KeyboardEnumurator.isBleConnect, the dummy-device
+		/// marker) answer no instead of throwing; a path is matched whatever its case.
+		/// </summary>
+		[Fact]
+		public void PathChecksOnANullPath()
+		{
+			Assert.False(LibUtil.ContainsI(null, ObrarixDevice.DUMMY_DEVICE_MARKER));
+			Assert.True(LibUtil.ContainsI(NewPath().ToUpper(), ObrarixDevice.DUMMY_DEVICE_MARKER));
+		}
+
 		[Fact]
 		public void R3BlocksRoundTripAndRegist()
 		{

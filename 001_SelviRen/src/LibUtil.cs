@@ -46,7 +46,7 @@ namespace SelviRen
         /// </summary>
         public static bool ContainsI(string str, string value)
         {
-            return str.IndexOf(value, StringComparison.OrdinalIgnoreCase) >= 0;
+            return str != null && str.IndexOf(value, StringComparison.OrdinalIgnoreCase) >= 0;
         }
 
         /// <summary>

@@ -496,6 +496,11 @@ namespace VELMEVIK {
 		private void UpdateDevicePathList() {
 			// 新しく検索したリストを取得する
 			List<KeyboardEnumEntry> newList = keyEnum.GetDevicePathList();
+			// 起動時に渡されたダミーデバイスは Windows が列挙しないので、ここで一覧に加える
+			string startDevice = Environment.GetCommandLineArgs().Skip(1).FirstOrDefault();
+			if(LibUtil.ContainsI(startDevice, ObrarixDevice.DUMMY_DEVICE_MARKER)) {
+				newList.Add(new KeyboardEnumEntry() { isEnable = true, DevicePath = startDevice });
+			}
 			// The new enumeration is reconciled with the previous one before it replaces it.
 			keyEnum.SyncDeviceList(ref newList, planeDeviceList);
 			planeDeviceList = newList;
