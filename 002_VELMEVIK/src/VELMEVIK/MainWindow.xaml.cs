@@ -730,8 +730,9 @@ namespace VELMEVIK {
 							}
 							((App)Application.Current).Send_UserInfo();
 							// UI updates must run on the dispatcher. Panels are rebuilt only when
-							// the load succeeded.
-							Application.Current.Dispatcher.BeginInvoke(new Action(() => {
+							// the load succeeded, and after the panels' Loaded handlers, which a fast
+							// load at start would otherwise overtake.
+							Application.Current.Dispatcher.BeginInvoke(DispatcherPriority.Background, new Action(() => {
 								if (err == LibParam.AppError.NoError) {
 									controlPanel.DecideControlPanel(out PanelsPos, out FunctionTabs);
 									this.DecideMenuItem();
