@@ -216,10 +216,11 @@ namespace VELMEVIK
                 FunctionTabs[2] = LibParam.FunctionTab.FUNCTION_KEYMAP;
 
                 // BatteryInfo が非表示
+                int skip = grid_led_config.Visibility == System.Windows.Visibility.Visible ? 1 : 0;
                 PanelsPos = new int[3];
                 PanelsPos[0] = 0;
-                PanelsPos[1] = 2;
-                PanelsPos[2] = 5;
+                PanelsPos[1] = 2 + skip;
+                PanelsPos[2] = 5 + skip;
 
             }
         }

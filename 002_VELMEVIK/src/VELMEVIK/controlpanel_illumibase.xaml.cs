@@ -165,7 +165,7 @@ namespace VELMEVIK
                 // re-displaying the stored value causes no send.
                 if ((int)device.IllumiBrightness != (int)ledBrightnessSlider.Value)
                 {
-                    // The slider spans 0 to 3 in steps of 1 and snaps to ticks. Each whole value
+                    // The slider spans 0 to 4 in steps of 1 and snaps to ticks. Each whole value
                     // is cast straight to X1_IllumiBrightness, so the slider range must match that
                     // enum's values.
                     device.IllumiBrightness = (KeyboardEntryR3.X1_IllumiBrightness)((int)ledBrightnessSlider.Value);
