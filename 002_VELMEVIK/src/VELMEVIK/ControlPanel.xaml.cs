@@ -150,10 +150,11 @@ namespace VELMEVIK
             grid_illumination_light.Visibility = (keyboard_series == KeyboardEntryR3.R3_KeyboardSeries.X1) ? System.Windows.Visibility.Visible : System.Windows.Visibility.Collapsed;
 
 
-            // PanelsPos holds indices of children in the StackPanel, in XAML order: 0 device info,
-            // 1 heat map, 2 battery, 3 LED, 4 wireless, 5 APC, 6 key map, 7 illumination base, 8
-            // illumination light. Each entry lines up with the FunctionTabs entry at the same
-            // index.
+            // PanelsPos holds each tab's scroll position in steps of 383 (a narrow panel and its
+            // gap), counted over the shown children of the StackPanel in XAML order: device info,
+            // heat map, battery, LED, wireless, APC (three steps), key map (three), illumination
+            // base, illumination light. Each entry lines up with the FunctionTabs entry at the
+            // same index.
             if (keyboard.KeyboardSeries == KeyboardEntryR3.R3_KeyboardSeries.X1)
             {
                 // フィジー
