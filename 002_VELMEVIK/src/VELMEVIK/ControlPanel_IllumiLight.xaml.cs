@@ -595,6 +595,7 @@ namespace VELMEVIK
 
 							// 指定した矩形に、読み込んだビットマップイメージの指定した矩形を指定した大きさで描画
 							storeG.DrawImage(loadBmp, rectW, rectL, System.Drawing.GraphicsUnit.Pixel);
+							loadBmp.Dispose();
 
 							// The key rectangles are filled into this bitmap, which is 16 units
 							// taller than the frame.
@@ -655,6 +656,8 @@ namespace VELMEVIK
 									// キーを塗りつぶす為に大きくする
 									rect.Inflate(4, 4);
 									saveG.FillRectangle(brush, rect);
+									pen.Dispose();
+									brush.Dispose();
 
 									// ここで、キー設定が終わる。ちなみにキー情報もここで設定している。
 									keyboard.KeytopList[i].KeyEffect = R3_KeyButtonEffect.Custom;
@@ -666,6 +669,8 @@ namespace VELMEVIK
 							tempG.Dispose();
 							storeG.Dispose();
 							saveG.Dispose();
+							tempBmp.Dispose();
+							storeBmp.Dispose();
 
 							// キーボード本体へコマンド送信
 							keyboard.Send_IllumiLightSettings();

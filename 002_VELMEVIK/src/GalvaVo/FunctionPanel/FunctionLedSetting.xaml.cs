@@ -1059,12 +1059,14 @@ namespace GalvaVo.FunctionPanel
                     // FromFile returns null for an image that is not a Bitmap, for example a
                     // metafile, so that case is skipped. An unreadable file raises an exception,
                     // which the catch below swallows.
-                    var bitmap = System.Drawing.Image.FromFile(dlg.FileName) as System.Drawing.Bitmap;
+                    using (var image = System.Drawing.Image.FromFile(dlg.FileName))
+                    using (var bitmap = image as System.Drawing.Bitmap)
+                    //ViewのSizeに画像サイズをリサイズ
+                    using (var resize = new System.Drawing.Bitmap(
+                        (int)hDevice.KeytopFrame.Width, (int)hDevice.KeytopFrame.Height))
+                    using (var extract = new System.Drawing.Bitmap(3, 3))
                     if (bitmap != null)
                     {
-                        //ViewのSizeに画像サイズをリサイズ
-                        var resize = new System.Drawing.Bitmap(
-                            (int)hDevice.KeytopFrame.Width, (int)hDevice.KeytopFrame.Height);
                         var g1 = System.Drawing.Graphics.FromImage(resize);
                         g1.InterpolationMode = System.Drawing.Drawing2D.InterpolationMode.Bilinear;
                         var destinationRectangle = new System.Drawing.Rectangle(0, 0,
@@ -1097,7 +1099,6 @@ namespace GalvaVo.FunctionPanel
                         }
 
                         //キーTop個別処理
-                        var extract = new System.Drawing.Bitmap(3, 3);
                         var g2 = System.Drawing.Graphics.FromImage(extract);
                         g2.InterpolationMode = System.Drawing.Drawing2D.InterpolationMode.Bilinear;
                         g2.InterpolationMode = System.Drawing.Drawing2D.InterpolationMode.HighQualityBilinear;
@@ -1133,6 +1134,7 @@ namespace GalvaVo.FunctionPanel
                             // only; it is not sent to the device.
                             dstECRect.Inflate(-4, -4);
                             g1.DrawRectangle(border, dstECRect);
+                            border.Dispose();
                         }
                         g2.Dispose();
                         g1.Dispose();
