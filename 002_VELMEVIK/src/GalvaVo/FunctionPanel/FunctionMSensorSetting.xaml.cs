@@ -482,6 +482,7 @@ namespace GalvaVo.FunctionPanel
             byte enabled = 0x00;
             byte value = 0x00;
             AppParam.DpiSettingNo DpiSetting = AppParam.DpiSettingNo.Setting1;
+            AppParam.DpiSettingNo prevSelected = m.DpiSelected;
 
             if (sender == sliderDpi1 || sender == checkSetting1 || sender == radioDpiSetting1)
             {
@@ -492,7 +493,8 @@ namespace GalvaVo.FunctionPanel
                 value = (byte)this.sliderDpi1.Value;
                 // The command is skipped when this preset's value, its switch and the selected
                 // preset all already match the cached device state. Any other change sends all
-                // three at once, which also makes this preset the selected one.
+                // three at once, which also makes this preset the selected one, except that
+                // turning off a switch selects the previous preset again afterwards.
                 if (!(
                     (m.dpiSettingValue[0] == value &&
                     m.dpiSettingEnable[0] == enabled) &&
@@ -590,6 +592,21 @@ namespace GalvaVo.FunctionPanel
                     {
                         appMainWindow.SetConnectedDeviceError();
                     }
+                }
+            }
+
+            if ((sender == checkSetting1 || sender == checkSetting2 || sender == checkSetting3 || sender == checkSetting4) &&
+                enabled == 0x01 && m.DpiSelected != prevSelected)
+            {
+                int prevIdx = (int)prevSelected;
+                errDevice = m.CMD_SetSensorDpiSetting((int)prevSelected, (int)m.dpiSettingEnable[prevIdx], (int)m.dpiSettingValue[prevIdx]);
+                if (errDevice == AppParam.AppError.NoError)
+                {
+                    m.DpiSelected = prevSelected;
+                }
+                else
+                {
+                    appMainWindow.SetConnectedDeviceError();
                 }
             }
         }
