@@ -344,10 +344,9 @@ namespace GalvaVo.KeyboardView
                 int lupTime = (interval + 1) * stepSpeed; // スリープ含むループ1周分(ms)
                 shiftCount = (shiftCount + toNext) % lupTime;
 
-                // The shift is scaled by shiftCount / 1000, not by the loop time, so the star
-                // crosses all three widths in 1000 ms of clock. Larger loop times only lengthen
-                // the dark pause.
-                double shiftPx = (sampWidth - 1) * shiftCount / 1000;
+                // The shift is scaled by shiftCount / stepSpeed, so the star crosses all three
+                // widths in one loop time. The interval loops after it only add a dark pause.
+                double shiftPx = (sampWidth - 1) * shiftCount / stepSpeed;
 
                 for (int i = 0; i < KbEnt.KeytopList.Length; i++)
                 {
