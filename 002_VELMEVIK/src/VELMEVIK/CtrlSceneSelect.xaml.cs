@@ -193,6 +193,7 @@ namespace VELMEVIK
             if (e.Key == Key.Escape)
             {
                 SetMenuStatus(false);
+                this.menuImage.ReleaseMouseCapture();
             }
         }
     }
