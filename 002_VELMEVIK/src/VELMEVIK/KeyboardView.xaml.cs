@@ -247,7 +247,7 @@ namespace VELMEVIK
 
             KeyboardEntryR3 keyboard3 = AppParam.Device as KeyboardEntryR3;
             MainWindow window = (MainWindow)Application.Current.MainWindow;
-            if ((window != null) && (keyboard3.IsEnable() == true))
+            if ((window != null) && (keyboard3 != null) && (keyboard3.IsEnable() == true))
             {
                 Rect rcDraw = new Rect(0, 0, this.ActualWidth, this.ActualHeight);
                 AppUtil2.KeyboardImages keyboardImages;
