@@ -92,7 +92,7 @@ namespace VELMEVIK
         {
             if (e.Key == Key.Escape)
             {
-                this.Close();
+                button_cancel_Click(sender, e);
             }
         }
 
