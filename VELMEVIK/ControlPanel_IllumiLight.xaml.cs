@@ -14,7 +14,6 @@ using System.Windows.Media.Animation;
 using SelviRen;
 using static SelviRen.LibParam;
 
-using W3h = System.Windows.Input.Keyboard;
 using Res = VELMEVIK.Properties.Resources;
 
 namespace VELMEVIK
@@ -551,7 +550,7 @@ namespace VELMEVIK
 						double BS = 1.0;
 
 						// キーが押されてたらガンマ補正を変更
-						if ((W3h.Modifiers & ModifierKeys.Shift) != 0)
+						if ((Keyboard.Modifiers & ModifierKeys.Shift) != 0)
 						{
 							RG = 1.0;
 							GG = 0.6;
@@ -562,7 +561,7 @@ namespace VELMEVIK
 							BS = 1.0;
 						}
 						// Control is checked after Shift, so holding both uses the Control preset.
-						if ((W3h.Modifiers & ModifierKeys.Control) != 0)
+						if ((Keyboard.Modifiers & ModifierKeys.Control) != 0)
 						{
 							RG = 0.8;
 							GG = 1.0;
