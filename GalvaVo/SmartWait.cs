@@ -40,8 +40,8 @@ namespace GalvaVo
 				int result = sw.Elapsed.CompareTo( TimeSpan.FromMilliseconds(waitCount) );
 				if ( sw.Elapsed.CompareTo( TimeSpan.FromMilliseconds(waitCount) ) < 0 )
 				{
-					Int64 n = sw.Elapsed.Ticks - ((Int64)waitCount*TimeSpan.TicksPerMillisecond);
-					Int64 o = ((Int64)waitCount*TimeSpan.TicksPerMillisecond) - sw.Elapsed.Ticks;
+					Int64 n = sw.Elapsed.Ticks - (waitCount*TimeSpan.TicksPerMillisecond);
+					Int64 o = (waitCount*TimeSpan.TicksPerMillisecond) - sw.Elapsed.Ticks;
 					o /= TimeSpan.TicksPerMillisecond;
 					Thread.Sleep( Math.Max(0, (int)o) );
 				}

@@ -74,7 +74,7 @@ namespace GalvaVo
 
                     f.CustomKeyList[i].Code = mouse.CustomKeyList[i].Code;
                     f.CustomKeyList[i].Modifier = mouse.CustomKeyList[i].Modifier;
-                    f.CustomKeyList[i].KeyCode = (Byte)mouse.CustomKeyList[i].KeyCode;
+                    f.CustomKeyList[i].KeyCode = mouse.CustomKeyList[i].KeyCode;
                 }
 
                 //Save to file
@@ -371,7 +371,7 @@ namespace GalvaVo
 
                     // Maps the selected slot to an array index 0 to 3; a value outside Setting1 to
                     // Setting4 gives -1 and reports a device error.
-                    int currentDpiSetting = ((int)mouse.DpiSelected == 0) ? 0
+                    int currentDpiSetting = (mouse.DpiSelected == 0) ? 0
                         : (mouse.DpiSelected == LibParam.DpiSettingNo.Setting2) ? 1
                         : (mouse.DpiSelected == LibParam.DpiSettingNo.Setting3) ? 2
                         : (mouse.DpiSelected == LibParam.DpiSettingNo.Setting4) ? 3

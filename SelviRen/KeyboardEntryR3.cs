@@ -1139,8 +1139,8 @@ namespace SelviRen
         /// </summary>
         byte RefMemoryMapByte(R3_MemorySurface surface, int block, int index)
         {
-            return (byte)((surface == R3_MemorySurface.ROM) ? EditMemoryMapROM[block * R3_MEM_BLOCK_LEGTH + index]
-                : EditMemoryMapRAM[block * R3_MEM_BLOCK_LEGTH + index]);
+            return (surface == R3_MemorySurface.ROM) ? EditMemoryMapROM[block * R3_MEM_BLOCK_LEGTH + index]
+                : EditMemoryMapRAM[block * R3_MEM_BLOCK_LEGTH + index];
         }
         /// <summary>
         /// This reads two bytes big-endian at block * 32 + index * 2, so index counts words. For
@@ -2268,7 +2268,7 @@ namespace SelviRen
 			{
 				// The index runs 0..47 from block blockNo + 1, so word 16 lands in block blockNo +
 				// 2 at byte 0. The word offset is allowed to run past one block into the next.
-				macroParam.MacroArray[i] = (UInt16)RefMemoryMapWord(R3_MemorySurface.ROM, blockNo + 1, i);
+				macroParam.MacroArray[i] = RefMemoryMapWord(R3_MemorySurface.ROM, blockNo + 1, i);
 			}
 			macroParam.LoopMode = RefMemoryMapByte(R3_MemorySurface.ROM, blockNo, 16);
 			macroParam.NextMacro = RefMemoryMapByte(R3_MemorySurface.ROM, blockNo, 17);
@@ -2600,8 +2600,8 @@ namespace SelviRen
             {
                 SetMemoryMapByte(R3_MemorySurface.ROM, R3_ROM_BLOCK_APC_SUSTOM_CONTINUOUS, (apcIndex * 2) + 0, (apcUserCustomParam.DynamicModeContinuousSwitch ? 1 : 0));
                 SetMemoryMapWord(R3_MemorySurface.ROM, R3_ROM_BLOCK_APC_SUSTOM_ACTUATION_POINT, apcIndex, apcUserCustomParam.ActuationPoint);
-                SetMemoryMapByte(R3_MemorySurface.ROM, R3_ROM_BLOCK_APC_SUSTOM_SENSITIVITY, (apcIndex * 2) + 0, (int)apcUserCustomParam.DynamicModeOffDistance);
-                SetMemoryMapByte(R3_MemorySurface.ROM, R3_ROM_BLOCK_APC_SUSTOM_SENSITIVITY, (apcIndex * 2) + 1, (int)apcUserCustomParam.DynamicModeOnDistance);
+                SetMemoryMapByte(R3_MemorySurface.ROM, R3_ROM_BLOCK_APC_SUSTOM_SENSITIVITY, (apcIndex * 2) + 0, apcUserCustomParam.DynamicModeOffDistance);
+                SetMemoryMapByte(R3_MemorySurface.ROM, R3_ROM_BLOCK_APC_SUSTOM_SENSITIVITY, (apcIndex * 2) + 1, apcUserCustomParam.DynamicModeOnDistance);
                 if (withUpdate)
                 {
                     if (result == LibParam.AppError.NoError)

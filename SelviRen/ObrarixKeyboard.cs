@@ -205,7 +205,7 @@ namespace SelviRen
         {
             LibParam.AppError ret = LibParam.AppError.NoError;
 
-            Brightness = (int)0;
+            Brightness = 0;
             // キーボードオープン済みか
             if (HidIsOpened())
             {
@@ -305,7 +305,7 @@ namespace SelviRen
                 ret = ObraRixIoControl("CMD_EffectRainbowWave", sdata);
             }
 
-            return (LibParam.AppError)ret;
+            return ret;
         }
 
         /// <summary>
@@ -352,7 +352,7 @@ namespace SelviRen
                 sdata[SDO_SIG_H] = SIG_SEND;
                 sdata[SDO_CMD] = CMDC_GETLEDUSER;
                 sdata[SDO_FLG] = SRF_NOT_CONTINUE;
-                sdata[SDO_LEN] = (Byte)(1);
+                sdata[SDO_LEN] = 1;
                 // Pattern numbers on the wire start at 1, while UserMode starts at 0.
                 sdata[SDO_DAT_1] = (Byte)(UserMode + 1);
 
@@ -414,7 +414,7 @@ namespace SelviRen
                 sdata[SDO_SIG_H] = SIG_SEND;
                 sdata[SDO_CMD] = CMDC_GETINDICATOR;
                 sdata[SDO_FLG] = SRF_NOT_CONTINUE;
-                sdata[SDO_LEN] = (Byte)(1);
+                sdata[SDO_LEN] = 1;
                 sdata[SDO_DAT_1] = (Byte)(UserMode + 1);
 
                 Byte[] rdata;
@@ -425,7 +425,7 @@ namespace SelviRen
                 {
                     // The colour count comes from the reply length byte, not from the 12 bytes
                     // requested, so a shorter reply gives fewer than 4 colours.
-                    int cnt = (int)rdata[RDO_LEN] / 3;
+                    int cnt = rdata[RDO_LEN] / 3;
                     TempColorList = new Color[cnt];
 
                     for (int i = 0; i < cnt; i++)
@@ -949,7 +949,7 @@ namespace SelviRen
                 sdata[SDO_CMD] = CMDC_SHOOTINGSTAR;
                 sdata[SDO_FLG] = SRF_NOT_CONTINUE;
                 sdata[SDO_LEN] = 0x05;
-                sdata[SDO_DAT_1] = (Byte)send_color;
+                sdata[SDO_DAT_1] = send_color;
                 sdata[SDO_DAT_2] = (Byte)ledInterval;
                 // ダイレクト選択したときのみ設定
                 if (colorSelect == LibParam.ColorSelect.DirectSelect)
@@ -1359,7 +1359,7 @@ namespace SelviRen
                 // not-continued flag, with no chunk number.
                 sdata[SDO_FLG] |= ledReflection ? SRF_LED_REFLECT : SRF_LED_NOT_INDICATE;
                 // The payload is one pattern byte plus 4 colours of 3 bytes: 13 bytes.
-                sdata[SDO_LEN] = (Byte)(4 * 3 + 1);
+                sdata[SDO_LEN] = 4 * 3 + 1;
                 sdata[SDO_DAT_1] = (Byte)(UserMode + 1);
 
                 int cnt = 0;

@@ -231,7 +231,7 @@ namespace SelviRen
             {
                 return LibParam.AppError.BadDevice;
             }
-            Byte[] sdata = CreateRequest(command, (Byte)(1 + R3API_BLOCK_LENGTH));
+            Byte[] sdata = CreateRequest(command, 1 + R3API_BLOCK_LENGTH);
             sdata[SDO_DAT_1] = (Byte)block;
             Array.Copy(data, 0, sdata, SDO_DAT_2, Math.Min(data.Length, R3API_BLOCK_LENGTH));
             return ObraRixIoControl(name, sdata);

@@ -108,7 +108,7 @@ namespace VELMEVIK
 					newPixels[i + 0] = ( byte ) ( color.B * pixels[i + 0] / 255 );
 					newPixels[i + 1] = ( byte ) ( color.G * pixels[i + 1] / 255 );
 					newPixels[i + 2] = ( byte ) ( color.R * pixels[i + 2] / 255 );
-					newPixels[i + 3] = ( byte ) ( pixels[i + 3] );
+					newPixels[i + 3] = pixels[i + 3];
 				}
 
 				BitmapSource newBitmap = BitmapSource.Create( w, h, bitmap.DpiX, bitmap.DpiY, PixelFormats.Pbgra32, null, newPixels, stride );
@@ -137,7 +137,7 @@ namespace VELMEVIK
 					_newPixels[i + 0] = ( byte ) ( color.B * _pixels[i + 0] / 255 );
 					_newPixels[i + 1] = ( byte ) ( color.G * _pixels[i + 1] / 255 );
 					_newPixels[i + 2] = ( byte ) ( color.R * _pixels[i + 2] / 255 );
-					_newPixels[i + 3] = ( byte ) ( _pixels[i + 3] );
+					_newPixels[i + 3] = _pixels[i + 3];
 				}
 
 				BitmapSource _newBitmap = BitmapSource.Create( _w, _h, _bitmap.DpiX, _bitmap.DpiY, PixelFormats.Pbgra32, null, _newPixels, _stride );

@@ -125,8 +125,8 @@ namespace VELMEVIK
         public void DecideControlPanel(out int[] PanelsPos, out LibParam.FunctionTab[] FunctionTabs)
         {
             // キーボード
-            KeyboardEntryR3.R3_KeyboardConnectType connect_type = (KeyboardEntryR3.R3_KeyboardConnectType)0;
-            KeyboardEntryR3.R3_KeyboardSeries keyboard_series = (KeyboardEntryR3.R3_KeyboardSeries)0;
+            KeyboardEntryR3.R3_KeyboardConnectType connect_type = 0;
+            KeyboardEntryR3.R3_KeyboardSeries keyboard_series = 0;
 
 
             bool support_LedCcustom = false;

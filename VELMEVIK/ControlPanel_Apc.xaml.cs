@@ -1370,7 +1370,7 @@ namespace VELMEVIK
                         KeyboardEntryR3.R3_KeyStatus tempKeyStatus = new KeyboardEntryR3.R3_KeyStatus();
                         // Kyboard_ScanStroke is treated as 1 based, so the device read uses index
                         // − 1. For example, 1 reads key 0.
-                        if (entry.R3_ReadKeyStatus((int)(AppParam.Kyboard_ScanStroke - 1), out tempKeyStatus) == LibParam.AppError.NoError)
+                        if (entry.R3_ReadKeyStatus(AppParam.Kyboard_ScanStroke - 1, out tempKeyStatus) == LibParam.AppError.NoError)
                         {
                             this.apcKeystrokeView.UpdateStroke(tempKeyStatus);
                         }

@@ -517,7 +517,7 @@ namespace VELMEVIK
 			// The value is scaled to 0-1, raised to 1/gamma, then multiplied back by 255 and by
 			// shift. For example, 128 with gamma 0.5 gives about 64, and 255 with shift 0.8 gives
 			// 204.
-			return (byte)(Math.Pow((double)value / 255.0, 1.0 / gamma) * 255.0 * shift);
+			return (byte)(Math.Pow(value / 255.0, 1.0 / gamma) * 255.0 * shift);
 		}
 		
 		private void button_PictureModeClick(object sender, RoutedEventArgs e)

@@ -429,7 +429,7 @@ namespace VELMEVIK
                     {
                         if (!HideNext)
                         {
-                            Application.Current.Dispatcher.BeginInvoke((Action)(() =>
+                            Application.Current.Dispatcher.BeginInvoke(() =>
                             {
                                 MainWindow mainWindow = Application.Current.MainWindow as MainWindow;
                                 if (mainWindow != null)
@@ -453,20 +453,20 @@ namespace VELMEVIK
                                         HideNext = true;
                                     }
                                 }
-                            }));
+                            });
                         }
                         else
                         {
                             // With a zero hide delay, the hide dispatch is skipped.
                             if (MESSAGE_NEXT_00 != 0)
                             {
-                                Application.Current.Dispatcher.BeginInvoke((Action)(() =>
+                                Application.Current.Dispatcher.BeginInvoke(() =>
                                 {
                                     if ((DateTime.Now.Ticks - dispTicks >= dispDelay) && (gridIllustSB.Visibility != Visibility.Collapsed))
                                     {
                                         gridIllustSB.Visibility = Visibility.Collapsed;
                                     }
-                                }));
+                                });
                             }
                             dispTicks = DateTime.Now.Ticks;
                             dispDelay = MESSAGE_NEXT_00;
@@ -477,10 +477,10 @@ namespace VELMEVIK
                     //吹き出しを書き出す
                     if ((bkupText != "") && (Application.Current != null) && (dispPath != ""))
                     {
-                        Application.Current.Dispatcher.BeginInvoke((Action)(() =>
+                        Application.Current.Dispatcher.BeginInvoke(() =>
                         {
                             NextText();
-                        }));
+                        });
                     }
                 }
 
@@ -713,7 +713,7 @@ namespace VELMEVIK
                             ((int)imgMessage.Source.Width != (int)gridSpeech.Width) ||
                             ((int)imgMessage.Source.Height != (int)gridSpeech.Height))
                         {
-                            Application.Current.Dispatcher.BeginInvoke((Action)(() =>
+                            Application.Current.Dispatcher.BeginInvoke(() =>
                             {
                                 DrawingVisual drawingVisual = new DrawingVisual();
                                 using (DrawingContext dc = drawingVisual.RenderOpen())
@@ -724,7 +724,7 @@ namespace VELMEVIK
                                 renderedBitmap.Clear();
                                 renderedBitmap.Render(drawingVisual);
                                 imgMessage.Source = renderedBitmap;
-                            }));
+                            });
                         }
                     }
                     //画面更新監視スタート

@@ -214,7 +214,7 @@ namespace VELMEVIK
 
 				// サポートしている機能情報を取得
 				if( keyboardR3.R3_GetSupportedFunctionInfo( out funcArray ) == LibParam.AppError.NoError &&
-					( funcArray[ 0 ] & ( Byte )KeyboardEntryR3.R3_FUNC_SUPPORT_ECO_MODE_CUSTMIZE ) != 0 )
+					( funcArray[ 0 ] & KeyboardEntryR3.R3_FUNC_SUPPORT_ECO_MODE_CUSTMIZE ) != 0 )
 				{
 					// エコモードカスタマイズ設定取得
 					if( keyboardR3.R3_GetEcoModeCustom( out led, out action, out duration ) == LibParam.AppError.NoError )

@@ -261,7 +261,7 @@ namespace VELMEVIK
 			}
 
 			// 光速度とバーの更新
-			this.slider_ActionSpeed.Value = ( double )actionParam.Speed;
+			this.slider_ActionSpeed.Value = actionParam.Speed;
 			// Called explicitly because setting Value to an equal number raises no ValueChanged
 			// event, and the label would then not update.
 			this.Update_SliderText( this.slider_ActionSpeed );

@@ -439,7 +439,7 @@ namespace VELMEVIK {
 		UInt16 Get_DelayCode(LibParam.MacroDelayUnit unit, int timeCount) {
 			// The count is masked to 10 bits, so values above 1023 wrap. For example, 1030 is
 			// stored as 6.
-			return (UInt16)(((UInt16)DelayType) | (((byte)unit & 0x03) << 10) | ((UInt16)timeCount & 0x3FF));
+			return (UInt16)(DelayType | (((byte)unit & 0x03) << 10) | ((UInt16)timeCount & 0x3FF));
 		}
 		
 		/// <summary>

@@ -745,7 +745,7 @@ namespace VELMEVIK
 
                             // Surface 0 is the standard keymap; unknown surfaces leave keycode at
                             // 0 and no label is drawn.
-                            if ((int)AppParam.keymapDispSurface == 0)
+                            if (AppParam.keymapDispSurface == 0)
                             {
                                 kbd.R3_GetKeyCode(KeyboardEntryR3.R3_KeymapSide.A_Normal, kbd.KeytopList[j].Code - 1, out keycode);
 
@@ -1009,7 +1009,7 @@ namespace VELMEVIK
                             // Image Blur
                             if (AppParam.AppWallpaperBlur != 0)
                             {
-                                dc.RenderBlurred(rcImage.Width, rcImage.Height, rcImage, (double)AppParam.AppWallpaperBlur, (DrawingContext dcBlur) =>
+                                dc.RenderBlurred(rcImage.Width, rcImage.Height, rcImage, AppParam.AppWallpaperBlur, (DrawingContext dcBlur) =>
                                 {
                                     dcBlur.DrawRectangle(iBrush, null, new Rect(0, 0, rcImage.Width, rcImage.Height));
                                 });

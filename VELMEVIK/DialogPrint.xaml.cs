@@ -118,8 +118,8 @@ namespace VELMEVIK
                                  ticket.PageOrientation == PageOrientation.ReversePortrait;
                     // PageMediaSize is in 1/96-inch units, so 793.7 × 25.4 / 96 gives 210 mm, an
                     // A4 short side.
-                    mmPw = (double)(pageSizeWi * 25.4 / 96.0);
-                    mmPh = (double)(pageSizeHi * 25.4 / 96.0);
+                    mmPw = pageSizeWi * 25.4 / 96.0;
+                    mmPh = pageSizeHi * 25.4 / 96.0;
                     mmWi = (area.OriginWidth + area.ExtentWidth) * 25.4 / 96.0;
                     mmHi = (area.OriginHeight + area.ExtentHeight) * 25.4 / 96.0;
                     // After the swap, mmPw is the width as the sheet is oriented. Draw_PrintImage
@@ -142,8 +142,8 @@ namespace VELMEVIK
                     isColor = ticket.OutputColor == OutputColor.Color;
                     isPortrait = ticket.PageOrientation == PageOrientation.Portrait ||
                                  ticket.PageOrientation == PageOrientation.ReversePortrait;
-                    mmPw = (double)(pageSizeWi * 25.4 / 96.0);
-                    mmPh = (double)(pageSizeHi * 25.4 / 96.0);
+                    mmPw = pageSizeWi * 25.4 / 96.0;
+                    mmPh = pageSizeHi * 25.4 / 96.0;
                     mmWi = (area.OriginWidth + area.ExtentWidth) * 25.4 / 96.0;
                     mmHi = (area.OriginHeight + area.ExtentHeight) * 25.4 / 96.0;
                     if (!this.isPortrait)

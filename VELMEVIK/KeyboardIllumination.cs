@@ -343,8 +343,8 @@ namespace VELMEVIK
                                       (AppParam.KeyDrawMode == SelviRen.LibParam.KeyDrawFrom.APC3) ? 2 :
                                       (AppParam.KeyDrawMode == SelviRen.LibParam.KeyDrawFrom.APC4) ? 3 : -1;
 
-                    Brush mashAssistBrush = new SolidColorBrush((System.Windows.Media.Color)AppParam.ColorButtonApcDyncamic);
-                    Brush holdSwapBrush = new SolidColorBrush((System.Windows.Media.Color)AppParam.ColorButtonApcHoldSwap);
+                    Brush mashAssistBrush = new SolidColorBrush(AppParam.ColorButtonApcDyncamic);
+                    Brush holdSwapBrush = new SolidColorBrush(AppParam.ColorButtonApcHoldSwap);
 
                     for (int i = 0; i < rf.KeytopList.Count(); ++i)
                     {
@@ -359,22 +359,22 @@ namespace VELMEVIK
                             switch (apc)
                             {
                                 case SelviRen.LibParam.ApcLevel.Level1:
-                                    color = (Color)AppParam.ColorButtonApcLevel1;
+                                    color = AppParam.ColorButtonApcLevel1;
                                     color.A = 127;
                                     break;
 
                                 case SelviRen.LibParam.ApcLevel.Level2:
-                                    color = (Color)AppParam.ColorButtonApcLevel2;
+                                    color = AppParam.ColorButtonApcLevel2;
                                     color.A = 127;
                                     break;
 
                                 case SelviRen.LibParam.ApcLevel.Level3:
-                                    color = (Color)AppParam.ColorButtonApcLevel3;
+                                    color = AppParam.ColorButtonApcLevel3;
                                     color.A = 127;
                                     break;
 
                                 case SelviRen.LibParam.ApcLevel.Level4:
-                                    color = (Color)AppParam.ColorButtonApcLevel4;
+                                    color = AppParam.ColorButtonApcLevel4;
                                     color.A = 127;
                                     break;
 
@@ -398,7 +398,7 @@ namespace VELMEVIK
                                         pen = true;
                                         // Enum subtraction gives the preset index 0..15, matching
                                         // argb.
-                                        color = (Color)argb[apc - SelviRen.LibParam.ApcLevel.User01];
+                                        color = argb[apc - SelviRen.LibParam.ApcLevel.User01];
                                         color.A = 127;
                                     }
                                     break;
@@ -429,7 +429,7 @@ namespace VELMEVIK
                                     // Others show preset keys as a flat fill.
                                     if (rf.keyboardSupport_ApcUserCustom && !rf.keyboardSupport_3rdGenAPC)
                                     {
-                                        dPen = new Pen(new SolidColorBrush((System.Windows.Media.Color)color), 1);
+                                        dPen = new Pen(new SolidColorBrush(color), 1);
 
                                         // EndPoint is relative to the shape's bounds, so 24 /
                                         // width keeps the ramp about 24 px long on any key; a 48
@@ -441,7 +441,7 @@ namespace VELMEVIK
                                             EndPoint = new Point(24d / rf.KeytopList[i].Keytop[0].Width, 0),
                                             GradientStops = {
                                  new GradientStop(Colors.Black, 0.1),
-                                 new GradientStop((System.Windows.Media.Color)color, 0.6)},
+                                 new GradientStop(color, 0.6)},
                                             Transform = new RotateTransform(45, rf.KeytopList[i].Keytop[0].Left, rf.KeytopList[i].Keytop[0].Top)
 
                                         };

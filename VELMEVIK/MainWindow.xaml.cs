@@ -1497,7 +1497,7 @@ namespace VELMEVIK {
 
 		private void MenuItem_Click(object sender, RoutedEventArgs e) {
 			string selectMenu = ((MenuItem)sender).Header.ToString();
-			if (selectMenu == (string)Properties.Resources.MainProfileManager) {
+			if (selectMenu == Properties.Resources.MainProfileManager) {
 				DialogProfileManager dlg = new DialogProfileManager();
 				LibUtil.DialogLocate(this, dlg, false);
 				dlg.Owner = this;
@@ -1505,7 +1505,7 @@ namespace VELMEVIK {
 				this.SetDialogMask(true);
 				bool? returnVal = dlg.ShowDialog();
 				this.SetDialogMask(false);
-			}else if(selectMenu == (string)Properties.Resources.MainResetSettings) {
+			}else if(selectMenu == Properties.Resources.MainResetSettings) {
 				DialogDeviceReset dlg = new DialogDeviceReset();
 				LibUtil.DialogLocate(this, dlg, false);
 				dlg.Owner = this;
@@ -1513,7 +1513,7 @@ namespace VELMEVIK {
 				this.SetDialogMask(true);
 				bool? returnVal = dlg.ShowDialog();
 				this.SetDialogMask(false);
-			}else if(selectMenu== (string)Properties.Resources.MenuKeySpacer) {
+			}else if(selectMenu== Properties.Resources.MenuKeySpacer) {
 				DialogAccessory dlg = new DialogAccessory();
 				LibUtil.DialogLocate(this, dlg, false);
 				dlg.Owner = this;
@@ -1521,7 +1521,7 @@ namespace VELMEVIK {
 				this.SetDialogMask(true);
 				bool? returnVal = dlg.ShowDialog();
 				this.SetDialogMask(false);
-			} else if(selectMenu == (string)Properties.Resources.MenuPrint) {
+			} else if(selectMenu == Properties.Resources.MenuPrint) {
 				DialogPrint dlg = new DialogPrint();
 				LibUtil.DialogLocate(this, dlg, false);
 				dlg.Owner = this;
@@ -1529,7 +1529,7 @@ namespace VELMEVIK {
 				this.SetDialogMask(true);
 				bool? returnVal = dlg.ShowDialog();
 				this.SetDialogMask(false);
-			}else if(selectMenu == (string)Properties.Resources.MainMenuOpenSupportPage) {
+			}else if(selectMenu == Properties.Resources.MainMenuOpenSupportPage) {
 				System.Diagnostics.Process.Start(Properties.Resources.MainMenuOpenSupportPageLink);
 			}
 		}

@@ -265,7 +265,7 @@ namespace VELMEVIK
                                     // 16:9 (1.778), a 1600x920 crop (1.739) is kept and a 1600x960
                                     // crop (1.667) is not. A zero-height crop gives an infinite or
                                     // NaN ratio and is never kept.
-                                    if( Math.Abs((defaultCrop.Width / defaultCrop.Height) - ((double)cropCanvas.aspectX / cropCanvas.aspectY)) < 0.1)
+                                    if( Math.Abs((defaultCrop.Width / defaultCrop.Height) - (cropCanvas.aspectX / cropCanvas.aspectY)) < 0.1)
                                     {
                                         cropCanvas.imageCrop = defaultCrop;
                                     }

@@ -281,9 +281,9 @@ namespace SelviRen
                     PutWord(ram, key * BLOCK + 8 + i * 2, (i + 1) * 0x01C0);
                 }
             }
-            ram[157 * BLOCK] = (byte)(KeyboardEntryR3.R3_FUNC_SUPPORT_ECO_MODE_CUSTMIZE
+            ram[157 * BLOCK] = KeyboardEntryR3.R3_FUNC_SUPPORT_ECO_MODE_CUSTMIZE
                 | KeyboardEntryR3.R3_FUNC_SUPPORT_SHORTCUT_KEY
-                | KeyboardEntryR3.R3_FUNC_SUPPORT_APC_USER_CUSTOM);
+                | KeyboardEntryR3.R3_FUNC_SUPPORT_APC_USER_CUSTOM;
             ram[158 * BLOCK] = 0x01;
             ram[159 * BLOCK] = 80;
             ram[160 * BLOCK] = 0x00;
