@@ -37,10 +37,8 @@ namespace GalvaVo
 		{
 			if ( sw.IsRunning )
 			{
-				int result = sw.Elapsed.CompareTo( TimeSpan.FromMilliseconds(waitCount) );
 				if ( sw.Elapsed.CompareTo( TimeSpan.FromMilliseconds(waitCount) ) < 0 )
 				{
-					Int64 n = sw.Elapsed.Ticks - (waitCount*TimeSpan.TicksPerMillisecond);
 					Int64 o = (waitCount*TimeSpan.TicksPerMillisecond) - sw.Elapsed.Ticks;
 					o /= TimeSpan.TicksPerMillisecond;
 					Thread.Sleep( Math.Max(0, (int)o) );

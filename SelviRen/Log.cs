@@ -160,29 +160,6 @@ namespace SelviRen
             SystemProductName = (string)registryKey.GetValue("SystemProductName");
             registryKey.Close();
 
-
-
-			string	CommandLine			= System.Environment.CommandLine;
-			string	CurrentDirectory		= System.Environment.CurrentDirectory;
-			int		CurrentManagedThreadId	= System.Environment.CurrentManagedThreadId;
-			int		ExitCode				= System.Environment.ExitCode;
-			bool	HasShutdownStarted		= System.Environment.HasShutdownStarted;
-			bool	Is64BitOperatingSystem	= System.Environment.Is64BitOperatingSystem;
-			bool	Is64BitProcess			= System.Environment.Is64BitProcess;
-			string	MachineName				= System.Environment.MachineName;
-			string	NewLine					= System.Environment.NewLine;
-			OperatingSystem OSVersion		= System.Environment.OSVersion;
-			int		ProcessorCount			= System.Environment.ProcessorCount;
-			string	StackTrace				= System.Environment.StackTrace;
-			string	SystemDirectory			= System.Environment.SystemDirectory;
-			int		SystemPageSize			= System.Environment.SystemPageSize;
-			int		TickCount				= System.Environment.TickCount;
-			string	UserDomainName			= System.Environment.UserDomainName;
-			bool	UserInteractive			= System.Environment.UserInteractive;
-			string	UserName				= System.Environment.UserName;
-			Version	Version					= System.Environment.Version;
-			long		WorkingSet				= System.Environment.WorkingSet;
-
             // Registry values that are missing come back as null; they are set to "" so that
             // Equals and Format below never meet null.
             systemRoot = systemRoot == null ? "" : systemRoot;

@@ -1503,7 +1503,7 @@ namespace VELMEVIK {
 				dlg.Owner = this;
 				// ダイアログを表示させる
 				this.SetDialogMask(true);
-				bool? returnVal = dlg.ShowDialog();
+				dlg.ShowDialog();
 				this.SetDialogMask(false);
 			}else if(selectMenu == Properties.Resources.MainResetSettings) {
 				DialogDeviceReset dlg = new DialogDeviceReset();
@@ -1511,7 +1511,7 @@ namespace VELMEVIK {
 				dlg.Owner = this;
 				// ダイアログを表示させる
 				this.SetDialogMask(true);
-				bool? returnVal = dlg.ShowDialog();
+				dlg.ShowDialog();
 				this.SetDialogMask(false);
 			}else if(selectMenu== Properties.Resources.MenuKeySpacer) {
 				DialogAccessory dlg = new DialogAccessory();
@@ -1519,7 +1519,7 @@ namespace VELMEVIK {
 				dlg.Owner = this;
 				// ダイアログを表示させる
 				this.SetDialogMask(true);
-				bool? returnVal = dlg.ShowDialog();
+				dlg.ShowDialog();
 				this.SetDialogMask(false);
 			} else if(selectMenu == Properties.Resources.MenuPrint) {
 				DialogPrint dlg = new DialogPrint();
@@ -1527,7 +1527,7 @@ namespace VELMEVIK {
 				dlg.Owner = this;
 				// ダイアログを表示させる
 				this.SetDialogMask(true);
-				bool? returnVal = dlg.ShowDialog();
+				dlg.ShowDialog();
 				this.SetDialogMask(false);
 			}else if(selectMenu == Properties.Resources.MainMenuOpenSupportPage) {
 				System.Diagnostics.Process.Start(Properties.Resources.MainMenuOpenSupportPageLink);
@@ -1581,7 +1581,7 @@ namespace VELMEVIK {
 			dlg.Owner = this;
 			// ダイアログを表示させる
 			this.SetDialogMask(true);
-			bool? returnVal = dlg.ShowDialog();
+			dlg.ShowDialog();
 			this.SetDialogMask(false);
 		}
 
@@ -1738,7 +1738,7 @@ namespace VELMEVIK {
 			dlg.Owner = mainWindow;
 			// ダイアログを表示させる
 			mainWindow.SetDialogMask(true);
-			bool? returnVal = dlg.ShowDialog();
+			dlg.ShowDialog();
 			mainWindow.SetDialogMask(false);
 		}
 
