@@ -1513,7 +1513,7 @@ namespace VELMEVIK
                         // absent. That exception is what triggers the fallback to a black picture
                         // in the catch below.
                         keyboardImages.keyBody = AppParam.keyboardImageDictionary[key];
-                    } catch(Exception e) {
+                    } catch(Exception) {
                         try {
                             // The fallback drops the language part even when the first attempt
                             // included it. So a missing "X1_WIN_FULL_WHITE_JP_BODY" falls back to
@@ -1526,7 +1526,7 @@ namespace VELMEVIK
                             // directly.
                             R3Device.keyboardCaseColor = KeyboardEntryR3.ColorsRF.Black;
                         }
-                        catch (Exception e1) {
+                        catch (Exception) {
                             // If the black picture is missing too, keyBody stays null and the
                             // error is returned. The panel and keytop lookups below still run, so
                             // the caller may receive a partly filled KeyboardImages.
@@ -1539,7 +1539,7 @@ namespace VELMEVIK
                         // rather than the keytop colour. Example: "R3_MAC_CMPT_IVORY_PANEL".
                         key = $"{series}_{targetOs}_{keyboard}_{caseColor}_PANEL";
                         keyboardImages.keyPanel = AppParam.keyboardImageDictionary[key];
-                    } catch (Exception e) {
+                    } catch (Exception) {
                         try {
                             // Unlike the body and keytop fallbacks, this one does not change the
                             // device's colour setting. The case colour was either already reset by
@@ -1547,7 +1547,7 @@ namespace VELMEVIK
                             key = $"{series}_{targetOs}_{keyboard}_{"BLACK"}_PANEL";
                             keyboardImages.keyPanel = AppParam.keyboardImageDictionary[key];
                         }
-                        catch (Exception e1) {
+                        catch (Exception) {
                             // A missing panel sets the same error code as a missing body, so the
                             // caller cannot tell from the result which picture is absent.
                             error = LibParam.AppError.FileRead;
@@ -1562,7 +1562,7 @@ namespace VELMEVIK
                         key = $"{series}_{targetOs}_{keyboard}_{keyTopColor}_{language}_{keyTopType}";
                         keyboardImages.keyButton = AppParam.keyboardImageDictionary[key];
                     }
-                    catch (Exception e) {
+                    catch (Exception) {
                         try {
                             // The fallback keeps the language and the keytop type and replaces
                             // only the colour with BLACK.
@@ -1572,12 +1572,12 @@ namespace VELMEVIK
                             // picture exists, which matches how the case colour is handled above.
                             R3Device.keyboardKeytopColor = KeyboardEntryR3.ColorsRF.Black;
                         }
-                        catch (Exception e1) {
+                        catch (Exception) {
                             error = LibParam.AppError.FileRead;
                         }
                     }
                 }
-            } catch (Exception e) {
+            } catch (Exception) {
                 // This catches anything thrown outside the inner lookups, for example a null
                 // device or a failing IsEnable call.
                 error = LibParam.AppError.FileRead;
