@@ -596,7 +596,10 @@ namespace SelviRen
 								{
 									if (KeytopList[j].Type == LibParam.KeytopEntryType.Button)
 									{
-										KeytopList[j].UserColor[i] = data[KeytopList[j].Code];
+										if (KeytopList[j].Code < 128)
+										{
+											KeytopList[j].UserColor[i] = data[KeytopList[j].Code];
+										}
 									}
 									else if (KeytopList[j].Type == LibParam.KeytopEntryType.LedIndicator)
 									{
@@ -614,8 +617,7 @@ namespace SelviRen
 				}
 			}
 
-			// This block does not check tmpRet first, and its result replaces tmpRet.
-			if (SupportIndicatorLedSettings)
+			if (SupportIndicatorLedSettings && (tmpRet == LibParam.AppError.NoError))
 			{
 				HidWait();
 
