@@ -1366,40 +1366,45 @@ namespace SelviRen
 
         /// <summary>
         /// A block is sent only if its 32 bytes differ from the default (last-sent) copy. The
-        /// default copy is updated before sending, so repeated calls for an unchanged block cost no
-        /// traffic. The return value stays NoError whatever CMD_WriteROM reports.
+        /// default copy is updated once the write succeeds, so repeated calls for an unchanged block
+        /// cost no traffic and a block whose write failed is sent again. CMD_WriteROM's result is
+        /// returned.
         /// </summary>
         LibParam.AppError _CMD_WriteWithUpdateROM(int block)
 		{
             LibParam.AppError result = LibParam.AppError.NoError;
             if ( !_ArrayCompare(EditMemoryMapROM, (R3_MEM_BLOCK_LEGTH * block), DefalutMemoryMapROM, (R3_MEM_BLOCK_LEGTH * block), R3_MEM_BLOCK_LEGTH))
             {
-                Array.Copy(EditMemoryMapROM, R3_MEM_BLOCK_LEGTH * block, DefalutMemoryMapROM, R3_MEM_BLOCK_LEGTH * block, R3_MEM_BLOCK_LEGTH);
-
                 byte[] editReportROM = new byte[R3_MEM_BLOCK_LEGTH];
 
-                Array.Copy(DefalutMemoryMapROM, R3_MEM_BLOCK_LEGTH * block, editReportROM, 0, R3_MEM_BLOCK_LEGTH);
+                Array.Copy(EditMemoryMapROM, R3_MEM_BLOCK_LEGTH * block, editReportROM, 0, R3_MEM_BLOCK_LEGTH);
 
-                CMD_WriteROM(block, editReportROM);
+                result = CMD_WriteROM(block, editReportROM);
+                if (result == LibParam.AppError.NoError)
+                {
+                    Array.Copy(EditMemoryMapROM, R3_MEM_BLOCK_LEGTH * block, DefalutMemoryMapROM, R3_MEM_BLOCK_LEGTH * block, R3_MEM_BLOCK_LEGTH);
+                }
             }
             return result;
         }
         /// <summary>
         /// This is the RAM counterpart of the ROM write: unchanged blocks are skipped and the
-        /// default copy is brought in line before sending.
+        /// default copy is brought in line once the write succeeds.
         /// </summary>
         LibParam.AppError _CMD_WriteWithUpdateRAM(int block)
 		{
             LibParam.AppError result = LibParam.AppError.NoError;
             if ( !_ArrayCompare(EditMemoryMapRAM, (R3_MEM_BLOCK_LEGTH * block), DefalutMemoryMapRAM, (R3_MEM_BLOCK_LEGTH * block), R3_MEM_BLOCK_LEGTH))
 			{
-				Array.Copy(EditMemoryMapRAM, R3_MEM_BLOCK_LEGTH * block, DefalutMemoryMapRAM, R3_MEM_BLOCK_LEGTH * block, R3_MEM_BLOCK_LEGTH);
-
 				byte[] editReportRAM = new byte[R3_MEM_BLOCK_LEGTH];
 
-				Array.Copy(DefalutMemoryMapRAM, R3_MEM_BLOCK_LEGTH * block, editReportRAM, 0, R3_MEM_BLOCK_LEGTH);
+				Array.Copy(EditMemoryMapRAM, R3_MEM_BLOCK_LEGTH * block, editReportRAM, 0, R3_MEM_BLOCK_LEGTH);
 
-				CMD_WriteRAM(block, editReportRAM);
+				result = CMD_WriteRAM(block, editReportRAM);
+				if (result == LibParam.AppError.NoError)
+				{
+					Array.Copy(EditMemoryMapRAM, R3_MEM_BLOCK_LEGTH * block, DefalutMemoryMapRAM, R3_MEM_BLOCK_LEGTH * block, R3_MEM_BLOCK_LEGTH);
+				}
 			}
             return result;
         }
