@@ -1029,13 +1029,13 @@ namespace VELMEVIK {
 				} else if(newFunctionTab == LibParam.FunctionTab.FUNCTION_APC) {
 					AppParam.FunctionTabSelect		= LibParam.FunctionTab.FUNCTION_APC;
 					AppParam.AppCropMode			= LibParam.CropMode.CROP_SENSOR;
-					// The APC draw mode follows the keyboard's APC function. This branch assumes
-					// an R3 keyboard.
-					AppParam.KeyDrawMode			= (keyboardEntry.ApcFunction == LibParam.FunctionItem.Collective)			? LibParam.KeyDrawFrom.APC :
-													 ((keyboardEntry.ApcFunction == LibParam.FunctionItem.Separate1)	? LibParam.KeyDrawFrom.APC1 : 
-													 ((keyboardEntry.ApcFunction == LibParam.FunctionItem.Separate2)	? LibParam.KeyDrawFrom.APC2 :
-													 ((keyboardEntry.ApcFunction == LibParam.FunctionItem.Separate3)		? LibParam.KeyDrawFrom.APC3 :
-													 ((keyboardEntry.ApcFunction == LibParam.FunctionItem.Separate4)		? LibParam.KeyDrawFrom.APC4 :
+					// The APC draw mode follows the keyboard's APC function; without an R3
+					// keyboard nothing is drawn.
+					AppParam.KeyDrawMode			= (keyboardEntry?.ApcFunction == LibParam.FunctionItem.Collective)			? LibParam.KeyDrawFrom.APC :
+													 ((keyboardEntry?.ApcFunction == LibParam.FunctionItem.Separate1)	? LibParam.KeyDrawFrom.APC1 : 
+													 ((keyboardEntry?.ApcFunction == LibParam.FunctionItem.Separate2)	? LibParam.KeyDrawFrom.APC2 :
+													 ((keyboardEntry?.ApcFunction == LibParam.FunctionItem.Separate3)		? LibParam.KeyDrawFrom.APC3 :
+													 ((keyboardEntry?.ApcFunction == LibParam.FunctionItem.Separate4)		? LibParam.KeyDrawFrom.APC4 :
 													 LibParam.KeyDrawFrom.DRAW_NONE))));
 				} else if(newFunctionTab == LibParam.FunctionTab.FUNCTION_KEYMAP) {
 					AppParam.FunctionTabSelect		= LibParam.FunctionTab.FUNCTION_KEYMAP;
@@ -1263,7 +1263,7 @@ namespace VELMEVIK {
 		}
 		private void button_undo_Click(object sender, RoutedEventArgs e) {
 			KeyboardEntryR3 keyboard = AppParam.Device as KeyboardEntryR3;
-			if(keyboard.IsEnable()) {
+			if(keyboard != null && keyboard.IsEnable()) {
 				this.SetDialogMask(false);
 				if(Masked_MessageBox(this, Properties.Resources.MainYouWantToDiscardChanges, DialogMessageBox.ResultType.OkCancel)) {
 					Cursor oldCursor = Mouse.OverrideCursor;
