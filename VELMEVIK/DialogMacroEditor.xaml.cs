@@ -94,7 +94,7 @@ namespace VELMEVIK {
 				break;
 			}
 			// ループモードの表示可否
-			gridLoopMode.Visibility = device.keyboardGx1Generation == KeyboardEntryR3.R3_KeyboardGx1Generation.GX1P ?
+			gridLoopMode.Visibility = device != null && device.keyboardGx1Generation == KeyboardEntryR3.R3_KeyboardGx1Generation.GX1P ?
 				Visibility.Visible : Visibility.Collapsed;
 
 			Apply_AppTheme();
@@ -715,7 +715,7 @@ namespace VELMEVIK {
 								// 削除コードがdownのとき
 								startIndex = itm;
 								addValue = 1;
-								endIndex = listBox_Event.Items.Count;
+								endIndex = editEventArray.Count;
 							} else if(targetType == KeyUpType || targetType == MouseUpType || targetType == ConsumerUpType) {
 								// 削除コードがupのとき
 								startIndex = itm - 1;
@@ -898,7 +898,7 @@ namespace VELMEVIK {
 			List<byte> checkArray = new List<byte>(new byte[editEventArray.Count]);
 			// This loop repeats until no key-down is left without a matching key-up. Each pass
 			// either appends the missing up code or, when the list is too full, drops the
-			// unmatched down and its pair. It then tidies trailing, duplicate and adjacent delays.
+			// unmatched down. It then tidies trailing, duplicate and adjacent delays.
 			do {
 				// CheckArray 1→0へ
 				for(int i = 0; i < editEventArray.Count; i++) {
@@ -949,15 +949,10 @@ namespace VELMEVIK {
 						checkArray.Add(1);
 						listBox_Event.Items.Insert(listBox_Event.Items.Count - 1, new ListBoxItem { Content = macroToText(editEventArray[editEventArray.Count - 1]) });
 					} else {
-						// 削除処理
-						if(pairdCodeIndex != -1) {
-							editEventArray.RemoveAt(pairdCodeIndex);
-							checkArray.RemoveAt(pairdCodeIndex);
-							listBox_Event.Items.RemoveAt(pairdCodeIndex);
-						}
-						editEventArray.RemoveAt(baseCodeIndex);
-						checkArray.RemoveAt(baseCodeIndex);
-						listBox_Event.Items.RemoveAt(baseCodeIndex);
+						// 削除処理: the unmatched down has no pair, so it alone is removed.
+						editEventArray.RemoveAt(baseQuitIndex);
+						checkArray.RemoveAt(baseQuitIndex);
+						listBox_Event.Items.RemoveAt(baseQuitIndex);
 					}
 				}
 				// 最下部にある残っているDelayを削除する
