@@ -1531,9 +1531,8 @@ namespace VELMEVIK
 
         private void editHoldSwap_LostFocus(object sender, RoutedEventArgs e)
         {
-            // The box is cleared before applying. ApplyHoldSwapText therefore sees empty text and
-            // restores the value stored for the current scene.
-            this.edtHoldSwapTapTime.SetText("");
+            // Any "ms" is stripped before applying, so ApplyHoldSwapText reads the typed number.
+            this.edtHoldSwapTapTime.SetText(this.edtHoldSwapTapTime.GetText().Replace("ms", ""));
             this.ApplyHoldSwapText();
             string tempStr = edtHoldSwapTapTime.GetText();
             // Any "ms" is stripped before one is appended, so the suffix never doubles up.

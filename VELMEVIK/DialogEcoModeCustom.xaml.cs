@@ -49,7 +49,7 @@ namespace VELMEVIK
 			Apply_AppTheme();
 
 			// 機種依存の制御 Series6   使用してよい機能を選択してください。
-			if( keyboardR3.KeyboardSeries == KeyboardEntryR3.R3_KeyboardSeries.R4 )
+			if( ( keyboardR3 != null ) && ( keyboardR3.KeyboardSeries == KeyboardEntryR3.R3_KeyboardSeries.R4 ) )
 			{
 				// Series 6 hides the indicator choice. The window shrinks to its minimum height so
 				// that no blank space is left.

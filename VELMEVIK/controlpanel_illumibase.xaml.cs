@@ -68,13 +68,13 @@ namespace VELMEVIK
 
 
             // X1_IllumiPattern: 設定可能な動作メニュー
-            MenuItem_CollaboCNT.Visibility= device.IsEnableItem(KeyboardEntryR3.X1_IllumiPattern.Pattern101)  ? Visibility.Visible : Visibility.Collapsed;
+            MenuItem_CollaboCNT.Visibility= (device != null && device.IsEnableItem(KeyboardEntryR3.X1_IllumiPattern.Pattern101))  ? Visibility.Visible : Visibility.Collapsed;
 
             // All four GM items share one capability flag, so they are shown or hidden together.
             MenuItem_CollaboGMZGHS.Visibility = 
             MenuItem_CollaboGMCCSZ.Visibility =
             MenuItem_CollaboGMZGZG.Visibility = 
-            MenuItem_CollaboGMCCNU.Visibility = device.IsEnableItem(KeyboardEntryR3.X1_IllumiPattern.Pattern102)  ? Visibility.Visible : Visibility.Collapsed;
+            MenuItem_CollaboGMCCNU.Visibility = (device != null && device.IsEnableItem(KeyboardEntryR3.X1_IllumiPattern.Pattern102))  ? Visibility.Visible : Visibility.Collapsed;
 
 
         // 値を取得する
